@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace dravevo
+{
+    public partial class ArrowUp : UserControl
+    {
+        public ArrowUp()
+        {
+            // Loads ArrowUp.xaml content; without this call the markup is never applied.
+            InitializeComponent();
+        }
+    }
+}

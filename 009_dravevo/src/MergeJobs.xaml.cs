@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace dravevo
+{
+
+    public partial class MergeJobs : Window
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace dravevo
+{
+    public partial class MergeJobs : Window
+    {
+    }
+}

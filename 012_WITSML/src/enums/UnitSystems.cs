@@ -1,0 +1,11 @@
+namespace WITSML.enums
+{
+	/// <summary>
+	/// The two unit systems this code distinguishes.
+	/// </summary>
+	public enum UnitSystems
+	{
+		metric1,
+		imperial1
+	}
+}
