@@ -3,7 +3,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace UnitTest
 {
     [TestClass]
-    internal class WellboreViewCalculations
+    public class WellboreViewCalculations
     {
         [TestMethod]
 

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using System.IO;
+using dravevo;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace UnitTest
+{
+    [TestClass]
+    public class TableFilesTest
+    {
+        [TestMethod]
+        public void FluidTableIsWrittenAndReadBack()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "fluids_" + Path.GetRandomFileName() + ".txt");
+            FluidTableType table = new FluidTableType();
+            table.Fluids.Add(new FluidTableType.FluidType("Gel30", FluidTableType.FluidDescriptions.RheologyData,
+                new List<FluidTableType.RheologyDataType> { new FluidTableType.RheologyDataType(12.5, 0.6, 0.02, 30) },
+                new List<FluidTableType.FrictionDataType>(), 1.1, 0.9, 1.02));
+            Assert.IsTrue(table.WriteToFile(path));
+
+            // ReadFluidList reports errors through a MessageBox (no PresentationFramework under Mono):
+            // read the file line by line through the parser it uses
+            string[] lines = File.ReadAllLines(path, System.Text.Encoding.Unicode);
+            File.Delete(path);
+            Assert.IsTrue(FluidTableType.ConvertFluidParameters(lines[0], out FluidTableType.FluidType fluid));
+            Assert.AreEqual("Gel30", fluid.Name);
+            Assert.AreEqual(0.6, fluid.RheologyData[0].Np, 1e-9);
+            Assert.AreEqual(1.02, fluid.FluidDensity, 1e-9);
+        }
+    }
+}
