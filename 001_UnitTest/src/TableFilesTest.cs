@@ -27,5 +27,24 @@ namespace UnitTest
             Assert.AreEqual(0.6, fluid.RheologyData[0].Np, 1e-9);
             Assert.AreEqual(1.02, fluid.FluidDensity, 1e-9);
         }
+
+        [TestMethod]
+        public void ProppantTableIsWrittenSortedAndParsedBack()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "proppants_" + Path.GetRandomFileName() + ".txt");
+            ProppantTableType table = new ProppantTableType();
+            table.Proppants.Add(new ProppantTableType.ProppantType("Sand 20/40", 2.65, 1.6, 1, 1, 1, 1, 1));
+            table.Proppants.Add(new ProppantTableType.ProppantType("Ceramic 16/20", 3.27, 1.88, 1.1, 1, 1, 1, 0.9));
+            Assert.IsTrue(table.WriteToFile(path));
+
+            string[] lines = File.ReadAllLines(path, System.Text.Encoding.Unicode);
+            File.Delete(path);
+            Assert.AreEqual(2, lines.Length);
+            Assert.IsTrue(ProppantTableType.ConvertProppantParameters(lines[0], out ProppantTableType.ProppantType first));
+            Assert.AreEqual("Ceramic 16/20", first.Name);
+            Assert.AreEqual(3.27, first.SpecificGravity, 1e-9);
+            Assert.AreEqual(1.88, first.BulkDensity, 1e-9);
+            Assert.AreEqual(0.9, first.DefaultFactorXC5, 1e-9);
+        }
     }
 }
