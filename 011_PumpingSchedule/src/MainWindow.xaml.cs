@@ -314,8 +314,13 @@ namespace PumpingSchedule
 
             }
 
-            // From here on a job is assumed to be selected. currentDbIndex and currentJobIndex
-            // index databases and jobList in almost every method below.
+            // From here on a job must be selected: currentDbIndex and currentJobIndex index
+            // databases and jobList in almost every method below.
+            if (currentDbIndex == -1 || currentJobIndex == -1)
+            {
+                this.Close();
+                return;
+            }
             var conn_str2 = dravevo.DB.GetConnectionString(databases[currentDbIndex].ip, mainData);
 
             unitConverter = new dravevo.UnitConverter(conn_str2, mainData.SQLDatabaseName, nameof(dravevo.UnitConverter));
@@ -390,6 +395,9 @@ namespace PumpingSchedule
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // started without DMSConfig: nothing was loaded, so there is nothing to save
+            if (mainData == null) return;
+
             // Report-picture mode writes the image on close. That is why the sizing task closes
             // the window in a quick report.
             if (!string.IsNullOrEmpty(jobReportDestinationPictureFile))
@@ -1545,7 +1553,7 @@ namespace PumpingSchedule
         {
             var settings = new Settings(ldData, dictionary, unitConverter, startTabItemTag, databases[currentDbIndex].jobList[currentJobIndex].isJobSimulation);
             settings.Owner = this;
-            settings.ShowDialog();
+            if (settings.ShowDialog() == true) RefreshPumpingSchedule(true);
         }
 
         private void cmCopyToClipboard_Click(object sender, RoutedEventArgs e)
