@@ -83,7 +83,7 @@ namespace JobReport
                                                                        unitListType.channelListFilename);
                         if (File.Exists(fullpath))
                         {
-                            List<ChannelListType>? channelListTypes = unitList.ReadChannelList(fullpath, unitListType.id);
+                            List<ChannelListType>? channelListTypes = unitList.ReadChannelList(fullpath);
                             unitType.channelList = new List<ChannelType>();
                             foreach (ChannelListType channelListType in channelListTypes)
                             {
@@ -265,7 +265,7 @@ namespace JobReport
 
                     //value
                     double d = 0.0;
-                    if (!ConvertDouble.TryConvertToDouble(tbValue.Text, ref d))
+                    if (!ConvertDouble.TryConvertToDouble(tbValue.Text, out d))
                     {
                         // Red marks a value that does not parse. Black comes back only after a
                         // later successful parse.
