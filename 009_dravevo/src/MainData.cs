@@ -1,0 +1,37 @@
+using dravevo.Models;
+using System.IO;
+
+namespace dravevo
+{
+    /// <summary>
+    /// Main settings of the DMS programs, stored as JSON (cfg/dms.json) by SaveLoadMainData.
+    /// A new object holds the defaults of Globals (same names and values) and SQLData.
+    /// </summary>
+    public class MainData
+    {
+        // root folder of the DMS data; the folders below are names inside it
+        public string mainDirectoryPath = Constants.DMS_MAIN_FOLDER;
+        public string configFolder = "cfg";
+        public string unitsFolder = "units";
+        public string logFolder = "log";
+        public string LSFolder = "ls";
+        public string LSTempFolder = "lst";
+        // licence file in the config folder (cf. Globals.GetLicenseFilepath)
+        public string licenseFilename = "license.json";
+
+        public string language = "en-GB";
+
+        // own IP address and role of this machine (RoleInSystem)
+        public string myIp = "127.0.0.1";
+        public string roleInSystem = RoleInSystem.PrimaryServer;
+
+        // SQL Server instance and database of the jobs
+        public string SQLServerName = SQLData.defaultServerName;
+        public string SQLDatabaseName = SQLData.defaultDatabaseName;
+        public string SQLAdminName = SQLData.defaultAdminName;
+        public string SQLAdminPassword = SQLData.defaultAdminPassword;
+        // GB
+        public int SQLMaxDatabaseSize = 10;
+        public string SQLBackupFolder = Path.Combine(Constants.DMS_MAIN_FOLDER, "Backup");
+    }
+}
