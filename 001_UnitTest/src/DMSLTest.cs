@@ -16,5 +16,25 @@ namespace UnitTest
         /// test assemblies rather than the source tree.
         /// </summary>
         private string licenseFilepath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicenseFileTemp.json");
+
+        [TestCleanup]
+        public void RemoveFile()
+        {
+            File.Delete(licenseFilepath);
+        }
+
+        [TestMethod]
+        public void LicenseIdIsReadTrimmedFromFile()
+        {
+            File.WriteAllText(licenseFilepath, "  4711\r\n");
+            Assert.AreEqual("4711", DMSL.LicenseLibrary.ReadLicenseIdFromFile(licenseFilepath));
+        }
+
+        [TestMethod]
+        public void MissingLicenseIdFileGivesMinusOne()
+        {
+            File.Delete(licenseFilepath);
+            Assert.AreEqual("-1", DMSL.LicenseLibrary.ReadLicenseIdFromFile(licenseFilepath));
+        }
     }
 }

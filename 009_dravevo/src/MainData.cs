@@ -1,4 +1,5 @@
 using dravevo.Models;
+using System;
 using System.IO;
 
 namespace dravevo
@@ -9,8 +10,8 @@ namespace dravevo
     /// </summary>
     public class MainData
     {
-        // root folder of the DMS data; the folders below are names inside it
-        public string mainDirectoryPath = Constants.DMS_MAIN_FOLDER;
+        // root folder of the DMS data (as Constants.DMS_MAIN_FOLDER); the folders below are names inside it
+        public string mainDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DMS");
         public string configFolder = "cfg";
         public string unitsFolder = "units";
         public string logFolder = "log";
@@ -32,6 +33,6 @@ namespace dravevo
         public string SQLAdminPassword = SQLData.defaultAdminPassword;
         // GB
         public int SQLMaxDatabaseSize = 10;
-        public string SQLBackupFolder = Path.Combine(Constants.DMS_MAIN_FOLDER, "Backup");
+        public string SQLBackupFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DMS", "Backup");
     }
 }
