@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DMSL.Helpers;
 using System.IO;
 using System.Collections.Generic;
 using System;
-using DMSL.Windows;
 using System.Threading;
 using System.Text;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static CastingSimulation.UnitConverter;
 using System.Windows;
 using System.Windows.Media;
 using dct;

@@ -454,7 +454,7 @@ namespace dravevo
                 stageToClone = Schedule.Count - 1;
 
             // I must copy each step on my own so that changes to one step will not touch other
-            additives = Serialization.CopyObject(Schedule[stageToClone].Additives);
+            additives = Serialization.CopyObject<List<AdditiveType>>(Schedule[stageToClone].Additives);
             PumpingStageType stageType = new PumpingStageType(newStepNumber) { Additives = additives };
             stageType.Zone = Schedule[stageToClone].Zone;
             stageType.Fluid = Schedule[stageToClone].Fluid;

@@ -1,9 +1,7 @@
-using Serializer;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using dravevo.ConvertDataGrid;
 using static dravevo.CoiledTubingSettings;
 using dct;
 using System.Diagnostics;
