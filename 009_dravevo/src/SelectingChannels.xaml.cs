@@ -382,7 +382,7 @@ namespace dravevo
 				ReadDatabases readDatabases = new ReadDatabases(databaseList, serverList, mainData, dictionary);
 				int oldCurrentDbIndex = currentDbIndex;
 				int oldCurrentJobIndex = currentJobIndex;
-				databaseList = readDatabases.ShowWindow(this, out currentDbIndex, out currentJobIndex);
+				databaseList = readDatabases.ShowWindow(this, ref currentDbIndex, ref currentJobIndex);
 				if (currentDbIndex == -1 || currentJobIndex == -1)
 				{
 					if(oldCurrentDbIndex < databaseList.Count){

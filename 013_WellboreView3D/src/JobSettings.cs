@@ -135,7 +135,7 @@ namespace WellboreView3D
             var jobProperties = new dravevo.JobProperties(aa[selectedDbIndex].jobList[selectedJobIndex].identifier, this.mainData, aa[selectedDbIndex].ip);
 
             List<dravevo.JobProperties.PropertyType> outPropertiesList = null;
-            if (!jobProperties.TryReadJobProperties(ref outPropertiesList))
+            if (!jobProperties.TryReadJobProperties(out outPropertiesList))
                 return;
 
             if(!outPropertiesList.Any())

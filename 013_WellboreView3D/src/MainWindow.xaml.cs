@@ -110,7 +110,7 @@ namespace WellboreView3D
                         selectedJobIndex = 0;
                         
                         bool exists = false;
-                        if (simDB.CheckIfTableExists((timestampIdentifier + "UnitList"), ref exists))
+                        if (simDB.CheckIfTableExists((timestampIdentifier + "UnitList"), out exists))
                         {
                             if (!exists)
                             {
