@@ -25,7 +25,7 @@ namespace cm
         public ucCalibrateOfssetField(dravevo.MainData mainData, dravevo.DataReaderPort dataReaderPort, dravevo.ChannelListType channel)
         {
             this.mainData = mainData;
-            dataFormatOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Programs);
+            dataFormatOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Excel);
 
             this.dataReaderPort = dataReaderPort;
             this.channel = channel;

@@ -27,7 +27,7 @@ namespace cm
             PLCComm.DataPort.OutputChannelConfig channelConfig)
         {
             this.mainData = mainData;
-            dataFormatOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Programs);
+            dataFormatOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Excel);
 
             this.dataReaderPort = dataReaderPort;
             this.channel = channel;

@@ -16,7 +16,7 @@ namespace cm
 
         public ucSetTotalField(dravevo.MainData mainData, dravevo.DataReaderPort dataReaderPort, dravevo.ChannelListType channel, PLCComm.DataPort.ChannelConfig channelConfig)
         {
-            dataFormatOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Programs);
+            dataFormatOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Excel);
             this.dataReaderPort = dataReaderPort;
             this.channel = channel;
 

@@ -128,6 +128,7 @@ namespace dravevo
 
 
         public bool GaugeMode { get; set; }        
+        public int ChartPlotStyle { get; set; } // in XY mode: 0 - lines, 1 - points
 
     }
 

@@ -138,6 +138,7 @@ namespace dravevo
             DATACREATOR = "DataCreator",
             WIRELINE = "Wireline",
             GaugeMode = "GaugeMode",
+            XYMode = "XYMode",
             PUMPINGSCHEDULE = "PumpingSchedule",
             TORQUETESTING = "TorqueTesting",
             IMPORTFROMCLOUD = "ImportFromCloud",

@@ -219,6 +219,22 @@ namespace dravevo
             Fluids = new List<FluidType>();
         }
 
+        /// <summary>
+        /// Reads the table from the file as ReadFluidList does.
+        /// </summary>
+        public FluidTableType(string filePath)
+        {
+            ReadFluidList(filePath);
+        }
+
+        /// <summary>
+        /// The fluid with exactly this name, or null when the table has none.
+        /// </summary>
+        public FluidType GetFluid(string name)
+        {
+            return Fluids.Find(x => x.Name == name);
+        }
+
         public void ReadFluidList(string filePath)
         {
             // The list is replaced first, so a missing file or a read error leaves an empty list.

@@ -18,7 +18,7 @@ namespace dravevo
         public double ProppantSG { get; set; }
         public double PackerMD { get; set; }
         public double AnnulusPressure { get; set; }
-        public WellboreData.PumpingMode PumpingMode { get; set; } = WellboreData.PumpingMode.TubularFlow;
+        public WellboreData.PumpingMode PumpingMode { get; set; } = WellboreData.PumpingMode.DirectTC;
         public int ProppantCorrection { get; set; }
         public double PropFromDensityCalcThreshold { get; set; }
         public double PropFromDensityCalcFactor { get; set; }
@@ -37,7 +37,7 @@ namespace dravevo
             this.PropFromDensityCalcFactor = 1;
             // Same value as the property initializer, so the default stays tubular flow whichever
             // one changes.
-            this.PumpingMode = WellboreData.PumpingMode.TubularFlow;
+            this.PumpingMode = WellboreData.PumpingMode.DirectTC;
         }
     }
     [Serializable]

@@ -19,6 +19,14 @@ namespace dravevo
         public class ProppantType
         {
             public string Name { get; set; }
+
+            /// <summary>
+            /// Key of the proppant outside DMS, e.g. the WITSML material reference. The table keys
+            /// proppants by name, so a proppant given no Id of its own goes by its name.
+            /// </summary>
+            public string Id { get { return string.IsNullOrWhiteSpace(id) ? Name : id; } set { id = value; } }
+            [System.Runtime.Serialization.OptionalField]
+            private string id;
             public double SpecificGravity { get; set; }
 
             public double BulkDensity { get; set; }
@@ -63,6 +71,23 @@ namespace dravevo
         public ProppantTableType()
         {
             Proppants = new List<ProppantType>();
+        }
+
+        /// <summary>
+        /// Reads the table from the file as ReadProppantList does.
+        /// </summary>
+        public ProppantTableType(string filePath)
+        {
+            ReadProppantList(filePath);
+        }
+
+        /// <summary>
+        /// The proppant whose Id is idOrName, else the first one with that name, else null. "-"
+        /// finds the table's no-proppant entry.
+        /// </summary>
+        public ProppantType GetProppant(string idOrName)
+        {
+            return Proppants.Find(x => x.Id == idOrName) ?? Proppants.Find(x => x.Name == idOrName);
         }
 
         public void ReadProppantList(string filePath)

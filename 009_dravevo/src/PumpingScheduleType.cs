@@ -63,7 +63,7 @@ namespace dravevo
         }
 
         public enum AdditiveUnits { BlenderUnit, HydrationUnit, ChemicalUnit };
-        public enum AdditiveTypes { LiquidAdd, DryAdd };
+        public enum AdditiveTypes { Liquid, Solid };
 
         [Serializable]
         public class AdditiveType
@@ -73,7 +73,7 @@ namespace dravevo
                 Name = "";
                 Unit = AdditiveUnits.BlenderUnit;
                 UnitId = 1;
-                Type = AdditiveTypes.LiquidAdd;
+                Type = AdditiveTypes.Liquid;
                 Id = 1;
                 StageTotalDesign = 0;
                 RateDesign = 0;
@@ -111,7 +111,7 @@ namespace dravevo
 
                 result += ";" + UnitId.ToString();
 
-                if (Type == AdditiveTypes.DryAdd)
+                if (Type == AdditiveTypes.Solid)
                     result += ";DA";
                 else
                     result += ";LA";
@@ -150,9 +150,9 @@ namespace dravevo
 
                         if (string.IsNullOrWhiteSpace(splitted[2])) return;
                         if (splitted[2] == "LA")
-                            Type = AdditiveTypes.LiquidAdd;
+                            Type = AdditiveTypes.Liquid;
                         else if (splitted[2] == "DA")
-                            Type = AdditiveTypes.DryAdd;
+                            Type = AdditiveTypes.Solid;
 
                         if (string.IsNullOrWhiteSpace(splitted[3])) return;
                         Id = int.Parse(splitted[3]);
@@ -410,19 +410,57 @@ namespace dravevo
         public static string PUMPING_SCHEDULE_TABLE_DATA = "PumpingScheduleData";
 
         /// <summary>
-        /// Index into Schedule, not a step number; step numbers need not match positions.
+        /// Index into SelectedSchedule, not a step number; step numbers need not match positions.
         /// </summary>
         public int CurrentStageIndex { get; set; }
         public bool DoNotHighlightFirstStage { get; set; } = false;
 
         public bool HoldStage { get; set; }
 
-        public List<PumpingStageType> Schedule { get; set; }
+        /// <summary>
+        /// One stage list per zone: Schedules[0] holds the stages of zone 1.
+        /// </summary>
+        public List<List<PumpingStageType>> Schedules { get; set; }
+
+        /// <summary>
+        /// Index into Schedules of the zone being pumped or edited.
+        /// </summary>
+        public int ScheduleIndex { get; set; }
+
+        /// <summary>
+        /// Zone number of the selected schedule, counted from 1.
+        /// </summary>
+        public int Zone { get { return ScheduleIndex + 1; } }
+
+        /// <summary>
+        /// The stages of the selected zone, kept in Schedules; null when ScheduleIndex lies outside
+        /// Schedules. Setting it there adds empty schedules up to ScheduleIndex (a negative index
+        /// becomes 0).
+        /// </summary>
+        public List<PumpingStageType> SelectedSchedule
+        {
+            get
+            {
+                if (Schedules == null || ScheduleIndex < 0 || ScheduleIndex >= Schedules.Count)
+                    return null;
+                return Schedules[ScheduleIndex];
+            }
+            set
+            {
+                if (Schedules == null)
+                    Schedules = new List<List<PumpingStageType>>();
+                if (ScheduleIndex < 0)
+                    ScheduleIndex = 0;
+                while (Schedules.Count <= ScheduleIndex)
+                    Schedules.Add(new List<PumpingStageType>());
+                Schedules[ScheduleIndex] = value;
+            }
+        }
 
         public PumpingScheduleType(DB db)
         {
             this.db = db;
-            Schedule = new System.Collections.Generic.List<PumpingStageType>();
+            Schedules = new List<List<PumpingStageType>> { new List<PumpingStageType>() };
         }
 
         /// <summary>
@@ -451,16 +489,16 @@ namespace dravevo
             List<AdditiveType> additives = new List<AdditiveType>();
 
             if (stageToClone == -1)
-                stageToClone = Schedule.Count - 1;
+                stageToClone = SelectedSchedule.Count - 1;
 
             // I must copy each step on my own so that changes to one step will not touch other
-            additives = Serialization.CopyObject(Schedule[stageToClone].Additives);
+            additives = Serialization.CopyObject<List<AdditiveType>>(SelectedSchedule[stageToClone].Additives);
             PumpingStageType stageType = new PumpingStageType(newStepNumber) { Additives = additives };
-            stageType.Zone = Schedule[stageToClone].Zone;
-            stageType.Fluid = Schedule[stageToClone].Fluid;
-            stageType.Proppant = Schedule[stageToClone].Proppant;
+            stageType.Zone = SelectedSchedule[stageToClone].Zone;
+            stageType.Fluid = SelectedSchedule[stageToClone].Fluid;
+            stageType.Proppant = SelectedSchedule[stageToClone].Proppant;
 
-            this.Schedule.Add(stageType);
+            this.SelectedSchedule.Add(stageType);
         }
 
         /// <summary>
@@ -475,9 +513,9 @@ namespace dravevo
             // Choosing step 0 turns off highlighting of the first stage.
             DoNotHighlightFirstStage = stageNr == 0;
 
-            Schedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
+            SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
             int newStage = 0;
-            var index = Schedule.FindIndex(x => x.StepNumber == stageNr);
+            var index = SelectedSchedule.FindIndex(x => x.StepNumber == stageNr);
             if (index != -1)
                 newStage = index;
             else
@@ -489,9 +527,9 @@ namespace dravevo
                     if (db.CheckIfTableExists(PumpingScheduleDataTableName(identifier), out bool scheduleFirst))
                     {
                         if (scheduleFirst)
-                            AddStage(Schedule.Last(), identifier);
+                            AddStage(SelectedSchedule.Last(), identifier);
                     }
-                    newStage = Schedule.Count - 1;
+                    newStage = SelectedSchedule.Count - 1;
                 }
                 if (stageNr > 0)
                 {
@@ -500,9 +538,9 @@ namespace dravevo
                     if (db.CheckIfTableExists(PumpingScheduleDataTableName(identifier), out bool schedule))
                     {
                         if (schedule)
-                            AddStage(Schedule.Last(), identifier);
+                            AddStage(SelectedSchedule.Last(), identifier);
                     }
-                    newStage = Schedule.Count - 1;
+                    newStage = SelectedSchedule.Count - 1;
                 }
             }
 
@@ -511,15 +549,15 @@ namespace dravevo
                 CurrentStageIndex = newStage;
                 // The stage switched to starts fresh at the current total, with nothing pumped
                 // yet.
-                Schedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal;
-                Schedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
             }
         }
 
         public int GetStage(double slurryTotal)
         {
             //check if the job was resetted, then return stage 0
-            if(slurryTotal < Schedule[CurrentStageIndex].RealSlurryTotalStart && slurryTotal==0)
+            if(slurryTotal < SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart && slurryTotal==0)
             {
                 CurrentStageIndex = 0;
                 return CurrentStageIndex;
@@ -528,27 +566,27 @@ namespace dravevo
 
             // The end is recorded before the hold and last-stage checks, so a held or final stage
             // keeps counting pumped slurry past its design.
-            Schedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
+            SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
 
             // manual stage switch
             if (HoldStage)
                 return CurrentStageIndex;
 
             // if last step then no switch to next one
-            if (CurrentStageIndex == Schedule.Count - 1)
+            if (CurrentStageIndex == SelectedSchedule.Count - 1)
                 return CurrentStageIndex;
 
             // checking if planned slurry for current stage is finish and slurry overreached
-            double overReached = Schedule[CurrentStageIndex].CalculateCurrentStageSlurryTotal() - Schedule[CurrentStageIndex].StepSlurryTotalDesign;
+            double overReached = SelectedSchedule[CurrentStageIndex].CalculateCurrentStageSlurryTotal() - SelectedSchedule[CurrentStageIndex].StepSlurryTotalDesign;
             if (overReached > 0)
             {
                 // Cutting the end back caps the finished stage's pumped total at exactly its
                 // design volume.
-                Schedule[CurrentStageIndex].RealSlurryTotalEnd -= overReached;
-                if (CurrentStageIndex < Schedule.Count - 1)
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd -= overReached;
+                if (CurrentStageIndex < SelectedSchedule.Count - 1)
                     CurrentStageIndex++;
-                Schedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal + overReached;
-                Schedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal + overReached;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal + overReached;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal + overReached;
                 return CurrentStageIndex;
             }
             return CurrentStageIndex;
@@ -559,10 +597,10 @@ namespace dravevo
         /// </summary>
         public PumpingStageType GetStage()
         {
-            if (CurrentStageIndex < Schedule.Count)
-                return Schedule[CurrentStageIndex];
+            if (CurrentStageIndex < SelectedSchedule.Count)
+                return SelectedSchedule[CurrentStageIndex];
             else
-                return Schedule.Last();
+                return SelectedSchedule.Last();
         }
 
         /// <summary>
@@ -570,9 +608,9 @@ namespace dravevo
         /// </summary>
         public PumpingStageType GetStageData(int stepNumber)
         {
-            var index = Schedule.FindIndex(x => x.StepNumber == stepNumber);
+            var index = SelectedSchedule.FindIndex(x => x.StepNumber == stepNumber);
             if (index != -1)
-                return Schedule[index];
+                return SelectedSchedule[index];
             else
                 return null;
         }
@@ -582,10 +620,10 @@ namespace dravevo
         /// </summary>
         public PumpingStageType GetPreviousStage(int stepNumber)
         {
-            var index = Schedule.FindIndex(x => x.StepNumber == stepNumber);
+            var index = SelectedSchedule.FindIndex(x => x.StepNumber == stepNumber);
             if (index > 0)
             {
-                return Schedule[index - 1];
+                return SelectedSchedule[index - 1];
             }
             else
                 return null;
@@ -600,7 +638,7 @@ namespace dravevo
         {
             if (HoldStage)
             {
-                if (Schedule[CurrentStageIndex].CalculateCurrentStageSlurryTotal() > Schedule[CurrentStageIndex].StepSlurryTotalDesign)
+                if (SelectedSchedule[CurrentStageIndex].CalculateCurrentStageSlurryTotal() > SelectedSchedule[CurrentStageIndex].StepSlurryTotalDesign)
                     NextStage(identifier);
             }
             HoldStage = !HoldStage;
@@ -608,25 +646,25 @@ namespace dravevo
 
         /// <summary>
         /// Advances one stage. The new stage starts at the previous stage's recorded end volume.
-        /// Past the last stage a clone of the last one is added, numbered Schedule.Count + 1 before
+        /// Past the last stage a clone of the last one is added, numbered SelectedSchedule.Count + 1 before
         /// the add. Example: with 5 stages the new one is numbered 6. It is also written to the
         /// data table when that table exists.
         /// </summary>
         public void NextStage(string identifier)
         {
-            double slurry = Schedule[CurrentStageIndex].RealSlurryTotalEnd;
+            double slurry = SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd;
             CurrentStageIndex++;
-            if (CurrentStageIndex >= Schedule.Count)
+            if (CurrentStageIndex >= SelectedSchedule.Count)
             {
                 // clone step
-                CloneLastStep(Schedule.Count + 1);
+                CloneLastStep(SelectedSchedule.Count + 1);
                 if (db.CheckIfTableExists(PumpingScheduleDataTableName(identifier), out bool schedule))
                 {
                     if (schedule)
-                        AddStage(Schedule.Last(), identifier);
+                        AddStage(SelectedSchedule.Last(), identifier);
                 }
             }
-            Schedule[CurrentStageIndex].RealSlurryTotalStart = slurry;
+            SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart = slurry;
         }
 
         /// <summary>
@@ -635,11 +673,11 @@ namespace dravevo
         /// </summary>
         public void PreviousStage(double slurryTotal)
         {
-            Schedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
+            SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal;
             if (CurrentStageIndex > 0)
             {
                 CurrentStageIndex--;
-                Schedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal;
             }
         }
 
@@ -663,7 +701,7 @@ namespace dravevo
             CurrentStageIndex = 0;
 
             if (string.IsNullOrWhiteSpace(identifier)) return false;
-            if (Schedule.Count == 0) return false;
+            if (SelectedSchedule.Count == 0) return false;
 
             if (db.CheckIfTableExists(PumpingScheduleChannelTableName(identifier), out bool schedule))
             {
@@ -726,7 +764,7 @@ namespace dravevo
 
                     var channelList = channelListSettings;
                     if (channelList == null)
-                        channelList = GetChannelList(Schedule[0]);
+                        channelList = GetChannelList(SelectedSchedule[0]);
 
                     foreach (var each in channelList)
                     {
@@ -763,7 +801,7 @@ namespace dravevo
         /// </summary>
         private bool CreatePumpingScheduleDataTable(string identifier)
         {
-            List<PumpingScheduleType.ChannelIntType> channelList = PumpingScheduleType.GetChannelList(Schedule[0]);            
+            List<PumpingScheduleType.ChannelIntType> channelList = PumpingScheduleType.GetChannelList(SelectedSchedule[0]);            
             string columns = "";
             foreach (var each in channelList)
             {
@@ -790,7 +828,7 @@ namespace dravevo
                     // After the table is created, the error message no longer shows the CREATE
                     // statement, because a failure from here on comes from AddStage.
                     sqlCreateTableQuery = "";
-                    foreach (var each in Schedule)
+                    foreach (var each in SelectedSchedule)
                     {
                         AddStage(each, identifier);
                     }
@@ -806,9 +844,9 @@ namespace dravevo
 
         /// <summary>
         /// Re-syncs the data table rows after the row with ID biggerThan. Rows after it are deleted
-        /// from the last one backwards. Then Schedule entries from the same position onward are
-        /// inserted again. This relies on row order in the table matching stage order in Schedule,
-        /// since a row's position in the returned IDs is used as a Schedule index. If biggerThan is
+        /// from the last one backwards. Then SelectedSchedule entries from the same position onward are
+        /// inserted again. This relies on row order in the table matching stage order in SelectedSchedule,
+        /// since a row's position in the returned IDs is used as a SelectedSchedule index. If biggerThan is
         /// not among the IDs, nothing is changed and the method still returns true.
         /// </summary>
         public bool UpdateStages(int biggerThan, string identifier)
@@ -848,9 +886,9 @@ namespace dravevo
                     }
                     // New rows get fresh identity IDs, so the IDs after index differ from those
                     // deleted.
-                    for (int i = index+1; i < Schedule.Count; ++i)
+                    for (int i = index+1; i < SelectedSchedule.Count; ++i)
                     {
-                        AddStage(Schedule[i], identifier);
+                        AddStage(SelectedSchedule[i], identifier);
                     }
                 }                
             }
@@ -869,6 +907,8 @@ namespace dravevo
         /// </summary>
         private void AddStage(PumpingStageType stage, string identifier)
         {            
+            // The row keeps the zone of the selected schedule, so that reading puts it back there.
+            stage.Zone = Zone;
             var channelList = PumpingScheduleType.GetChannelList(stage);
 
             string sqlinsert = string.Empty;
@@ -903,7 +943,7 @@ namespace dravevo
                 conn.Open();
                 // The INSERT has no column list, so values are matched to columns by position. The
                 // ID identity column is skipped by SQL Server. The data table's columns come from
-                // GetChannelList(Schedule[0]). The channels produced here for this stage must
+                // GetChannelList(SelectedSchedule[0]). The channels produced here for this stage must
                 // therefore have the same count and order, including the same number of additives.
                 string sqlInsertQuery = string.Format("INSERT INTO [{0}].[dbo].[{1}] values ({2})", db.DatabaseName, PumpingScheduleDataTableName(identifier), sqlinsert);
 
@@ -980,11 +1020,11 @@ namespace dravevo
         /// </summary>
         public double GetBHPDesign()
         {
-            if (CurrentStageIndex < Schedule.Count - 1)
+            if (CurrentStageIndex < SelectedSchedule.Count - 1)
             {
-                double ratio = Schedule[CurrentStageIndex].GetSlurryRatio();
-                double firstPoint = Schedule[CurrentStageIndex].BHPDesign;
-                double secondPoint = Schedule[CurrentStageIndex + 1].BHPDesign;
+                double ratio = SelectedSchedule[CurrentStageIndex].GetSlurryRatio();
+                double firstPoint = SelectedSchedule[CurrentStageIndex].BHPDesign;
+                double secondPoint = SelectedSchedule[CurrentStageIndex + 1].BHPDesign;
                 if (ratio >= 1)
                     return secondPoint;
                 else
@@ -992,7 +1032,7 @@ namespace dravevo
             }
             else
             {
-                return Schedule[CurrentStageIndex].BHPDesign;
+                return SelectedSchedule[CurrentStageIndex].BHPDesign;
             }
         }
 
@@ -1109,7 +1149,7 @@ namespace dravevo
                     string addStageTotalDesign = add + "StageTotalDesign";
                     string addJobTotalDesign = add + "JobTotalDesign";
 
-                    if (additives[i].Type == PumpingScheduleType.AdditiveTypes.LiquidAdd)
+                    if (additives[i].Type == PumpingScheduleType.AdditiveTypes.Liquid)
                     {
                         // The Id channel is flagged only "N": it is in no view group and never
                         // updated, and holds the GetID text that identifies the additive.
@@ -1139,7 +1179,7 @@ namespace dravevo
         /// <summary>
         /// Loads the channel list first, because its names and data types drive how each data row
         /// is read. Both tables must exist. A failed existence check or a missing table returns
-        /// false without changing Schedule.
+        /// false without changing Schedules.
         /// </summary>
         public bool ReadPumpingSchedule(string identifier)
         {
@@ -1202,14 +1242,15 @@ namespace dravevo
         }
 
         /// <summary>
-        /// Rebuilds Schedule from the data table, one stage per row in the order returned. Schedule
+        /// Rebuilds Schedules from the data table, one stage per row in the order returned. Schedules
         /// is cleared first, so a failure partway leaves only the stages read so far. Each channel
         /// name is used as a column name. Real columns are read as float and stored in double
         /// properties; step number and zone are cast to int, which drops any fraction.
         /// </summary>
         private bool ReadPumpingSchedule_Data(string identifier, List<PumpingScheduleType.ChannelIntType> channels)
         {
-            Schedule.Clear();
+            Schedules = new List<List<PumpingStageType>> { new List<PumpingStageType>() };
+            ScheduleIndex = 0;
             try
             {
                 using (SqlConnection conn = new SqlConnection(db.ConnectionString))
@@ -1462,7 +1503,13 @@ namespace dravevo
                                     // null after loading.
                                     stage.Fluid = fluid;
                                     stage.Proppant = proppant;
-                                    Schedule.Add(stage);
+                                    // Each row goes to the schedule of its zone, zone 0 (not
+                                    // set) to the first; the zone read last becomes the selected
+                                    // one.
+                                    ScheduleIndex = Math.Max(stage.Zone, 1) - 1;
+                                    if (SelectedSchedule == null)
+                                        SelectedSchedule = new List<PumpingStageType>();
+                                    SelectedSchedule.Add(stage);
                                 }
                             }
                         }
@@ -1484,12 +1531,12 @@ namespace dravevo
         /// </summary>
         public void StartPumping()
         {
-            if (Schedule == null)
+            if (SelectedSchedule == null)
                 return;
 
-            for (int i = 0; i < Schedule.Count; i++)
+            for (int i = 0; i < SelectedSchedule.Count; i++)
             {
-                Schedule[i].ClearCurrentData();
+                SelectedSchedule[i].ClearCurrentData();
             }
         }
     }

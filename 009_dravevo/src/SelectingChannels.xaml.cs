@@ -45,6 +45,11 @@ namespace dravevo
 		private List<string> selectedChannelList = new List<string>(); // za spremljanje na gumbu Cancel
 		private bool acceptZeroChannels = false;
 
+		/// <summary>
+		/// Set for an XY chart, where the first channel gives the X values of the others.
+		/// </summary>
+		public bool XYMode { get; set; }
+
 		public SelectingChannels(List<DatabaseType> _currentdatabaseList, bool cbShowModifiedDataIsVisibly, bool showModifiedData, bool tbTitleIsVisibly, bool axesListIsVisibly, LDData ldData, MainData mainData, int currentDbIndex, int currentJobIndex, string primaryServer, List<ServerIpAndPortType> serverList, string previousJobName, LngDictionary dictionary, MyLog myLog)
 		{
 			this.dictionary = dictionary;
@@ -657,6 +662,9 @@ namespace dravevo
 				btnOK.IsEnabled = true;
 			}
 			
+			// An XY chart plots the other channels against the first, so it needs two.
+			if (XYMode && lvSelectedChannels.Items.Count < 2) btnOK.IsEnabled = false;
+
   			// When zero channels are accepted, OK stays enabled even with an empty list.
   			if (acceptZeroChannels) btnOK.IsEnabled = true;
 

@@ -248,6 +248,10 @@ namespace dravevo
         public static string POSITION_LATITUDE = "Position_Latitude";
         public static string POSITION_LONGITUDE = "Position_Longitude";
         public static string POSITION_ACCURACY = "Position_Accuracy";
+        // Job property keys of a job made from the cloud jobs planner: the planner item id and the
+        // planner stage (zone, counted from 1) the job pumps.
+        public static string JOBPLANNER_ID = "JobPlanner_Id";
+        public static string JOBPLANNER_STAGE = "JobPlanner_Stage";
         #endregion
 
         #region "Classes"

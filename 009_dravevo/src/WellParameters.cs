@@ -13,8 +13,34 @@ namespace dravevo
         /// Plain field rather than a property, unlike the other members here.
         /// </summary>
         public int DeviationDataInputMode = 0;
+        /// <summary>
+        /// Names and WITSML uids of the well and of the objects read from or written to a WITSML
+        /// package. It is null until a package is read or the user fills it, and in files saved
+        /// before it existed.
+        /// </summary>
+        [field: System.Runtime.Serialization.OptionalField]
+        public WellInfo Info { get; set; }
 
         public WellParameters() { }
+
+        [Serializable]
+        public class WellInfo
+        {
+            public string CustomerName { get; set; }
+            public string WellUid { get; set; }
+            public string WellName { get; set; }
+            public string WellApi { get; set; }
+            public string WellboreUid { get; set; }
+            public string WellboreName { get; set; }
+            public string WellboreNumber { get; set; }
+            public string WellboreCompletionUid { get; set; }
+            public string GeometryUid { get; set; }
+            public string DownholeComponentUid { get; set; }
+            public string TrajectoryUid { get; set; }
+            public string StimJobUid { get; set; }
+
+            public WellInfo() { }
+        }
 
         [Serializable]
         public class OldWellParameters
@@ -301,7 +327,7 @@ namespace dravevo
             public double NrOfPerforation { get; set; }
             public double PerfDiameter { get; set; }
             public double Phasing { get; set; }
-            public double PerfEfficienty { get; set; }
+            public double PerfEfficiency { get; set; }
 
             public WellInjectionPoint() { }
         }

@@ -20,13 +20,15 @@ namespace dravevo
         public static double GetArea(WellParameters.WellTubularDataPoint wellTubularDataPoint, WellboreData.PumpingMode pumpingMode)
         {
             // The area's unit is the square of the diameter's unit. Velocity_m_s divides an m3/s
-            // rate by this area, so the diameters must be in metres. Any mode other than tubular
-            // or annular flow uses the full casing bore, with no pipe inside it.
-            if (pumpingMode == WellboreData.PumpingMode.TubularFlow)
+            // rate by this area, so the diameters must be in metres. DirectC uses the full casing
+            // bore, with no pipe inside it.
+            if (pumpingMode == WellboreData.PumpingMode.DirectTC)
                 return Math.PI * Math.Pow(wellTubularDataPoint.innerDiameter / 2.0, 2.0);
-            else if (pumpingMode == WellboreData.PumpingMode.AnnularFlow)
+            else if (pumpingMode == WellboreData.PumpingMode.ReversTC)
                 return Math.PI * (Math.Pow(wellTubularDataPoint.casingInnerDiameter / 2.0, 2.0) -
                                 Math.Pow(wellTubularDataPoint.outerDiameter / 2.0, 2.0));
+            else if (pumpingMode == WellboreData.PumpingMode.Bullheaded)
+                return GetArea(wellTubularDataPoint, WellboreData.PumpingMode.DirectTC) + GetArea(wellTubularDataPoint, WellboreData.PumpingMode.ReversTC);
             else
                 return Math.PI * Math.Pow(wellTubularDataPoint.casingInnerDiameter / 2.0, 2.0);
         }
@@ -45,18 +47,24 @@ namespace dravevo
 
             // np must be non-zero. np=0 divides by zero and returns infinity or NaN instead of
             // throwing.
-            if (pumpingMode == WellboreData.PumpingMode.TubularFlow)
+            if (pumpingMode == WellboreData.PumpingMode.DirectTC)
             {
                 // Power-law wall shear rate: ((3n+1)/n) * 8Q / (pi*D^3). With n=1, Q=1.2 m3/min
                 // (0.02 m3/s) and D=0.1 m, this gives 4*8*0.02/0.0031416 = 203.7 1/s.
                 double D_m = wellTubularDataPoint.innerDiameter;
                 shearRate_1_s = ((3.0 * np + 1.0) / np) * 8.0 * (rate_m3_min / 60.0) / (Math.PI * Math.Pow(D_m, 3.0));
             }
-            else if (pumpingMode == WellboreData.PumpingMode.AnnularFlow)
+            else if (pumpingMode == WellboreData.PumpingMode.ReversTC)
             {
                 // Annular flow uses the equivalent friction diameter rather than the hydraulic
                 // gap, so shear rate and friction loss are computed on the same diameter.
                 double D_m = GetEquivalentFrictionDiameter_m(wellTubularDataPoint);
+                shearRate_1_s = ((3.0 * np + 1.0) / np) * 8.0 * (rate_m3_min / 60.0) / (Math.PI * Math.Pow(D_m, 3.0));
+            }
+            else if (pumpingMode == WellboreData.PumpingMode.Bullheaded)
+            {
+                // Tubing and annulus together are taken as one round bore of the same flow area.
+                double D_m = Math.Sqrt(4.0 * GetArea(wellTubularDataPoint, pumpingMode) / Math.PI);
                 shearRate_1_s = ((3.0 * np + 1.0) / np) * 8.0 * (rate_m3_min / 60.0) / (Math.PI * Math.Pow(D_m, 3.0));
             }
             else
@@ -325,13 +333,13 @@ namespace dravevo
             if (segment.length == 0)
                 return 0;
 
-            if (segment.pumpingMode == WellboreData.PumpingMode.TubularFlow ||
-                segment.pumpingMode == WellboreData.PumpingMode.CasingWithoutTubing)
+            if (segment.pumpingMode == WellboreData.PumpingMode.DirectTC ||
+                segment.pumpingMode == WellboreData.PumpingMode.DirectC)
             {
                 double pipeDiameter_m = 0.0;
                 double pipeDiameter_m_prev = 0.0;
 
-                if (segment.pumpingMode == WellboreData.PumpingMode.TubularFlow)
+                if (segment.pumpingMode == WellboreData.PumpingMode.DirectTC)
                 {
                     //Inner diameter [m]
                     pipeDiameter_m = segment.wellTubularDataPoint.innerDiameter;
@@ -408,7 +416,7 @@ namespace dravevo
                     pressureLossinPipe_bar_m = GetPressureDropFromFrictionData(segment.record.stage.Fluid.FrictionData, pipeDiameter_m, segment.flowRate, segment.length, segment.record.stage.Fluid.DefaultFactorXA, segment.record.stage.Fluid.DefaultFactorXB);
                 }
             }
-            else if (segment.pumpingMode == WellboreData.PumpingMode.AnnularFlow)
+            else if (segment.pumpingMode == WellboreData.PumpingMode.ReversTC)
             {
                 // In annular flow the cache compares equivalent diameters, so two annuli with the
                 // same gap count as equal.
@@ -471,9 +479,55 @@ namespace dravevo
                 }
             }
 
+            else if (segment.pumpingMode == WellboreData.PumpingMode.Bullheaded)
+            {
+                // Tubing and annulus carry the rate side by side between the same end pressures,
+                // so the rate splits where both paths lose the same pressure. The tubing's share
+                // is found by halving: a tubing loss above the annulus loss means too much rate
+                // in the tubing.
+                double low = 0.0;
+                double high = 1.0;
+                for (int i = 0; i < 30; i++)
+                {
+                    double share = (low + high) / 2.0;
+                    pressureLossinPipe_bar_m = PathPressureDrop_bar(segment, WellboreData.PumpingMode.DirectTC, segment.flowRate * share);
+                    if (pressureLossinPipe_bar_m > PathPressureDrop_bar(segment, WellboreData.PumpingMode.ReversTC, segment.flowRate * (1.0 - share)))
+                        high = share;
+                    else
+                        low = share;
+                }
+            }
+
             // Narrowing to float can overflow to infinity. CheckIfValidValue maps infinities to
             // the float limits and NaN to -1, so callers see -1 for an undefined result.
             return CheckIfValidValue((float) pressureLossinPipe_bar_m);
+        }
+
+        /// <summary>
+        /// Friction loss over the segment in one flow path, the tubing (DirectTC) or the annulus
+        /// (ReversTC), carrying the given rate. It works as FluidPressureDrop_bar_m does for that
+        /// path, without reusing the previous segment's result.
+        /// </summary>
+        private static double PathPressureDrop_bar(WellboreData.WellSegment segment, WellboreData.PumpingMode pumpingMode, double flowRate_m3_min)
+        {
+            if (flowRate_m3_min <= 0)
+                return 0;
+
+            FluidTableType.FluidType fluid = segment.record.stage.Fluid;
+            double pipeDiameter_m = pumpingMode == WellboreData.PumpingMode.DirectTC ? segment.wellTubularDataPoint.innerDiameter : GetEquivalentFrictionDiameter_m(segment.wellTubularDataPoint);
+
+            if (fluid.Description == FluidTableType.FluidDescriptions.RheologyData)
+            {
+                FluidTableType.RheologyDataType rheologyData = fluid.GetRheologyData(segment.fluidLifetime);
+                if ((rheologyData.Np == 0) || (rheologyData.Kvp == 0) || (fluid.FluidDensity == 0.0))
+                    return 0;
+
+                double velocity_m_s = Velocity_m_s(flowRate_m3_min, segment.wellTubularDataPoint, pumpingMode);
+                double nReGen = GetReynoldsNumber(rheologyData, pipeDiameter_m, velocity_m_s, fluid.FluidDensity);
+                return GetPressureDropFromRheologyData_bar_m(rheologyData, pipeDiameter_m, velocity_m_s, fluid.FluidDensity, nReGen, segment.length, fluid.DefaultFactorXA, fluid.DefaultFactorXB);
+            }
+
+            return GetPressureDropFromFrictionData(fluid.FrictionData, pipeDiameter_m, flowRate_m3_min, segment.length, fluid.DefaultFactorXA, fluid.DefaultFactorXB);
         }
 
         /// <summary>
@@ -893,7 +947,7 @@ namespace dravevo
             if ((slurryDensity_kg_m3 <= 0.0) || (flowRate_m3_min <= 0.0) || (injectionPoint == null))
                 return 0.0;
 
-            return PerforationFriction_bar(slurryDensity_kg_m3, flowRate_m3_min, injectionPoint.PerfDiameter, injectionPoint.NrOfPerforation, injectionPoint.PerfEfficienty);
+            return PerforationFriction_bar(slurryDensity_kg_m3, flowRate_m3_min, injectionPoint.PerfDiameter, injectionPoint.NrOfPerforation, injectionPoint.PerfEfficiency);
         }
 
         /// <summary>

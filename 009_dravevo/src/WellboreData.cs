@@ -17,7 +17,13 @@ namespace dravevo
 
         public enum InjectionLocations { Top = 0, Middle = 1, Bottom = 2 }
 
-        public enum  PumpingMode { TubularFlow = 0, AnnularFlow = 1, CasingWithoutTubing = 2}
+        /// <summary>
+        /// Flow path of the pumped fluid: DirectTC down the tubing, ReversTC down the annulus
+        /// between tubing and casing, DirectC down a casing with no tubing, Bullheaded down tubing
+        /// and annulus together. Programs list the modes by their int value, so it must stay 0, 1,
+        /// 2, 3 in this order.
+        /// </summary>
+        public enum PumpingMode { DirectTC = 0, ReversTC = 1, DirectC = 2, Bullheaded = 3 }
   
         public class WellSegment
         {
@@ -34,7 +40,7 @@ namespace dravevo
             public double volume;
             public double totalVolume;
             public WellSegment previousSegment = null;
-            public PumpingMode pumpingMode = PumpingMode.TubularFlow;
+            public PumpingMode pumpingMode = PumpingMode.DirectTC;
             public double tubingVolumeTotal = 0;
             public double annulusVolumeTotal = 0;
             public InputRecord record = null;
@@ -129,8 +135,8 @@ namespace dravevo
                     // Tubing and annulus totals are always kept for both flow paths, whatever
                     // pumpingMode is, so either volume can be read without rebuilding the
                     // segments.
-                    this.tubingVolumeTotal = previousSegment.tubingVolumeTotal + WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.TubularFlow);
-                    this.annulusVolumeTotal = previousSegment.annulusVolumeTotal + WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.AnnularFlow);
+                    this.tubingVolumeTotal = previousSegment.tubingVolumeTotal + WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.DirectTC);
+                    this.annulusVolumeTotal = previousSegment.annulusVolumeTotal + WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.ReversTC);
                 }
                 else
                 {
@@ -143,8 +149,8 @@ namespace dravevo
                     this.volume = WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, pumpingMode);
                     this.totalVolume = this.volume;
 
-                    this.tubingVolumeTotal = WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.TubularFlow);
-                    this.annulusVolumeTotal = WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.AnnularFlow);
+                    this.tubingVolumeTotal = WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.DirectTC);
+                    this.annulusVolumeTotal = WellboreCalc.GetSegmentVolume_m3(wellTubularDataPoint, this.length, PumpingMode.ReversTC);
                 }
             }
 
@@ -707,7 +713,7 @@ namespace dravevo
         public double surfacePressure = 0;
         public double annulusPressure = 0;
         public int actualStage = 0;
-        public PumpingMode pumpingMode = PumpingMode.TubularFlow;
+        public PumpingMode pumpingMode = PumpingMode.DirectTC;
 
 		/// <summary>
 		/// Feeds one sample into the surface buffer, passing the volume pumped since the last

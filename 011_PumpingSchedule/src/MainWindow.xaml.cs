@@ -685,7 +685,7 @@ namespace PumpingSchedule
 
             if (pumpingSchedule == null) return;
 
-            var exportOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.ExportData);
+            var exportOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Excel);
             var exportData = new dravevo.ExportData(mainData, exportOptions);
 
             dataTable.Columns.Clear();
@@ -745,7 +745,7 @@ namespace PumpingSchedule
                     if (infoIndex != -1) channelSettings = ldData.pumpingScheduleSettings.ChannelListSettings[infoIndex];
 
                     string str = "";
-                    if (stepValuesAndChannelsInfo[j].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.dtimeStringSQL)
+                    if (stepValuesAndChannelsInfo[j].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_DateTime)
                     {
                         str = "-";
                         if (dravevo.DateTimeFunction.ParseFromSQLFormat(stepValuesAndChannelsInfo[j].value, out DateTime dt))
@@ -768,7 +768,7 @@ namespace PumpingSchedule
                             }
                         }
                     }
-                    else if (stepValuesAndChannelsInfo[j].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.real)
+                    else if (stepValuesAndChannelsInfo[j].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_Real)
                     {
                         // A real value that fails to parse is shown as "0".
                         str = "0";
@@ -935,11 +935,11 @@ namespace PumpingSchedule
 
                     if (ChannelSelected(channelSettings))
                     {
-                        if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.dtimeStringSQL)
+                        if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_DateTime)
                         {
                             dgTable.Columns[l].Header = channelHeader;
                         }
-                        else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.real)
+                        else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_Real)
                         {
                             if (string.IsNullOrWhiteSpace(channelSettings.unit))
                                 dgTable.Columns[l].Header = channelHeader;
@@ -953,7 +953,7 @@ namespace PumpingSchedule
                                     dgTable.Columns[l].Header = channelHeader + Environment.NewLine + " [" + channelSettings.selectedUnit + "]";
                             }
                         }
-                        else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.str)
+                        else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_String)
                         {
                             dgTable.Columns[l].Header = channelHeader;
                         }
@@ -1082,17 +1082,17 @@ namespace PumpingSchedule
                     dgTable.Columns[l].HeaderStyle = headerStyle;
                     dgTable.Columns[l].MinWidth = 30;
 
-                    if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.dtimeStringSQL)
+                    if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_DateTime)
                     {
                         if (channelSettings.IsCurrent && !channelSettings.IsDesign && !isJobSimulation) dgTable.Columns[l].CellStyle = cellStyle_CentralAligment_bold;
                         else dgTable.Columns[l].CellStyle = cellStyle_CentralAligment;
                     }
-                    else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.real)
+                    else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_Real)
                     {
                         if (channelSettings.IsCurrent && !channelSettings.IsDesign && !isJobSimulation) dgTable.Columns[l].CellStyle = cellStyle_RightAligment_bold;
                         else dgTable.Columns[l].CellStyle = cellStyle_RightAligment;
                     }
-                    else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.str)
+                    else if (channelSettings.dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_String)
                     {
                         if (channelSettings.IsCurrent && !channelSettings.IsDesign && !isJobSimulation) dgTable.Columns[l].CellStyle = cellStyle_CentralAligment_bold;
                         else dgTable.Columns[l].CellStyle = cellStyle_CentralAligment;
@@ -1447,7 +1447,7 @@ namespace PumpingSchedule
 
                     if (!string.IsNullOrEmpty(filepath))
                     {
-                        exportOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.ExportData);
+                        exportOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Excel);
                         exportData = new dravevo.ExportData(mainData, exportOptions);
                     }
                     else
@@ -1482,7 +1482,7 @@ namespace PumpingSchedule
                             if (ChannelSelected(ldData.pumpingScheduleSettings.ChannelListSettings[i]))
                             {
 
-                                if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.real)
+                                if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_Real)
                                 {
                                     if (dravevo.ConvertDouble.TryConvertToDouble(stepValuesAndChannelsInfo[i].value, out double value))
                                     {
@@ -1500,7 +1500,7 @@ namespace PumpingSchedule
                                     else
                                         strBuilder.Append("0" + exportData.DataSeparator());
                                 }
-                                else if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.dtimeStringSQL)
+                                else if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_DateTime)
                                 {
                                     if (dravevo.DateTimeFunction.ParseFromSQLFormat(stepValuesAndChannelsInfo[i].value, out DateTime dt))
                                     {
@@ -1561,7 +1561,7 @@ namespace PumpingSchedule
             if (dgTable.Items.Count == 0) return;
 
 
-            var exportOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.ExportData);
+            var exportOptions = new dravevo.DataExportOptionsType(mainData, dravevo.DataExportOptionsType.SettingsType.Excel);
             var exportData = new dravevo.ExportData(mainData, exportOptions);
 
             string conn_str = dravevo.DB.GetConnectionString(databases[currentDbIndex].ip, mainData);
@@ -1597,7 +1597,7 @@ namespace PumpingSchedule
 
                     if (isIndex_ok)
                     {
-                        if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.real)
+                        if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_Real)
                         {
                             if (dravevo.ConvertDouble.TryConvertToDouble(stepValuesAndChannelsInfo[i].value, out double value))
                             {
@@ -1626,7 +1626,7 @@ namespace PumpingSchedule
                             else
                                 strBuilder.Append("0" + exportData.DataSeparator());
                         }
-                        else if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.dtimeStringSQL)
+                        else if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_DateTime)
                         {
                             if (dravevo.DateTimeFunction.ParseFromSQLFormat(stepValuesAndChannelsInfo[i].value, out DateTime dt))
                             {

@@ -471,8 +471,8 @@ namespace WITSML
                             // Any additive type that is not Liquid is labelled "Dry".
                             string additiveType = pumpingSchedule[step].Additives[j].Type == dravevo.PumpingScheduleType.AdditiveTypes.Liquid ? "Liquid" : "Dry";
                             // Any unit other than FHU or FCU is reported as FBU.
-                            if (pumpingSchedule[step].Additives[j].Unit == dravevo.PumpingScheduleType.AdditiveUnits.FHU) { injectionUnitType = "FHU"; injectionUnitDescription = "Frac Hydration Unit"; }
-                            else if (pumpingSchedule[step].Additives[j].Unit == dravevo.PumpingScheduleType.AdditiveUnits.FCU) { injectionUnitType = "FCU"; injectionUnitDescription = "Frac Chemical Unit"; }
+                            if (pumpingSchedule[step].Additives[j].Unit == dravevo.PumpingScheduleType.AdditiveUnits.HydrationUnit) { injectionUnitType = "FHU"; injectionUnitDescription = "Frac Hydration Unit"; }
+                            else if (pumpingSchedule[step].Additives[j].Unit == dravevo.PumpingScheduleType.AdditiveUnits.ChemicalUnit) { injectionUnitType = "FCU"; injectionUnitDescription = "Frac Chemical Unit"; }
                             else { injectionUnitType = "FBU"; injectionUnitDescription = "Frac Blender Unit"; }
 
                             additiveStepItem.ExtensionNameValue = new List<ComponentSchemas.ExtensionNameValue>

@@ -541,18 +541,18 @@ namespace WITSML
             var unitId = GetExtensionValue(material.ExtensionNameValue, "InjectionUnitId");
             var physicalForm = GetExtensionValue(material.ExtensionNameValue, "AdditivePhysicalForm");
             var additiveId = GetExtensionValue(material.ExtensionNameValue, "AdditiveId");
-            // Unrecognised or missing unit types fall back to ML. Unparsable unit and additive ids
+            // Unrecognised or missing unit types fall back to the blender unit. Unparsable unit and additive ids
             // leave the defaults in place.
             switch (unitType)
             {
                 case "FHU":
-                    additive.Unit = dravevo.PumpingScheduleType.AdditiveUnits.FHU;
+                    additive.Unit = dravevo.PumpingScheduleType.AdditiveUnits.HydrationUnit;
                     break;
                 case "FCU":
-                    additive.Unit = dravevo.PumpingScheduleType.AdditiveUnits.FCU;
+                    additive.Unit = dravevo.PumpingScheduleType.AdditiveUnits.ChemicalUnit;
                     break;
                 default:
-                    additive.Unit = dravevo.PumpingScheduleType.AdditiveUnits.ML;
+                    additive.Unit = dravevo.PumpingScheduleType.AdditiveUnits.BlenderUnit;
                     break;
             }
             if (int.TryParse(unitId, out int parsedUnitId))

@@ -110,9 +110,9 @@ namespace WellboreView3D
                             if (!string.IsNullOrWhiteSpace(pumpingScheduleTemp[0].Additives[i].Name))
                                 headerString += " '" + pumpingScheduleTemp[0].Additives[i].Name + "'";
                             header.Header = headerString;
-                            // Volume additives show volume units; every other type falls back to
+                            // Liquid additives show volume units; every other type falls back to
                             // mass units.
-                            if (pumpingScheduleTemp[0].Additives[i].Type == AdditiveTypes.Volume)
+                            if (pumpingScheduleTemp[0].Additives[i].Type == AdditiveTypes.Liquid)
                             {
                                 header.RateUnit = ldData.bottomHoleSettings.units.VolumeFlowRateAdditivesUnit;
                                 header.ConcentrationUnit = ldData.bottomHoleSettings.units.VolumeConcentration;

@@ -454,7 +454,7 @@ namespace WellboreView3D
             {
                 foreach (dravevo.WellParameters.WellTubularDataPoint tubularData in tubularDataTemp)
                 {
-                    if (stage.Fluid.Description == dravevo.FluidTableType.FluidDescriptions.FrictionReducer)
+                    if (stage.Fluid.Description == dravevo.FluidTableType.FluidDescriptions.FrictionData)
                     {
                         double innerDiameter = 0;
                         dravevo.UnitConverter.unitType inUnitType;

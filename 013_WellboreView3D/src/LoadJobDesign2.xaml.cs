@@ -110,7 +110,7 @@ namespace WellboreView3D
             // load settings - SAVES
             string mainDirectoryPath = System.IO.Path.Combine(mainData.mainDirectoryPath, dravevo.Globals.JobSettingsFolder);
             dravevo.DMSSaves dmsSave = new dravevo.DMSSaves();
-            dravevo.LoadSaveWindow2 lsw2 = new dravevo.LoadSaveWindow2(dravevo.LoadSaveWindow2.LsOption.LOAD, dmsSave, dictionary, mainDirectoryPath);
+            dravevo.LoadSaveWindow2 lsw2 = new dravevo.LoadSaveWindow2(dravevo.LoadSaveWindow2.LsOption.Load, dmsSave, dictionary, mainDirectoryPath);
             lsw2.Owner = this;
             bool selected = false;
             dmsSave = lsw2.ShowWindow(out selected);
