@@ -25,7 +25,6 @@ namespace dravevo
             /// proppants by name, so a proppant given no Id of its own goes by its name.
             /// </summary>
             public string Id { get { return string.IsNullOrWhiteSpace(id) ? Name : id; } set { id = value; } }
-            [System.Runtime.Serialization.OptionalField]
             private string id;
             public double SpecificGravity { get; set; }
 
@@ -83,7 +82,7 @@ namespace dravevo
 
         /// <summary>
         /// The proppant whose Id is idOrName, else the first one with that name, else null. "-"
-        /// finds the table's no-proppant entry.
+        /// finds the no-proppant entry when the table has one.
         /// </summary>
         public ProppantType GetProppant(string idOrName)
         {

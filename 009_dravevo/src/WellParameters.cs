@@ -15,10 +15,8 @@ namespace dravevo
         public int DeviationDataInputMode = 0;
         /// <summary>
         /// Names and WITSML uids of the well and of the objects read from or written to a WITSML
-        /// package. It is null until a package is read or the user fills it, and in files saved
-        /// before it existed.
+        /// package. It is null until a package is read or the user fills it.
         /// </summary>
-        [field: System.Runtime.Serialization.OptionalField]
         public WellInfo Info { get; set; }
 
         public WellParameters() { }
