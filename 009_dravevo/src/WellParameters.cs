@@ -13,6 +13,10 @@ namespace dravevo
         /// Plain field rather than a property, unlike the other members here.
         /// </summary>
         public int DeviationDataInputMode = 0;
+        /// <summary>
+        /// The survey input modes DeviationDataInputMode holds, in the order of 013's input-mode combo.
+        /// </summary>
+        public enum DeviationDataInputModes { md, mdInc, mdIncAzi, mdTvd, mdTvdAzi, mdTvdNsEw, mdNsEw }
 
         public WellParameters() { }
 

@@ -36,7 +36,7 @@ namespace WITSML
         public Units(dravevo.UnitConverter unitConverter)
         {
             this.unitConverter = unitConverter;
-            UnitSystem = WITSML.enums.UnitSystems.metric1;
+            UnitSystem = WITSML.enums.UnitSystems.Metric;
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace WITSML
 
         /// <summary>
         /// Builds a converter from the internal calculation unit of the group to the unit of the
-        /// selected system. Only imperial1 selects imperial units; metric1 and any other value fall
+        /// selected system. Only Imperial selects imperial units; Metric and any other value fall
         /// through to the metric table.
         /// </summary>
         public DmsWitsmlUnit GetUnit(WITSML.enums.UnitGroups unitGroup)
@@ -259,7 +259,7 @@ namespace WITSML
             DmsWitsmlUnit dmsWitsmlUnit = null;
             switch (UnitSystem)
             {        
-                case WITSML.enums.UnitSystems.imperial1:
+                case WITSML.enums.UnitSystems.Imperial:
                     dmsWitsmlUnit = GetUnitImperial(unitGroup);
                     break;   
 
@@ -316,7 +316,7 @@ namespace WITSML
 
         /// <summary>
         /// Returns the reference-data unit that goes with the target of the group under the current
-        /// unit system, for example LengthUom.ft when the system is imperial1.
+        /// unit system, for example LengthUom.ft when the system is Imperial.
         /// </summary>
         public dynamic WitsmlUnit(UnitGroups unitGroup)
         {
@@ -373,7 +373,7 @@ namespace WITSML
             { "in[US]", "inch" },
             { "inch", "inch" },
             { "inches", "inch" },
-            { "mil", "mm" },
+            { "mil", "mil" },
 
             // mass
             { "mg", "mg" },

@@ -298,7 +298,7 @@ namespace WellboreView3D
             {
                 jobData.WellParameters.DeviationData = new List<dravevo.WellParameters.WellDeviationDataPoint>();
                 // A well with no survey data starts in MD+TVD input mode.
-                jobData.WellParameters.DeviationDataInputMode = (int)WITSML.WellParameters.DeviationDataInputModes.mdTvd;
+                jobData.WellParameters.DeviationDataInputMode = (int)dravevo.WellParameters.DeviationDataInputModes.mdTvd;
             }
             // Stored deviation values are kept in CALC_DEPTH_LEGTH_UNIT. The grid edits a
             // converted copy in the user's display depth unit, so jobData stays unchanged until
@@ -378,31 +378,31 @@ namespace WellboreView3D
             // CalculateOtherWellValues fills them in.
             jobData.WellParameters.DeviationDataInputMode = cbDeviationData.SelectedIndex;
 
-            if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdIncAzi)
+            if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdIncAzi)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = true; dgtcINC.IsReadOnly = false; dgtcAZI.IsReadOnly = false; dgtcNS.IsReadOnly = true; dgtcEW.IsReadOnly = true;
             }
-            else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdInc)
+            else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdInc)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = true; dgtcINC.IsReadOnly = false; dgtcAZI.IsReadOnly = true; dgtcNS.IsReadOnly = true; dgtcEW.IsReadOnly = true;
             }
-            else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.md)
+            else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.md)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = true; dgtcINC.IsReadOnly = true; dgtcAZI.IsReadOnly = true; dgtcNS.IsReadOnly = true; dgtcEW.IsReadOnly = true;
             }
-            else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdTvdAzi)
+            else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdTvdAzi)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = false; dgtcINC.IsReadOnly = true; dgtcAZI.IsReadOnly = false; dgtcNS.IsReadOnly = true; dgtcEW.IsReadOnly = true;
             }
-            else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdTvd)
+            else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdTvd)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = false; dgtcINC.IsReadOnly = true; dgtcAZI.IsReadOnly = true; dgtcNS.IsReadOnly = true; dgtcEW.IsReadOnly = true;
             }
-            else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdTvdNsEw)
+            else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdTvdNsEw)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = false; dgtcINC.IsReadOnly = true; dgtcAZI.IsReadOnly = true; dgtcNS.IsReadOnly = false; dgtcEW.IsReadOnly = false;
             }
-            else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdNsEw)
+            else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdNsEw)
             {
                 dgtcMD.IsReadOnly = false; dgtcTVD.IsReadOnly = true; dgtcINC.IsReadOnly = true; dgtcAZI.IsReadOnly = true; dgtcNS.IsReadOnly = false; dgtcEW.IsReadOnly = false;
             }
@@ -518,11 +518,11 @@ namespace WellboreView3D
                     if (prevpoint.md == point.md)
                         return;
 
-                if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdIncAzi)
+                if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdIncAzi)
                 {
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdIncAzi(point, prevpoint);
                 }
-                else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdInc)
+                else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdInc)
                 {
                     // In MD+INC mode the azimuth column is read-only, so it is forced to 0 before
                     // the solve. Otherwise a stale azimuth left from another mode would still
@@ -530,7 +530,7 @@ namespace WellboreView3D
                     point.azi = 0.0;
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdIncAzi(point, prevpoint);
                 }
-                else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.md)
+                else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.md)
                 {
                     // MD-only mode treats the well as vertical, so inclination and azimuth are
                     // both zeroed before the solve.
@@ -538,20 +538,20 @@ namespace WellboreView3D
                     point.azi = 0.0;
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdIncAzi(point, prevpoint);
                 }
-                else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdTvdAzi)
+                else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdTvdAzi)
                 {
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdTvdAzi(point, prevpoint);
                 }
-                else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdTvd)
+                else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdTvd)
                 {
                     point.azi = 0.0;
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdTvdAzi(point, prevpoint);
                 }
-                else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdTvdNsEw)
+                else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdTvdNsEw)
                 {
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdTvdNsEw(point, prevpoint);
                 }
-                else if ((WITSML.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == WITSML.WellParameters.DeviationDataInputModes.mdNsEw)
+                else if ((dravevo.WellParameters.DeviationDataInputModes)cbDeviationData.SelectedIndex == dravevo.WellParameters.DeviationDataInputModes.mdNsEw)
                 {
                     dravevo.WellParameters.WellDeviationDataPoint.CalculateSurveysFromMdNsEw(point, prevpoint);
                 }            

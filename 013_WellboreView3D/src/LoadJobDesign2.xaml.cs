@@ -218,7 +218,7 @@ namespace WellboreView3D
                         WITSML.enums.WitsmlObjectType objectType = WITSML.WitsmlFile.GetObjectType(filePath);
                         // Files with an UNKNOWN object type are skipped, so unrelated XML inside
                         // an archive does not stop the import.
-                        if (objectType != WITSML.enums.WitsmlObjectType.UNKNOWN)
+                        if (objectType != WITSML.enums.WitsmlObjectType.Unknown)
                         {
                             WITSML.WitsmlFile.ReadFromFile(filePath, ref package);
                         }
@@ -229,7 +229,7 @@ namespace WellboreView3D
                     foreach (var filePath in filePaths)
                     {
                         WITSML.enums.WitsmlObjectType objectType = WITSML.WitsmlFile.GetObjectType(filePath);
-                        if (objectType != WITSML.enums.WitsmlObjectType.UNKNOWN)
+                        if (objectType != WITSML.enums.WitsmlObjectType.Unknown)
                         {
                             WITSML.WitsmlFile.ReadFromFile(filePath, ref package);
                         }

@@ -5,7 +5,7 @@ namespace WITSML.enums
 	/// </summary>
 	public enum UnitSystems
 	{
-		metric1,
-		imperial1
+		Metric,
+		Imperial
 	}
 }
