@@ -524,6 +524,8 @@ namespace WITSML
             { "gal[US]1000gal[US]", "gal/1000gal" },
             { "gal[US]1000/gal[US]", "gal/1000gal" },
             { "gal1000gal", "gal/1000gal" },
+            // ConvertFromDms writes imperial additive concentrations as VolumePerVolumeUom.galgal
+            { "galgal", "gal/1000gal" },
             { "gal/1000gal", "gal/1000gal" },
             { "Item0001gal[US]gal[US]", "gal/1000gal" },
             { "Item0001gal[US]/gal[US]", "gal/1000gal" },
