@@ -18,6 +18,8 @@ namespace dravevo
         /// package. It is null until a package is read or the user fills it.
         /// </summary>
         public WellInfo Info { get; set; }
+        /// The survey input modes DeviationDataInputMode holds, in the order of 013's input-mode combo.
+        public enum DeviationDataInputModes { md, mdInc, mdIncAzi, mdTvd, mdTvdAzi, mdTvdNsEw, mdNsEw }
 
         public WellParameters() { }
 
