@@ -58,9 +58,14 @@ namespace catalog
             return await Get<catalog.dto.Table>(url);
         }
 
-        public async Task<catalog.dto.TablesMetadata> GetTablesMetadataFromCatalogAsync()
+        public async Task<catalog.dto.TablesMetadata> GetTablesMetadataFromCatalogAsync(int? pageNumber = null, int? pageSize = null)
         {
-            return await Get<catalog.dto.TablesMetadata>(GetCatalogTablesMetadataUrl);
+            var qs = new List<string>();
+            if (pageNumber.HasValue) qs.Add($"pageNumber={pageNumber.Value}");
+            if (pageSize.HasValue) qs.Add($"pageSize={pageSize.Value}");
+            string url = GetCatalogTablesMetadataUrl;
+            if (qs.Count > 0) url += "?" + string.Join("&", qs);
+            return await Get<catalog.dto.TablesMetadata>(url);
         }
 
         /// <summary>

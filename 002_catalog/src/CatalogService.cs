@@ -20,6 +20,8 @@ namespace catalog
         private readonly CatalogApiClient _catalogApiClient;
         private MainData? _mainData;
         private DateTime lastUpdate = DateTime.MinValue;
+        // The service answers tables and table rows 20 to a page.
+        private const int PAGE_SIZE = 20;
 
         public CatalogService(MainData? mainData, Catalog catalog)
         {
@@ -88,7 +90,7 @@ namespace catalog
 
             try
             {
-                var tablesMetadataFromCatalog = await _catalogApiClient.GetTablesMetadataFromCatalogAsync();
+                var tablesMetadataFromCatalog = await GetTablesMetadataFromCatalogAsync();
 
                 // A missing or empty remote listing counts as success and leaves local data
                 // unchanged.
@@ -189,13 +191,40 @@ namespace catalog
         }
 
         /// <summary>
+        /// Reads the listing page after page until a page comes back short. Null when the first
+        /// page fails; a later failed page ends the listing there.
+        /// </summary>
+        private async Task<TablesMetadata?> GetTablesMetadataFromCatalogAsync()
+        {
+            var tablesMetadata = new TablesMetadata();
+            for (int pageNumber = 1; ; pageNumber++)
+            {
+                var page = await _catalogApiClient.GetTablesMetadataFromCatalogAsync(pageNumber, PAGE_SIZE);
+                if (page == null)
+                    return pageNumber == 1 ? null : tablesMetadata;
+                tablesMetadata.Items.AddRange(page.Items);
+                if (page.Items.Count < PAGE_SIZE)
+                    return tablesMetadata;
+            }
+        }
+
+        /// <summary>
         /// Any exception returns false, so the caller leaves that table's metadata unchanged.
         /// </summary>
         private async Task<bool> UpdateTableAsync(string tableName, DateTime? updatedAfter)
         {
             try
             {
-                var newData = await _catalogApiClient.GetTableFromCatalogAsync(tableName, updatedAfter: updatedAfter);
+                // Rows are read page after page until a page comes back short. A failed page
+                // (null) throws here, so the table is fetched again on the next pass.
+                var newData = new Table();
+                for (int pageNumber = 1; ; pageNumber++)
+                {
+                    var page = await _catalogApiClient.GetTableFromCatalogAsync(tableName, pageNumber, PAGE_SIZE, updatedAfter);
+                    newData.Items.AddRange(page.Items);
+                    if (page.Items.Count < PAGE_SIZE)
+                        break;
+                }
                 MyLog.Write(_mainData, $"Catalog, updating table '{tableName}', new items: {newData.Items.Count}");
 
                 // Rows are stored before files are downloaded. If a download fails, the method
@@ -249,7 +278,7 @@ namespace catalog
                 if (!Catalog.FILES_FILTER.Contains(extension))
                     continue;
 
-                if (!File.Exists(dstPath))
+                if (!File.Exists(Path.Combine(dstPath, Path.GetFileName(url))))
                     await _catalogApiClient.DownloadFileAsync(url, dstPath);
             }
         }

@@ -7,6 +7,7 @@ namespace catalog.dto
     public class ConfigFiles
     {
         public string Id => "DMS";
+        [JsonProperty]
         private List<ConfigFile> Items { get; set; } = [];
 
         /// <summary>
