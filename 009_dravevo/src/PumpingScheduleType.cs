@@ -492,7 +492,6 @@ namespace dravevo
                 stageToClone = SelectedSchedule.Count - 1;
 
             // I must copy each step on my own so that changes to one step will not touch other
-            additives = Serialization.CopyObject<List<AdditiveType>>(Schedule[stageToClone].Additives);
             additives = Serialization.CopyObject<List<AdditiveType>>(SelectedSchedule[stageToClone].Additives);
             PumpingStageType stageType = new PumpingStageType(newStepNumber) { Additives = additives };
             stageType.Zone = SelectedSchedule[stageToClone].Zone;

@@ -18,7 +18,9 @@ namespace dravevo
         /// package. It is null until a package is read or the user fills it.
         /// </summary>
         public WellInfo Info { get; set; }
+        /// <summary>
         /// The survey input modes DeviationDataInputMode holds, in the order of 013's input-mode combo.
+        /// </summary>
         public enum DeviationDataInputModes { md, mdInc, mdIncAzi, mdTvd, mdTvdAzi, mdTvdNsEw, mdNsEw }
 
         public WellParameters() { }
