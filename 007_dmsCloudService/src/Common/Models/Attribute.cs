@@ -1,0 +1,6 @@
+namespace dmsCloudService.Common.Models
+{
+    public class Attribute
+    {
+    }
+}
