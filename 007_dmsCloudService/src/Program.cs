@@ -19,15 +19,11 @@ using System;
 var builder = WebApplication.CreateBuilder(args);
 StartupHelper.StartupTime = DateTime.UtcNow;
 
-var cloudAddress = builder.Configuration["DmsCloud:BaseAddress"];
-// the client paths are relative, so the base address must end with "/"
-var cloudUri = new Uri(cloudAddress.EndsWith("/") ? cloudAddress : cloudAddress + "/");
-
 builder.Services.AddControllers();
 builder.Services.AddSignalR();
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<MappingProfile>());
-builder.Services.AddHttpClient<IAuthApiClient, AuthApiClient>(c => c.BaseAddress = cloudUri);
-builder.Services.AddHttpClient<IDmsCloudApiClient, DmsCloudApiClient>(c => c.BaseAddress = cloudUri);
+builder.Services.AddHttpClient<IAuthApiClient, AuthApiClient>((services, c) => c.BaseAddress = CloudUri(services));
+builder.Services.AddHttpClient<IDmsCloudApiClient, DmsCloudApiClient>((services, c) => c.BaseAddress = CloudUri(services));
 
 builder.Services.AddSingleton<ExportMonitor>();
 builder.Services.AddSingleton<ImportMonitor>();
@@ -61,4 +57,10 @@ app.Run();
 
 public partial class Program
 {
+    // The cloud address; the client paths are relative, so it must end with "/"
+    private static Uri CloudUri(IServiceProvider services)
+    {
+        var address = services.GetRequiredService<IConfiguration>()["DmsCloud:BaseAddress"];
+        return new Uri(address.EndsWith("/") ? address : address + "/");
+    }
 }
