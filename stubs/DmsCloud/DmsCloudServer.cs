@@ -1,6 +1,6 @@
 // STAND-IN for the remote DMS Cloud HTTP API (auth, catalog, files, jobs planner, cloud jobs,
 // channel data, licences), so that dmsCloudService can run and be tested without the real cloud.
-// Start: dotnet run --project stubs/DmsCloud -- --urls http://127.0.0.1:9100 --data <folder>
+// Start: dotnet run --project stubs/DmsCloud -- --urls http://127.0.0.1:9100 --data <absolute folder>
 // The data folder holds companies.json, catalog/tables.json, catalog/<entity>.json, files/...,
 // jobsplanner.json, jobs.json and channels/<jobId>.json (see example-data); uploads are kept in
 // its uploads/ folder, jobs and channel data sent to it in memory. Tokens are given for the client
