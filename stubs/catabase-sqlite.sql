@@ -19,13 +19,13 @@ CREATE TABLE IF NOT EXISTS [joblist] (
 
 -- Per job (identifier) and unit (connection) the service reads and creates these tables:
 --
--- CREATE TABLE [<identifier>_Units] (
+-- CREATE TABLE [<identifier>UnitList] (
 --     [ID] INTEGER PRIMARY KEY AUTOINCREMENT, [connection] nvarchar(100), [name] nvarchar(200),
 --     [nameUser] nvarchar(400), [uid] nvarchar(100));
 --
 -- CREATE TABLE [<identifier>_<connection>_Channels] (
---     [ID] INTEGER PRIMARY KEY AUTOINCREMENT, [name] nvarchar(200), [nameUser] nvarchar(400),
---     [unit] nvarchar(100));
+--     [ID] INTEGER PRIMARY KEY AUTOINCREMENT, [name] nvarchar(100), [unit] nvarchar(100),
+--     [translations] nvarchar(400), [parameters] nvarchar(400));
 --
 -- CREATE TABLE [<identifier>_<connection>_Data] (
 --     [ID] INTEGER PRIMARY KEY AUTOINCREMENT, [DateTime] datetime, [<channel name>] real, ...);

@@ -49,10 +49,10 @@ namespace CloudServiceTest
             Sql($@"INSERT INTO joblist (identifier, name, startJob, stopJob, roleInSystem, connectedUnits, dataSize_kB, dataTablesExist, type) VALUES
                 ('{Stopped}', 'Stopped job', '2026-03-10 08:00:00', '2026-03-10 09:00:00', 'PrimaryServer', 1, 1, 'True', 1),
                 ('{Running}', 'Running job', '2026-04-01 08:00:00', '0001-01-01 00:00:00', 'PrimaryServer', 0, 0, 'False', 1);
-                CREATE TABLE [{Stopped}_Units] (ID INTEGER PRIMARY KEY, connection TEXT, name TEXT, nameUser TEXT, uid TEXT);
-                INSERT INTO [{Stopped}_Units] (connection, name, nameUser, uid) VALUES ('ETH1', 'MPC', 'Pump 1', 'u1');
-                CREATE TABLE [{Stopped}_ETH1_Channels] (ID INTEGER PRIMARY KEY, name TEXT, nameUser TEXT, unit TEXT);
-                INSERT INTO [{Stopped}_ETH1_Channels] (name, nameUser, unit) VALUES ('Rate', 'Rate', 'm3/min'), ('Density', 'Density', 'kg/m3');
+                CREATE TABLE [{Stopped}UnitList] (ID INTEGER PRIMARY KEY, connection TEXT, name TEXT, nameUser TEXT, uid TEXT);
+                INSERT INTO [{Stopped}UnitList] (connection, name, nameUser, uid) VALUES ('ETH1', 'MPC', 'Pump 1', 'u1');
+                CREATE TABLE [{Stopped}_ETH1_Channels] (ID INTEGER PRIMARY KEY, name TEXT, unit TEXT, translations TEXT, parameters TEXT);
+                INSERT INTO [{Stopped}_ETH1_Channels] (name, translations, unit) VALUES ('Rate', 'Rate', 'm3/min'), ('Density', 'Density', 'kg/m3');
                 CREATE TABLE [{Stopped}_ETH1_Data] (ID INTEGER PRIMARY KEY, DateTime datetime, Rate real, Density real);
                 INSERT INTO [{Stopped}_ETH1_Data] (DateTime, Rate, Density) VALUES ('2026-03-10 08:00:00', 1.5, 1000), ('2026-03-10 08:00:01', 2.5, NULL);");
 
@@ -201,7 +201,7 @@ namespace CloudServiceTest
             await client.PostAsJsonAsync("api/Import/start", new { jobs = new[] { new { identifier = "J20260110080000" } } });
             Assert.AreEqual(2, await ImportStatus("J20260110080000"));
             var job = (await Get("api/Jobs/J20260110080000/with-statuses"));
-            Assert.AreEqual(6, (int)job["jobType"]);
+            Assert.AreEqual(1, (int)job["jobType"]);
             Assert.AreEqual("101.5;102.25;", Sql("SELECT group_concat(ifnull(Pressure, ''), ';') FROM [J20260110080000_COM1_Data]"));
         }
 

@@ -20,8 +20,8 @@ namespace dmsCloudService.Services
     /// </summary>
     public class DataImportService : IDataImportService
     {
-        // joblist.type of a job imported from the cloud (desktop JobBasicTypes)
-        private const int JobImportedFromCloud = 6;
+        // joblist.type of an imported job: Constants.JOBTYPE_IMPORTED, the numbering dravevo.DB reads
+        private const int JobImportedFromCloud = 1;
 
         private readonly IJobRepository jobRepository;
         private readonly IUnitRepository unitRepository;

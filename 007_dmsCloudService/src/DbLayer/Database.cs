@@ -10,7 +10,7 @@ namespace dmsCloudService.DbLayer
     /// <summary>
     /// The DMS database (catabase): SQL Server, or SQLite as its stand-in (Database:Provider).
     /// Knows the names of the per-job tables, which follow the desktop's:
-    /// "{identifier}_Units", "{identifier}_{connection}_Channels", "{identifier}_{connection}_Data".
+    /// "{identifier}UnitList", "{identifier}_{connection}_Channels", "{identifier}_{connection}_Data".
     /// Names are written in [brackets], which both dialects take.
     /// </summary>
     public class Database
@@ -27,7 +27,7 @@ namespace dmsCloudService.DbLayer
         // Column of an auto-numbered key, per dialect
         public string IdColumn => IsSqlite ? "[ID] INTEGER PRIMARY KEY AUTOINCREMENT" : "[ID] int IDENTITY(1,1) PRIMARY KEY";
 
-        public static string UnitTableName(string identifier) => identifier + "_Units";
+        public static string UnitTableName(string identifier) => identifier + "UnitList";
         public static string ChannelTableName(string identifier, string connection) => identifier + "_" + connection + "_Channels";
         public static string DataTableName(string identifier, string connection) => identifier + "_" + connection + "_Data";
 

@@ -26,7 +26,7 @@ namespace dmsCloudService.DbLayer.Repositories
             {
                 return channels;
             }
-            using var command = Database.Command(dbConnection, "SELECT name, nameUser, unit FROM " + Database.Quote(table) + " ORDER BY ID");
+            using var command = Database.Command(dbConnection, "SELECT name, translations, unit FROM " + Database.Quote(table) + " ORDER BY ID");
             using var reader = await command.ExecuteReaderAsync();
             while (await reader.ReadAsync())
             {
@@ -44,10 +44,10 @@ namespace dmsCloudService.DbLayer.Repositories
         {
             var table = Database.Quote(Database.ChannelTableName(identifier, connection));
             using var dbConnection = await database.OpenAsync();
-            await Database.Execute(dbConnection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [name] nvarchar(200), [nameUser] nvarchar(400), [unit] nvarchar(100))");
+            await Database.Execute(dbConnection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [name] nvarchar(100), [unit] nvarchar(100), [translations] nvarchar(400), [parameters] nvarchar(400))");
             foreach (var channel in channels)
             {
-                await Database.Execute(dbConnection, "INSERT INTO " + table + " ([name], [nameUser], [unit]) VALUES (@p0, @p1, @p2)",
+                await Database.Execute(dbConnection, "INSERT INTO " + table + " ([name], [translations], [unit]) VALUES (@p0, @p1, @p2)",
                     channel.Name, channel.NameUser, channel.Unit);
             }
         }

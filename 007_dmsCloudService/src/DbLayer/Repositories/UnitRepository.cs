@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 namespace dmsCloudService.DbLayer.Repositories
 {
     /// <summary>
-    /// The units of a job, in its table "{identifier}_Units".
+    /// The units of a job, in its table "{identifier}UnitList".
     /// </summary>
     public class UnitRepository : IUnitRepository
     {
