@@ -269,9 +269,9 @@ namespace WellboreView3D
                 cbStageSlurryTotalUnit.SelectedIndex = volumeUnits.FindIndex(x => x[0] == ldData.bottomHoleSettings.units.VolumeUnit);
             }   
     
-            // In TUBULAR mode there is no pumping schedule to convert. The surface pipes volume
+            // In BHC mode there is no pumping schedule to convert. The surface pipes volume
             // text box is still converted in every mode.
-            if (mode != CalculationMode.TUBULAR) RecalculatePumpingSchedule_UnitChanged();
+            if (mode != MainWindow.Modes.BHC) RecalculatePumpingSchedule_UnitChanged();
             ConvertValue(ldData.bottomHoleSettings.units.VolumeUnit, volumeUnits[cbStageSlurryTotalUnit.SelectedIndex][0], ref tbSurfacePipesVolume);
             ldData.bottomHoleSettings.units.VolumeUnit = volumeUnits[cbStageSlurryTotalUnit.SelectedIndex][0];
         }
@@ -284,7 +284,7 @@ namespace WellboreView3D
                 cbVolumeAdditivesUnit.SelectedIndex = volumeUnits.FindIndex(x => x[0] == ldData.bottomHoleSettings.units.VolumeAdditivesUnit);
             }
 
-            if (mode != CalculationMode.TUBULAR) RecalculatePumpingSchedule_UnitChanged();
+            if (mode != MainWindow.Modes.BHC) RecalculatePumpingSchedule_UnitChanged();
             ldData.bottomHoleSettings.units.VolumeAdditivesUnit = volumeUnits[cbVolumeAdditivesUnit.SelectedIndex][0];
         }
 
@@ -513,7 +513,7 @@ namespace WellboreView3D
                 errorOccured = true;
             }
 
-            if (mode != CalculationMode.TUBULAR)
+            if (mode != MainWindow.Modes.BHC)
             {
                 if (!CheckPumpingSchedule(out partialErrorMessage))
                 {
@@ -544,7 +544,7 @@ namespace WellboreView3D
             jobData.WellParameters.WellTubularData = CopyTubularData(tubularDataTemp, unitConverter, ldData.bottomHoleSettings.units.InnerDiameterUnit, dravevo.BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, oldUnit, dravevo.BottomHoleSettings.Units.CALC_DEPTH_LEGTH_UNIT, ldData.bottomHoleSettings.units.LinearWeightUnit, dravevo.BottomHoleSettings.Units.CALC_LINEAR_WEIGHT_UNIT);
             jobData.WellParameters.InjectionPoints = CopyInjectionPointsData(injectionPointsTemp, unitConverter, oldUnit, dravevo.BottomHoleSettings.Units.CALC_DEPTH_LEGTH_UNIT, ldData.bottomHoleSettings.units.PerforationDiameterUnit, dravevo.BottomHoleSettings.Units.CALC_PERFORATION_DIAMETER_UNIT);
 
-            if (mode != CalculationMode.TUBULAR)
+            if (mode != MainWindow.Modes.BHC)
             {
                 // Proppant and fluid parameters, and the derived values, are refreshed before the
                 // schedule is copied. The copy therefore takes up values that reflect the latest
@@ -586,7 +586,7 @@ namespace WellboreView3D
                 CalculateOtherWellValues();
                 done = true;
 
-                if (mode != CalculationMode.TUBULAR)
+                if (mode != MainWindow.Modes.BHC)
                 {
                     UpdateProppantsParameters(pumpingScheduleTemp, true);
                     UpdateFluidsParameters(pumpingScheduleTemp, true);

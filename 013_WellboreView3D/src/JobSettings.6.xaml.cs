@@ -6,19 +6,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using dravevo;
-using dravevo.JobProperties;
-using dravevo.FluidParameters;
-using dravevo.ProppantParameters;
-using dravevo.PumpingScheduleType;
-using dravevo.Slurry;
-using dravevo.WellParameters;
+using static dravevo.PumpingScheduleType;
 using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Windows.Shapes;
 using System.Runtime.CompilerServices;
-using dravevo.PumpingParameters;
-using dravevo.Proppant3DConcentration;
-using dravevo.Slurry2;
 
 namespace WellboreView3D {
     /// <summary>
@@ -445,13 +437,9 @@ namespace WellboreView3D {
                     units = new WITSML.Units(unitConverter, WITSML.enums.UnitSystems.Imperial);
 
 
-				jobData.WellParameters.Info = new dravevo.WellParameters.WellInfo {
-					CustomerName = "CustomerName2",
-					WellName = "WellName2",
-					WellApi = "WellApi2",
-					WellboreName = "WellboreName2",
-					WellboreNumber = "WellboreNumber2"
-				};
+				// The export carries the job's own well info; a job without one gets an empty one.
+				if (jobData.WellParameters.Info == null)
+					jobData.WellParameters.Info = new dravevo.WellParameters.WellInfo();
 
 				// Only the selected schedule is exported, wrapped as a single-element list of
 				// schedules.

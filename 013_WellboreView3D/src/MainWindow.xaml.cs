@@ -116,7 +116,7 @@ namespace WellboreView3D
                             {
                                 if (simDB.CreateTableUnitList(timestampIdentifier))
                                 {
-                                    dbList[selectedDbIndex].jobList[selectedDbIndex].unitList = simDB.ReadUnitList(timestampIdentifier, dictionary);
+                                    dbList[selectedDbIndex].jobList[selectedJobIndex].unitList = simDB.ReadUnitList(timestampIdentifier, dictionary);
                                     GenerateData();
                                 }
                             }
