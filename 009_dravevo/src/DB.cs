@@ -425,6 +425,24 @@ namespace dravevo
             return channels;
         }
 
+        // a unit of a job with its channel and data tables (one real column per channel); unitName
+        // null when the unit is already in the job's UnitList (WellboreView3D's job simulation)
+        public bool CreateUnitTables(string identifier, string connection, string unitName, List<ChannelType> channels)
+        {
+            if (unitName != null && !Execute("INSERT INTO " + Table(GetUnitListTableName(identifier)) + " (connection, name, nameUser, uid) VALUES (@c, @n, @n, '')",
+                new SqlParameter("@c", connection), new SqlParameter("@n", unitName))) return false;
+            if (!Execute("CREATE TABLE " + Table(GetChannelTableName(identifier, connection)) + " ([ID] [int] PRIMARY KEY IDENTITY(1,1) NOT NULL, " +
+                "[name] [nvarchar](100) NOT NULL, [unit] [nvarchar](100) NULL, [translations] [nvarchar](MAX) NULL, [parameters] [nvarchar](MAX) NULL)")) return false;
+            foreach (ChannelType channel in channels)
+            {
+                if (!Execute("INSERT INTO " + Table(GetChannelTableName(identifier, connection)) + " (name, unit, translations, parameters) VALUES (@n, @u, @t, @p)",
+                    new SqlParameter("@n", channel.name), new SqlParameter("@u", channel.unit ?? ""), new SqlParameter("@t", channel.channelTranslations ?? ""),
+                    new SqlParameter("@p", channel.Parameters ?? ""))) return false;
+            }
+            return Execute("CREATE TABLE " + Table(GetDataTableName(identifier, connection)) + " ([ID] [int] PRIMARY KEY IDENTITY(1,1) NOT NULL, " +
+                Column(DATETIME_COLUMN) + " [datetime] NOT NULL" + string.Concat(channels.Select(x => ", " + Column(x.name) + " [real] NULL")) + ")");
+        }
+
         public bool UpdateTranslationInChannelNamesTable(string table, string channelName, string translations)
         {
             return Execute("UPDATE " + Table(table) + " SET translations = @t WHERE name = @n",

@@ -25,7 +25,7 @@ namespace LightningChartLib.WPF.Charting
     public enum YAxisAutoPlacement { Off, AllLeft, AllRight, LeftThenRight, RightThenLeft }
     public enum YAxisTitleAlignmentVertical { Centered }
 
-    public class LightningChart : Control, IDisposable
+    public partial class LightningChart : Control, IDisposable
     {
         public ChartTitle Title = new ChartTitle();
         public Fill ChartBackground = new Fill();

@@ -1,0 +1,59 @@
+using System.IO;
+using System.Windows;
+using dravevo;
+
+namespace WellboreView3D
+{
+    /// <summary>
+    /// Proppant picker: the proppants of the proppant table (wv/pd.txt) with their bulk density in
+    /// the unit of the settings, and the no-proppant entry "-" first.
+    /// </summary>
+    public partial class ProppantTable : Window
+    {
+        private dct.LngDictionary dictionary;
+        private ProppantTableType.ProppantType chosenProppant = null;
+
+        public ProppantTable(MainData mainData, dct.LngDictionary dictionary, BottomHoleSettings bottomHoleSettings)
+        {
+            this.dictionary = dictionary;
+            InitializeComponent();
+
+            Title = dictionary.Translate("Proppants");
+            ProppantTableType proppantTable = new ProppantTableType(Path.Combine(mainData.mainDirectoryPath, Globals.WellboreViewDataFolder, Globals.ProppantDataFilename));
+            if (proppantTable.GetProppant("-") == null)
+                proppantTable.Proppants.Insert(0, new ProppantTableType.ProppantType() { Name = "-" });
+
+            // bulk density is stored in kg/m³
+            string unit = bottomHoleSettings.units.BulkDensity;
+            UnitConverter unitConverter = new UnitConverter(DB.GetConnectionString(mainData), mainData.SQLDatabaseName, nameof(UnitConverter));
+            UnitConverter.unitType from, to = null;
+            bool convert = unitConverter.TryGetUnitParameters(BottomHoleSettings.Units.CALC_MASS_CONCENTRATION, out from) && unitConverter.TryGetUnitParameters(unit, out to);
+            if (!convert) unit = BottomHoleSettings.Units.CALC_MASS_CONCENTRATION;
+            foreach (ProppantTableType.ProppantType p in proppantTable.Proppants)
+                p.BulkDensityInSelectedUnit = convert ? ConvertDouble.ToDouble(UnitConverter.CalculateValue(p.BulkDensity, from.factor, from.offset, to.factor, to.offset), 3) : p.BulkDensity;
+            dgtcBulkDensity.Header = dictionary.Translate("BulkDensity") + " [" + unit + "]";
+            dgProppants.ItemsSource = proppantTable.Proppants;
+        }
+
+        /// <summary>
+        /// Blocks until the dialog closes; false when no proppant was chosen.
+        /// </summary>
+        public bool ChooseProppant(out ProppantTableType.ProppantType proppant)
+        {
+            ShowDialog();
+            proppant = chosenProppant;
+            return proppant != null;
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            chosenProppant = dgProppants.SelectedItem as ProppantTableType.ProppantType;
+            if (chosenProppant == null)
+            {
+                MessageBox.Show(dictionary.Translate("NothingSelected"), dictionary.Translate("Proppants"));
+                return;
+            }
+            Close();
+        }
+    }
+}
