@@ -464,8 +464,8 @@ namespace WellboreView3D
 
         /// <summary>
         /// Cancels editing of proppant properties when the proppant is "-". It also cancels editing
-        /// of fluid properties when no fluid is chosen. The columns are identified by their header
-        /// text.
+        /// of fluid properties when no fluid is chosen. The columns are identified by the end of
+        /// their header text (it starts with the page letter codes CheckIfToShow reads).
         /// </summary>
         private void dgPumpingSchedule_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
@@ -473,7 +473,7 @@ namespace WellboreView3D
             {
                 if (dgPumpingSchedule.CurrentCell.Column.Header != null)
                 {
-                    if (dgPumpingSchedule.CurrentCell.Column.Header.ToString() == "hrProppantProperties")
+                    if (dgPumpingSchedule.CurrentCell.Column.Header.ToString().EndsWith("hrProppantProperties"))
                     {
                         PumpingScheduleType.PumpingStageType row_data = dgPumpingSchedule.CurrentCell.Item as PumpingScheduleType.PumpingStageType;
                         if (row_data != null)
@@ -485,7 +485,7 @@ namespace WellboreView3D
                             }
                         }
                     }
-                    if (dgPumpingSchedule.CurrentCell.Column.Header.ToString() == "hrFluidProperties")
+                    if (dgPumpingSchedule.CurrentCell.Column.Header.ToString().EndsWith("hrFluidProperties"))
                     {
                         PumpingScheduleType.PumpingStageType row_data = dgPumpingSchedule.CurrentCell.Item as PumpingScheduleType.PumpingStageType;
                         if (row_data != null)

@@ -11,6 +11,12 @@ using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Windows.Shapes;
 using System.Runtime.CompilerServices;
+using System.Windows.Data;
+using System.Windows.Media;
+using Binding = System.Windows.Data.Binding;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+using DataGrid = System.Windows.Controls.DataGrid;
+using Orientation = System.Windows.Controls.Orientation;
 
 namespace WellboreView3D {
     /// <summary>
@@ -150,6 +156,7 @@ namespace WellboreView3D {
         /// once would attach each handler again.
         /// </summary>
         public void InitializeComponent() {
+            BuildLayout();
             Loaded += Window_Loaded;
             Closing += Window_Closing;
             btnLoadJobSettings.Click += btnLoadJobSettings_Click;
@@ -216,6 +223,361 @@ namespace WellboreView3D {
             cbFlowRateAdditivesUnit.DropDownClosed += cbFlowRateAdditivesUnit_DropDownClosed;
             cbMassFlowRateAdditivesUnit.DropDownClosed += cbMassFlowRateAdditivesUnit_DropDownClosed;
             cbAdditivesMassConcentrationUnit.DropDownClosed += cbAdditivesMassConcentrationUnit_DropDownClosed;
+        }
+
+        /// <summary>
+        /// Builds the visual tree of the window from the controls above: the four tabs (well
+        /// parameters, pumping schedule, job properties, settings) and the buttons under them.
+        /// Texts come from the language dictionary. The pumping schedule grid shows no column
+        /// headers of its own: the header cells in spPumpingScheduleHeader and spAdditivesHeader
+        /// stand above its columns, each column and its header cell carrying the same letter codes
+        /// (CheckIfToShow): "-" other modes, "S" job simulation, "F" fluid page, "P" proppant page,
+        /// "A" additives page, "B" basic page.
+        /// </summary>
+        private void BuildLayout() {
+            Title = dictionary.Translate("JobSettings");
+            Width = 1150;
+            Height = 720;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+
+            // buttons under the tabs
+            System.Windows.Controls.Button btnSaveJobSettingsToUSB = Text(new System.Windows.Controls.Button(), "SaveToUSB");
+            btnSaveJobSettingsToUSB.Click += btnSaveJobSettingsToUSB_Click;
+            System.Windows.Controls.Button btnExportToWitsml = Text(new System.Windows.Controls.Button(), "ExportToWitsml");
+            btnExportToWitsml.Click += btnExportToWitsml_Click;
+            StackPanel spButtons = Row(Text(btnLoadJobSettings, "Load"), Text(btnSaveJobSettings, "Save"), btnSaveJobSettingsToUSB, btnExportToWitsml,
+                Text(btnOK, "OK"), Text(btnUpdatePumpingSchedule, "UpdatePumpingSchedule"), Text(btnOverwriteAll, "OverwriteAll"), Text(btnCancel, "Cancel"));
+            spButtons.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+            btnCancel.IsCancel = true;
+            DockPanel.SetDock(spButtons, Dock.Bottom);
+            DockPanel dpMain = new DockPanel() { Margin = new Thickness(6) };
+            dpMain.Children.Add(spButtons);
+            dpMain.Children.Add(tcMain);
+            Content = dpMain;
+
+            tiWellParameters.Header = dictionary.Translate("WellParameters");
+            tiPumpSchedule.Header = dictionary.Translate("PumpingSchedule");
+            tiJobProperties.Header = dictionary.Translate("JobProperties");
+            tiJobProperties.Tag = "tiJobProperties";
+            tiSettings.Header = dictionary.Translate("Settings");
+            tcMain.Items.Add(tiWellParameters);
+            tcMain.Items.Add(tiPumpSchedule);
+            tcMain.Items.Add(tiJobProperties);
+            tcMain.Items.Add(tiSettings);
+
+            // well parameters: survey on the left (columns md, tvd, inc, azi, ns, ew: the paste
+            // goes by column index), tubulars and injection points on the right
+            foreach (string m in Enum.GetNames(typeof(dravevo.WellParameters.DeviationDataInputModes)))
+                cbDeviationData.Items.Add(dictionary.Translate(m));
+            AddColumn(dgWellSurveys, dgtcMD, "MD", "md");
+            AddColumn(dgWellSurveys, dgtcTVD, "TVD", "tvd");
+            AddColumn(dgWellSurveys, dgtcINC, "INC", "inc");
+            AddColumn(dgWellSurveys, dgtcAZI, "AZI", "azi");
+            AddColumn(dgWellSurveys, dgtcNS, "NS", "ns");
+            AddColumn(dgWellSurveys, dgtcEW, "EW", "ew");
+            PlainGrid(dgWellSurveys);
+            cmCopy.Header = dictionary.Translate("Copy");
+            cmCopy.Command = ApplicationCommands.Copy;
+            cmCopy.CommandTarget = dgWellSurveys;
+            cmPaste.Header = dictionary.Translate("Paste");
+            dgWellSurveys.ContextMenu = new ContextMenu();
+            dgWellSurveys.ContextMenu.Items.Add(cmCopy);
+            dgWellSurveys.ContextMenu.Items.Add(cmPaste);
+            DockPanel dpSurvey = new DockPanel() { Margin = new Thickness(0, 0, 6, 0) };
+            DockTop(dpSurvey, Row(Text(lblDeviationData, "DeviationData"), cbDeviationData));
+            DockTop(dpSurvey, Row(Text(btnAddTrLine, "Add"), Text(btnRemoveTrLine, "Remove"), Text(btnRecalculateTrLine, "Recalculate"), Text(btnPreview, "Preview")));
+            dpSurvey.Children.Add(dgWellSurveys);
+            cbDeviationData.Width = 200;
+
+            // the picker opens on the cells of the columns headed exactly "Tubing" and "Casing"
+            AddColumn(dgTubularData, null, "No.", "id", true);
+            AddColumn(dgTubularData, null, dictionary.Translate("TopMD"), "topMD");
+            AddColumn(dgTubularData, null, dictionary.Translate("BottomMD"), "bottomMD");
+            AddColumn(dgTubularData, null, "Tubing", "outerDiameter", true);
+            AddColumn(dgTubularData, null, "ID", "innerDiameter");
+            AddColumn(dgTubularData, null, dictionary.Translate("Weight"), "weight");
+            AddColumn(dgTubularData, null, "Casing", "casingOuterDiameter", true);
+            AddColumn(dgTubularData, null, dictionary.Translate("CasingID"), "casingInnerDiameter");
+            AddColumn(dgTubularData, null, dictionary.Translate("CasingWeight"), "casingWeight");
+            PlainGrid(dgTubularData);
+            dgTubularData.Height = 220;
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("Zone"), "Zone");
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("TopMD"), "TopMD");
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("BottomMD"), "BottomMD");
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("NrOfPerforation"), "NrOfPerforation");
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("PerfDiameter"), "PerfDiameter");
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("Phasing"), "Phasing");
+            AddColumn(dgInjectionPoints, null, dictionary.Translate("PerfEfficiency"), "PerfEfficiency");
+            PlainGrid(dgInjectionPoints);
+            StackPanel spRight = new StackPanel();
+            spRight.Children.Add(Row(Text(lblTubularData, "TubularData"), Text(btnTubularDataAdd, "Add"), Text(btnTubularDataRemove, "Remove"), Text(lblWeight, "TubingCasingPickerInfo")));
+            spRight.Children.Add(dgTubularData);
+            spRight.Children.Add(Row(Text(lblInjectionPoints, "InjectionPoints"), Text(btnInjecionPointsAdd, "Add"), Text(btnInjectionPointsRemove, "Remove")));
+            spRight.Children.Add(dgInjectionPoints);
+            dgInjectionPoints.Height = 200;
+            System.Windows.Controls.Grid gdWell = Columns(dpSurvey, spRight);
+            tiWellParameters.Content = gdWell;
+
+            // pumping schedule
+            TBSelectedSchedule.VerticalAlignment = VerticalAlignment.Center;
+            TBSelectedSchedule.Margin = new Thickness(6, 0, 6, 0);
+            StackPanel spStages = Row(Text(new System.Windows.Controls.Label(), "Zone"), Text(BtnPreviousStage, "<"), TBSelectedSchedule, Text(BtnNextStage, ">"),
+                Text(BtnAddNewStage, "AddZone"), Text(BtnDuplicateStage, "DuplicateZone"), Text(BtnRemoveStage, "RemoveZone"));
+            spPagesButtons.Orientation = Orientation.Horizontal;
+            spPagesButtons.Margin = new Thickness(12, 0, 0, 0);
+            string[] pages = { "All", "Fluid", "Proppant", "Additives", "Basic" };
+            System.Windows.Controls.Button[] pageButtons = { btnPage1, btnPage2, btnPage3, btnPage4, btnPage5 };
+            for (int i = 0; i < pageButtons.Length; i++) {
+                pageButtons[i].Tag = (i + 1).ToString();
+                spPagesButtons.Children.Add(Text(pageButtons[i], pages[i]));
+            }
+            spStages.Children.Add(spPagesButtons);
+            StackPanel spSteps = Row(Text(btnAddStep, "AddStep"), Text(btnRemoveStep, "RemoveStep"), Text(btnMoveStepUp, "MoveUp"), Text(btnMoveStepDown, "MoveDown"),
+                Text(btnRefreshSchedule, "Refresh"), Text(btnAdditives, "Additives"));
+
+            IValueConverter rounding = new DoubleRounding();
+            dgPumpingSchedule.AutoGenerateColumns = false;
+            dgPumpingSchedule.CanUserAddRows = false;
+            dgPumpingSchedule.CanUserDeleteRows = false;
+            dgPumpingSchedule.CanUserSortColumns = false;
+            dgPumpingSchedule.CanUserReorderColumns = false;
+            dgPumpingSchedule.HeadersVisibility = DataGridHeadersVisibility.None;
+            spPumpingScheduleHeader.Orientation = Orientation.Horizontal;
+            spAdditivesHeader.Orientation = Orientation.Horizontal;
+            StepColumn("No.", "-SFPAB", "StepNumber", 40, true, null, null);
+            StepColumn("Name", "-SAB", "Name", 100, false, null, null);
+            StepColumn("Fluid", "-SFB", "Fluid.Name", 110, true, null, btnChooseFluid_Click);
+            StepColumn("CleanVolume", "-SF", "StepCleanVolumeDesign", 70, false, rounding, null);
+            StepColumn("StepSlurryTotal", "-SAB", "StepSlurryTotalDesign", 70, false, rounding, null);
+            StepColumn("JobSlurryTotal", "-S", "JobSlurryTotalDesign", 70, true, rounding, null);
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdFlowRateHeader, "FlowRate", "-SAB", 70));
+            StepColumn(null, "-SAB", "SlurryFlowRateAverageDesign", 70, false, rounding, null);
+            StepColumn("StepTime", "-SB", "StepTimeMinutesDesign", 70, true, rounding, null);
+            StepColumn("JobTime", "-S", "JobTimeMinutesDesign", 70, true, rounding, null);
+            StepColumn("StepFluidTotal", "-SF", "StepFluidTotalDesign", 70, true, rounding, null);
+            StepColumn("JobFluidTotal", "-SF", "JobFluidTotalDesign", 70, true, rounding, null);
+            StepColumn("FluidRate", "-SF", "FluidRateAverageDesign", 70, true, rounding, null);
+            // fluid friction factors: one header cell over both columns, with its tooltip
+            const string fluidCodes = "-SF hrFluidProperties";
+            ttFluidFriction.Content = dictionary.Translate("FluidFrictionFactorsInfo");
+            ttFluidFriction.PlacementTarget = bdFluidFrictionToolTip;
+            lblFrictionCalcInfo.Content = "?";
+            lblFrictionCalcInfo.Padding = new Thickness(4, 0, 4, 0);
+            bdFluidFrictionToolTip.Child = lblFrictionCalcInfo;
+            bdFluidFrictionToolTip.ToolTip = ttFluidFriction;
+            bdFluidFrictionToolTip.BorderBrush = Brushes.Gray;
+            bdFluidFrictionToolTip.BorderThickness = new Thickness(1);
+            bdFluidFrictionToolTip.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdFluidFactors, "FrictionFactors XA / XB", fluidCodes, 140, bdFluidFrictionToolTip));
+            StepColumn(null, fluidCodes, "Fluid.DefaultFactorXA", 70, false, rounding, null);
+            StepColumn(null, fluidCodes, "Fluid.DefaultFactorXB", 70, false, rounding, null);
+            StepColumn("Proppant", "-SPB", "Proppant.Name", 110, true, null, btnChooseProppant_Click);
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdProppantConcentrationHeader, "ProppantConcentration Start / End", "-SPB", 140));
+            StepColumn(null, "-SPB", "ProppantConcentrationStartDesign", 70, false, rounding, null);
+            StepColumn(null, "-SPB", "ProppantConcentrationEndDesign", 70, false, rounding, null);
+            StepColumn("ProppantConcentrationAverage", "-SP", "ProppantConcentrationAverageDesign", 70, true, rounding, null);
+            StepColumn("SlurryDensity", "-SP", "SlurryDensityAverageDesign", 70, true, rounding, null);
+            StepColumn("StepProppantTotal", "-SP", "StepProppantTotalDesign", 70, true, rounding, null);
+            StepColumn("JobProppantTotal", "-SP", "JobProppantTotalDesign", 70, true, rounding, null);
+            StepColumn("ProppantRate", "-SP", "ProppantRateAverageDesign", 70, true, rounding, null);
+            // proppant correction factors XC1..XC5: one header cell with its tooltip
+            const string proppantCodes = "-SP hrProppantProperties";
+            ttProppantCorrection.Content = dictionary.Translate("ProppantCorrectionFactorsInfo");
+            ttProppantCorrection.PlacementTarget = bdProppantCorrectionToolTip;
+            bdProppantCorrectionToolTip.Child = new System.Windows.Controls.Label() { Content = "?", Padding = new Thickness(4, 0, 4, 0) };
+            bdProppantCorrectionToolTip.ToolTip = ttProppantCorrection;
+            bdProppantCorrectionToolTip.BorderBrush = Brushes.Gray;
+            bdProppantCorrectionToolTip.BorderThickness = new Thickness(1);
+            bdProppantCorrectionToolTip.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdProppantFactors, "ProppantCorrectionFactors XC1..XC5", proppantCodes, 350, bdProppantCorrectionToolTip));
+            for (int i = 1; i <= 5; i++)
+                StepColumn(null, proppantCodes, "Proppant.DefaultFactorXC" + i, 70, false, rounding, null);
+            StepColumn("BHPDesign", "-B", "BHPDesign", 70, false, rounding, null);
+            // headers and grid scroll sideways together; the additive columns and their headers
+            // (RefreshAdditives) come last
+            DockPanel dpSchedule = new DockPanel();
+            DockTop(dpSchedule, Row(spPumpingScheduleHeader, spAdditivesHeader));
+            dpSchedule.Children.Add(dgPumpingSchedule);
+            ScrollViewer svSchedule = new ScrollViewer() { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Disabled, Content = dpSchedule };
+            DockPanel dpPumpSchedule = new DockPanel();
+            DockTop(dpPumpSchedule, spStages);
+            DockTop(dpPumpSchedule, spSteps);
+            dpPumpSchedule.Children.Add(svSchedule);
+            tiPumpSchedule.Content = dpPumpSchedule;
+
+            // job properties: two columns of groups; LoadConstants hides the groups a mode does not use
+            Group(gdPumpingMode, Text(new System.Windows.Controls.Label(), "PumpingMode"), cbPumpingMode);
+            Text(rbWellboreEmpty, "WellboreEmpty");
+            Text(rbInitialFluid, "InitialFluid");
+            Text(btnChooseFluid2, "ChooseFluid");
+            Group(gdInjectionZone, Text(new System.Windows.Controls.Label(), "InjectionZone"), cbInjectionZone);
+            Group(gdProppantSG, Text(new System.Windows.Controls.Label(), "ProppantSG"), tbProppantSG);
+            Group(gdControlPoint, Text(cbControlPoint, "ControlPointMD"), tbControlPointMD);
+            Group(gdPackerDifference, Text(new System.Windows.Controls.Label(), "PackerDepth_MD"), tbPackerMD, Text(new System.Windows.Controls.Label(), "AnnulusPressure_Simulation"), tbAnnulusPressure);
+            Group(gdClosurePressure, Text(new System.Windows.Controls.Label(), "ClosurePressure"), tbClossurePressure);
+            for (int i = 1; i <= 5; i++)
+                cbProppantCorrection.Items.Add(dictionary.Translate("ProppantConcentrationCorrection") + " " + i);
+            Group(gdProppantCorrection, Text(new System.Windows.Controls.Label(), "ProppantConcentrationCorrection"), cbProppantCorrection);
+            Group(gdProppantCalculation, Text(new System.Windows.Controls.Label(), "Propp_Conc_Dens_Threshold"), tbProppantConcCalcThreshold,
+                Text(new System.Windows.Controls.Label(), "Propp_Conc_Dens_Factor"), tbProppantConcCalcFactor);
+            StackPanel spCol1 = new StackPanel();
+            spCol1.Children.Add(gdPumpingMode);
+            spCol1.Children.Add(Labeled("SurfaceVolume", tbSurfacePipesVolume));
+            spCol1.Children.Add(Row(rbWellboreEmpty, rbInitialFluid, btnChooseFluid2));
+            spCol1.Children.Add(gdInjectionZone);
+            spCol1.Children.Add(gdProppantSG);
+            spCol1.Children.Add(gdControlPoint);
+            spCol1.Children.Add(gdPackerDifference);
+            StackPanel spCol2 = new StackPanel();
+            spCol2.Children.Add(gdClosurePressure);
+            spCol2.Children.Add(gdProppantCorrection);
+            spCol2.Children.Add(gdProppantCalculation);
+            brJobPropertiesCol2.Child = spCol2;
+            brJobPropertiesCol2.BorderBrush = Brushes.Gray;
+            brJobPropertiesCol2.BorderThickness = new Thickness(1, 0, 0, 0);
+            brJobPropertiesCol2.Padding = new Thickness(6, 0, 0, 0);
+            tiJobProperties.Content = Columns(spCol1, brJobPropertiesCol2);
+
+            // settings: one row per unit
+            spUnits.Children.Add(Unit(spPressureUnit, "PressureUnit", cbPressureUnit));
+            spUnits.Children.Add(Unit(spMDTVDUnit, "DepthLengthUnit", cbMDTVDUnit));
+            spUnits.Children.Add(Unit(spIDUnit, "InnerDiameterUnit", cbIDUnit));
+            spUnits.Children.Add(Unit(spPerfDiameterUnit, "PerforationDiameterUnit", cbPerfDiameterUnit));
+            spUnits.Children.Add(Unit(spMassAndWeightUnit, "WeightUnit", cbMassAndWeightUnit));
+            spUnits.Children.Add(Unit(spLinearWeightUnit, "LinearWeightUnit", cbLinearWeightUnit));
+            spUnits.Children.Add(Unit(spPressureDerivativeUnit, "PressureDerivativeUnit", cbPressureDerivativeUnit));
+            spUnits.Children.Add(Unit(spStageSlurryTotalUnit, "VolumeUnit", cbStageSlurryTotalUnit));
+            spUnits.Children.Add(Unit(spFlowRateUnit, "VolumeFlowRateUnit", cbFlowRateUnit));
+            spUnits.Children.Add(Unit(spFluidDensityUnit, "DensityUnit", cbFluidDensityUnit));
+            spUnits.Children.Add(Unit(spProppantConcentrationUnit, "ProppantConcentrationUnit", cbProppantConcentrationUnit));
+            spUnits.Children.Add(Unit(spMassFlowRateUnit, "MassFlowRateUnit", cbMassFlowRateUnit));
+            spUnits.Children.Add(Unit(spBulkDensityUnit, "BulkDensityUnit", cbBulkDensityUnit));
+            spUnits.Children.Add(Unit(spVolumeAdditivesUnit, "VolumeAdditivesUnit", cbVolumeAdditivesUnit));
+            spUnits.Children.Add(Unit(spVolumeConcentrationUnit, "VolumeConcentrationUnit", cbVolumeConcentrationUnit));
+            spUnits.Children.Add(Unit(spFlowRateAdditivesUnit, "VolumeFlowRateAdditivesUnit", cbFlowRateAdditivesUnit));
+            spUnits.Children.Add(Unit(spMassFlowRateAdditivesUnit, "MassFlowRateAdditivesUnit", cbMassFlowRateAdditivesUnit));
+            spUnits.Children.Add(Unit(spAdditivesMassConcentrationUnit, "AdditivesMassConcentrationUnit", cbAdditivesMassConcentrationUnit));
+            tiSettings.Content = new ScrollViewer() { Content = spUnits, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        }
+
+        // the control with its text (Content) from the dictionary and a small margin
+        private T Text<T>(T control, string key) where T : ContentControl {
+            control.Content = dictionary.Translate(key);
+            control.Margin = new Thickness(2);
+            control.Padding = new Thickness(6, 2, 6, 2);
+            return control;
+        }
+
+        private static StackPanel Row(params UIElement[] children) {
+            StackPanel sp = new StackPanel() { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 2) };
+            foreach (UIElement child in children)
+                sp.Children.Add(child);
+            return sp;
+        }
+
+        private static void DockTop(DockPanel dp, UIElement child) {
+            DockPanel.SetDock(child, Dock.Top);
+            dp.Children.Add(child);
+        }
+
+        // two columns of equal width
+        private static System.Windows.Controls.Grid Columns(UIElement left, UIElement right) {
+            System.Windows.Controls.Grid gd = new System.Windows.Controls.Grid() { Margin = new Thickness(6) };
+            gd.ColumnDefinitions.Add(new ColumnDefinition());
+            gd.ColumnDefinitions.Add(new ColumnDefinition());
+            System.Windows.Controls.Grid.SetColumn(right, 1);
+            gd.Children.Add(left);
+            gd.Children.Add(right);
+            return gd;
+        }
+
+        // a group grid holding its label and input controls in one row
+        private static void Group(System.Windows.Controls.Grid gd, params UIElement[] children) {
+            foreach (UIElement child in children)
+                if (child is System.Windows.Controls.TextBox || child is System.Windows.Controls.ComboBox)
+                    ((FrameworkElement)child).Width = 120;
+            gd.Children.Add(Row(children));
+        }
+
+        private StackPanel Labeled(string key, FrameworkElement input) {
+            input.Width = 120;
+            return Row(Text(new System.Windows.Controls.Label() { Width = 220 }, key), input);
+        }
+
+        private StackPanel Unit(StackPanel sp, string key, System.Windows.Controls.ComboBox cb) {
+            sp.Orientation = Orientation.Horizontal;
+            sp.Children.Add(Text(new System.Windows.Controls.Label() { Width = 260 }, key));
+            cb.Width = 160;
+            sp.Children.Add(cb);
+            return sp;
+        }
+
+        private static void PlainGrid(DataGrid dg) {
+            dg.AutoGenerateColumns = false;
+            dg.CanUserAddRows = false;
+            dg.CanUserDeleteRows = false;
+            dg.CanUserSortColumns = false;
+        }
+
+        // a text column bound to path (two-way unless read-only)
+        private static void AddColumn(DataGrid dg, DataGridTextColumn column, string header, string path, bool readOnly = false) {
+            if (column == null)
+                column = new DataGridTextColumn();
+            column.Header = header;
+            column.Binding = new Binding(path);
+            column.IsReadOnly = readOnly;
+            dg.Columns.Add(column);
+        }
+
+        /// <summary>
+        /// One column of the pumping schedule (header codes, binding, width) with its header cell
+        /// when header is given (a header cell spanning several columns is added before them).
+        /// With choose given the cell shows the name and a button opening the fluid or proppant
+        /// picker; a press in the cell selects its step first, which the pickers act on.
+        /// </summary>
+        private void StepColumn(string header, string codes, string path, double width, bool readOnly, IValueConverter converter, RoutedEventHandler choose) {
+            DataGridColumn column;
+            if (choose != null) {
+                FrameworkElementFactory panel = new FrameworkElementFactory(typeof(DockPanel));
+                panel.AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) => dgPumpingSchedule.SelectedItem = ((FrameworkElement)s).DataContext));
+                FrameworkElementFactory button = new FrameworkElementFactory(typeof(System.Windows.Controls.Button));
+                button.SetValue(DockPanel.DockProperty, Dock.Right);
+                button.SetValue(ContentControl.ContentProperty, "...");
+                button.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, choose);
+                FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
+                text.SetBinding(TextBlock.TextProperty, new Binding(path));
+                panel.AppendChild(button);
+                panel.AppendChild(text);
+                column = new DataGridTemplateColumn() { CellTemplate = new DataTemplate() { VisualTree = panel } };
+            } else {
+                Binding binding = new Binding(path) { Converter = converter };
+                binding.Mode = readOnly ? BindingMode.OneWay : BindingMode.TwoWay;
+                column = new DataGridTextColumn() { Binding = binding };
+            }
+            column.Header = codes;
+            column.Width = width;
+            column.IsReadOnly = readOnly;
+            dgPumpingSchedule.Columns.Add(column);
+            if (header != null)
+                spPumpingScheduleHeader.Children.Add(HeaderCell(new Border(), header, codes, width));
+        }
+
+        // a header cell over the pumping schedule grid: its text, and the codes of its columns in Tag
+        private Border HeaderCell(Border bd, string key, string codes, double width, UIElement toolTipBorder = null) {
+            TextBlock tb = new TextBlock() { Text = dictionary.Translate(key), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(2) };
+            if (toolTipBorder != null) {
+                DockPanel dp = new DockPanel();
+                DockPanel.SetDock(toolTipBorder, Dock.Right);
+                dp.Children.Add(toolTipBorder);
+                dp.Children.Add(tb);
+                bd.Child = dp;
+            } else
+                bd.Child = tb;
+            bd.Tag = codes;
+            bd.Width = width;
+            bd.BorderBrush = Brushes.Gray;
+            bd.BorderThickness = new Thickness(0, 0, 1, 1);
+            return bd;
         }
         #endregion
 
