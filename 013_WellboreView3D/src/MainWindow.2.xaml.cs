@@ -105,8 +105,7 @@ namespace WellboreView3D
 
             string licenseFile = Path.Combine(mainData.mainDirectoryPath, mainData.configFolder, mainData.licenseFilename);
             // An invalid licence leaves the program in its demo mode (no job data generated).
-            if (!Checker.Access(mainData, licenseFile, Checker.Options.None, out licStatus))
-                licStatus.valid = false;
+            Checker.Access(mainData, licenseFile, Checker.Options.None, out licStatus);
 
             // settings per mode: cfg/wvc.cfg, wvp.cfg or wvs.cfg, holding ldData and jobData
             string settingsFilename = mode == Modes.BHP ? MyGlobals.defaultSettingsFilenameBHP : mode == Modes.JobSimulation ? MyGlobals.defaultSettingsFilenameJS : MyGlobals.defaultSettingsFilenameBHC;
