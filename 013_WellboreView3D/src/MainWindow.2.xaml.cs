@@ -363,8 +363,8 @@ namespace WellboreView3D
 
         /// <summary>
         /// Makes the simulation unit of the selected job (UnitList entry, channel table and data
-        /// table), dropping the data of an earlier run, and gives the first part of the INSERT of
-        /// one data row.
+        /// table), dropping the data of an earlier run, and gives the start of the INSERT of one
+        /// data row ("INSERT INTO table").
         /// </summary>
         bool PrepareDatabase(out string sqlQueryPart)
         {
@@ -385,13 +385,14 @@ namespace WellboreView3D
             bool unitExists = db.ReadUnitList(identifier, null).Exists(x => x.connection == connection);
             if (!db.CreateUnitTables(identifier, connection, unitExists ? null : Constants.WV_JS_TABLE_NAME, channelLists.toSaveInDatabase)) return false;
 
-            sqlQueryPart = "INSERT INTO " + db.Table(dataTable) + " (" + db.PrepareChannelNamesString(channelLists.toSaveInDatabase.Select(x => x.name).ToList(), true) + ") VALUES ";
+            sqlQueryPart = "INSERT INTO " + db.Table(dataTable);
             return true;
         }
 
         /// <summary>
-        /// One data row: the time and the values, in the column order of colNames (the values are
-        /// numbers made here, written in invariant form; a value that is no number is NULL).
+        /// One data row: the time and the values in the columns colNames (the values are numbers
+        /// made here, written in invariant form, since the rows are queued as text for
+        /// DB.ExecuteQueries; a value that is no number is NULL).
         /// </summary>
         string PrepareSQLQuery(DB db, string sqlQueryPart, DateTime dateTime, float[] record, string[] colNames)
         {
@@ -401,7 +402,7 @@ namespace WellboreView3D
                 float v = i < record.Length ? record[i] : float.NaN;
                 values += ", " + (float.IsNaN(v) || float.IsInfinity(v) ? "NULL" : v.ToString("R", CultureInfo.InvariantCulture));
             }
-            return sqlQueryPart + "(" + values + ")";
+            return sqlQueryPart + " (" + db.PrepareChannelNamesString(colNames.ToList(), true) + ") VALUES (" + values + ")";
         }
 
         /// <summary>
