@@ -1,9 +1,19 @@
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 
 namespace dravevo
 {
+    /// <summary>
+    /// One datagram received by UdpBase.Receive: its text and who sent it.
+    /// </summary>
+    public struct Received
+    {
+        public string Message;
+        public IPEndPoint Sender;
+    }
+
     /// <summary>
     /// Base for UDP receivers; broadcast is enabled so the same client can also send to broadcast
     /// addresses.
