@@ -45,6 +45,11 @@ namespace dravevo
 		private List<string> selectedChannelList = new List<string>(); // za spremljanje na gumbu Cancel
 		private bool acceptZeroChannels = false;
 
+		/// <summary>
+		/// Set for an XY chart, where the first channel gives the X values of the others.
+		/// </summary>
+		public bool XYMode { get; set; }
+
 		public SelectingChannels(List<DatabaseType> _currentdatabaseList, bool cbShowModifiedDataIsVisibly, bool showModifiedData, bool tbTitleIsVisibly, bool axesListIsVisibly, LDData ldData, MainData mainData, int currentDbIndex, int currentJobIndex, string primaryServer, List<ServerIpAndPortType> serverList, string previousJobName, LngDictionary dictionary, MyLog myLog)
 		{
 			this.dictionary = dictionary;
@@ -382,7 +387,7 @@ namespace dravevo
 				ReadDatabases readDatabases = new ReadDatabases(databaseList, serverList, mainData, dictionary);
 				int oldCurrentDbIndex = currentDbIndex;
 				int oldCurrentJobIndex = currentJobIndex;
-				databaseList = readDatabases.ShowWindow(this, out currentDbIndex, out currentJobIndex);
+				databaseList = readDatabases.ShowWindow(this, ref currentDbIndex, ref currentJobIndex);
 				if (currentDbIndex == -1 || currentJobIndex == -1)
 				{
 					if(oldCurrentDbIndex < databaseList.Count){
@@ -657,6 +662,9 @@ namespace dravevo
 				btnOK.IsEnabled = true;
 			}
 			
+			// An XY chart plots the other channels against the first, so it needs two.
+			if (XYMode && lvSelectedChannels.Items.Count < 2) btnOK.IsEnabled = false;
+
   			// When zero channels are accepted, OK stays enabled even with an empty list.
   			if (acceptZeroChannels) btnOK.IsEnabled = true;
 
