@@ -61,7 +61,7 @@ namespace dravevo
                 {
                     connection.Open();
                     string query = "SELECT [physicalSize], [name], [factor], [offset], [physicalSizeUser], [nameUser] FROM "
-                        + TableName(databaseName, tableName) + " ORDER BY [id]";
+                        + TableName(databaseName, tableName) + " ORDER BY [ID]";
                     using (SqlCommand command = new SqlCommand(query, connection))
                     using (SqlDataReader reader = command.ExecuteReader())
                     {
@@ -273,18 +273,22 @@ namespace dravevo
                     connection.Open();
                     using (SqlTransaction transaction = connection.BeginTransaction())
                     {
-                        string create = "IF OBJECT_ID(N'" + table.Replace("'", "''") + "', N'U') IS NULL CREATE TABLE " + table
-                            + " ([id] int NOT NULL PRIMARY KEY, [physicalSize] nvarchar(100) NOT NULL, [name] nvarchar(100) NOT NULL,"
-                            + " [factor] float NOT NULL, [offset] float NOT NULL, [physicalSizeUser] nvarchar(max) NULL, [nameUser] nvarchar(max) NULL); DELETE FROM " + table + ";";
+                        // the table of catabase.sql; rows get rising IDs in list order
+                        string create = "IF OBJECT_ID(@table, N'U') IS NULL CREATE TABLE " + table
+                            + " ([ID] int PRIMARY KEY IDENTITY(1,1) NOT NULL, [name] nvarchar(100) NOT NULL, [nameUser] nvarchar(max) NULL,"
+                            + " [physicalSize] nvarchar(100) NOT NULL, [physicalSizeUser] nvarchar(max) NULL, [factor] float NOT NULL, [offset] float NOT NULL);"
+                            + " DELETE FROM " + table + ";";
                         using (SqlCommand command = new SqlCommand(create, connection, transaction))
+                        {
+                            command.Parameters.AddWithValue("@table", table);
                             command.ExecuteNonQuery();
-                        string insert = "INSERT INTO " + table + " ([id], [physicalSize], [name], [factor], [offset], [physicalSizeUser], [nameUser])"
-                            + " VALUES (@id, @physicalSize, @name, @factor, @offset, @physicalSizeUser, @nameUser)";
+                        }
+                        string insert = "INSERT INTO " + table + " ([name], [nameUser], [physicalSize], [physicalSizeUser], [factor], [offset])"
+                            + " VALUES (@name, @nameUser, @physicalSize, @physicalSizeUser, @factor, @offset)";
                         for (int i = 0; i < units.Count; i++)
                         {
                             using (SqlCommand command = new SqlCommand(insert, connection, transaction))
                             {
-                                command.Parameters.AddWithValue("@id", i);
                                 command.Parameters.AddWithValue("@physicalSize", units[i].physicalSize ?? "");
                                 command.Parameters.AddWithValue("@name", units[i].name ?? "");
                                 command.Parameters.AddWithValue("@factor", units[i].factor);
