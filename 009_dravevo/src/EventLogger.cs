@@ -78,11 +78,16 @@ namespace dravevo
             }
         }
 
+        // a text is one line
+        private static string OneLine(string text)
+        {
+            return text.Replace(Environment.NewLine, " ").Replace("\n", " ").Replace("\r", " ");
+        }
+
         private static void WriteLines(string filepath, List<string> lines)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(filepath));
-            // a text is one line
-            File.WriteAllLines(filepath, lines.Select(x => x.Replace(Environment.NewLine, " ").Replace("\n", " ").Replace("\r", " ")), Encoding.UTF8);
+            File.WriteAllLines(filepath, lines.Select(x => OneLine(x)), Encoding.UTF8);
         }
 
         public bool TryGetCommonEvents(out List<string> commonEvents)
@@ -98,6 +103,7 @@ namespace dravevo
         public void AddEventToCommonEvents(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) return;
+            text = OneLine(text);
             TryGetCommonEvents(out List<string> commonEvents);
             if (commonEvents.Contains(text)) return;
             commonEvents.Add(text);
@@ -116,6 +122,7 @@ namespace dravevo
         public void AddEventToRecentEvents(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) return;
+            text = OneLine(text);
             TryGetRecentEvents(false, out List<string> recentEvents);
             recentEvents.Remove(text);
             recentEvents.Add(text);
