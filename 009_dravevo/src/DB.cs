@@ -698,9 +698,10 @@ namespace dravevo
             string sql = "SELECT " + columns + " FROM " + Table(table) + " WHERE ID = @id";
             if (modified)
             {
+                // an IF branch that does not run is not compiled, so a missing table is no error
                 string modifiedTable = Table(GetModifiedDataTableName(table));
-                sql = "IF OBJECT_ID(@mod) IS NOT NULL AND EXISTS (SELECT 1 FROM " + modifiedTable + " WHERE DataID = @id) " +
-                    "SELECT TOP 1 " + columns + " FROM " + modifiedTable + " WHERE DataID = @id ORDER BY ID DESC ELSE " + sql;
+                sql = "DECLARE @found bit = 0; IF OBJECT_ID(@mod) IS NOT NULL IF EXISTS (SELECT 1 FROM " + modifiedTable + " WHERE DataID = @id) SET @found = 1; " +
+                    "IF @found = 1 SELECT TOP 1 " + columns + " FROM " + modifiedTable + " WHERE DataID = @id ORDER BY ID DESC ELSE " + sql;
             }
             bool ok = Read(sql, r =>
             {
