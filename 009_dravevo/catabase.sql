@@ -31,14 +31,14 @@ CREATE TABLE [dbo].[joblist](
     [type] [int] NOT NULL DEFAULT 0          -- Constants.JOBTYPE_*: 0 job, 1 imported, 2 simulation, 3 unit, 4 location
 );
 
-CREATE TABLE [dbo].[UnitConverter](
-    [ID] [int] PRIMARY KEY IDENTITY(1,1) NOT NULL,
-    [name] [nvarchar](100) NOT NULL,         -- unit key, e.g. bar
-    [nameUser] [nvarchar](MAX) NULL,         -- translations "en:bar,cs:bar,"
+CREATE TABLE [dbo].[UnitConverter](          -- written whole by UnitConverter.UpdateTableInSQL
+    [id] [int] NOT NULL PRIMARY KEY,         -- row order of units\UnitConverter.txt, from 0
     [physicalSize] [nvarchar](100) NOT NULL, -- e.g. pressure
-    [physicalSizeUser] [nvarchar](MAX) NULL, -- translations
-    [factor] [float] NOT NULL,               -- value in this unit * factor + offset = value in the main unit
-    [offset] [float] NOT NULL
+    [name] [nvarchar](100) NOT NULL,         -- unit key, e.g. bar
+    [factor] [float] NOT NULL,               -- value * factor + offset = value in the main unit of the physical size
+    [offset] [float] NOT NULL,
+    [physicalSizeUser] [nvarchar](MAX) NULL, -- translations "en-GB:Pressure,"
+    [nameUser] [nvarchar](MAX) NULL          -- translations
 );
 
 CREATE TABLE [dbo].[20240131154500UnitList](
@@ -53,7 +53,7 @@ CREATE TABLE [dbo].[20240131154500_ETH1_Channels](
     [ID] [int] PRIMARY KEY IDENTITY(1,1) NOT NULL,
     [name] [nvarchar](100) NOT NULL,         -- = column name in the data table
     [unit] [nvarchar](100) NULL,             -- UnitConverter.name of the stored values
-    [translations] [nvarchar](MAX) NULL,     -- "en:Pressure,cs:Tlak,"
+    [translations] [nvarchar](MAX) NULL,     -- "en-GB:Pressure,cs-CZ:Tlak,"
     [parameters] [nvarchar](MAX) NULL        -- channel parameters of the channel-list file
 );
 
