@@ -31,14 +31,14 @@ CREATE TABLE [dbo].[joblist](
     [type] [int] NOT NULL DEFAULT 0          -- Constants.JOBTYPE_*: 0 job, 1 imported, 2 simulation, 3 unit, 4 location
 );
 
-CREATE TABLE [dbo].[UnitConverter](          -- written whole by UnitConverter.UpdateTableInSQL
-    [id] [int] NOT NULL PRIMARY KEY,         -- row order of units\UnitConverter.txt, from 0
-    [physicalSize] [nvarchar](100) NOT NULL, -- e.g. pressure
+CREATE TABLE [dbo].[UnitConverter](          -- written whole by UnitConverter.UpdateTableInSQL, in the order of units\UnitConverter.txt
+    [ID] [int] PRIMARY KEY IDENTITY(1,1) NOT NULL,
     [name] [nvarchar](100) NOT NULL,         -- unit key, e.g. bar
+    [nameUser] [nvarchar](MAX) NULL,         -- translations "en-GB:bar,"
+    [physicalSize] [nvarchar](100) NOT NULL, -- e.g. pressure
+    [physicalSizeUser] [nvarchar](MAX) NULL, -- translations
     [factor] [float] NOT NULL,               -- value * factor + offset = value in the main unit of the physical size
-    [offset] [float] NOT NULL,
-    [physicalSizeUser] [nvarchar](MAX) NULL, -- translations "en-GB:Pressure,"
-    [nameUser] [nvarchar](MAX) NULL          -- translations
+    [offset] [float] NOT NULL
 );
 
 CREATE TABLE [dbo].[20240131154500UnitList](
