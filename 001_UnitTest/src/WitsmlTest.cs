@@ -19,9 +19,10 @@ namespace UnitTest
     {
         static readonly XNamespace Witsml = "http://www.energistics.org/energyml/data/witsmlv2";
 
+        // the unit file shipped with dravevo (units/UnitConverter.txt, copied to the output)
         static UnitConverter Converter()
         {
-            return new UnitConverter(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "009_dravevo", "units", "UnitConverter.txt"));
+            return new UnitConverter(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "units", "UnitConverter.txt"));
         }
 
         // One well in DMS calculation units (m, m³, m³/min, kg, kg/m³, l/m³)
@@ -158,7 +159,8 @@ namespace UnitTest
             Assert.AreSame(proppants.Proppants[0], stages[0][0].Proppant);
             Assert.AreEqual(32, sand.StepSlurryTotalDesign, 1e-6);
             Assert.AreEqual(12, sand.SlurryFlowRateAverageDesign, 1e-6);
-            Assert.AreEqual(180, sand.ProppantConcentrationEndDesign, 1e-6);
+            // 012 writes lb/gal with its own factor and reads it back with the unit file's
+            Assert.AreEqual(180, sand.ProppantConcentrationEndDesign, 1e-4);
             var additive = sand.Additives.Single();
             Assert.AreEqual(PumpingScheduleType.AdditiveTypes.Liquid, additive.Type);
             Assert.AreEqual(PumpingScheduleType.AdditiveUnits.FHU, additive.Unit);
