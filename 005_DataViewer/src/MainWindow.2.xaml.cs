@@ -383,7 +383,7 @@ namespace DataViewer
                 selectChannels = new SelectingChannels(databaseList, true, showModifiedData, true, false, ldData, mainData, currentDbIndex, currentJobIndex, primaryServer, ServerList, previousJobName, dictionary, myLog);
             selectChannels.XYMode = xymode;
             bool wasChanged = false, doClose = false;
-            if (selectChannels.ShowWindow(this, ref currentDbIndex, ref currentJobIndex, ref showModifiedData, ref wasChanged, ref doClose))
+            if (selectChannels.ShowWindow(this, out currentDbIndex, out currentJobIndex, out showModifiedData, out wasChanged, out doClose))
             {
                 // The dialog can ask for the whole viewer to close, whether it was confirmed or
                 // cancelled.
@@ -840,7 +840,7 @@ namespace DataViewer
                     }
                     bool isText = false;
                     UnitConverter.unitType unitParameters = new UnitConverter.unitType();
-                    if (unitConverter.TryGetUnitParameters(channels[i].channelUnitName, ref unitParameters))
+                    if (unitConverter.TryGetUnitParameters(channels[i].channelUnitName, out unitParameters))
                     {
                         // A unit with physical size "text list" makes the box show text instead of
                         // a number.

@@ -12,6 +12,7 @@ using System.Windows.Threading;
 
 using dravevo;
 using dct;
+using WellboreView3D;
 using DataViewer.ChartFunctions;
 using DataViewer.AlarmFunctions;
 using DataViewer.DataFunctions;
@@ -85,7 +86,7 @@ namespace DataViewer
     private string selectedJob = "";
 
     private bool limitedAccess = false;
-    private RescalingMode rescalingMode = RescalingMode.All;
+    internal RescalingMode rescalingMode = RescalingMode.All;
     private bool chartIsChanged = false, digitalViewIsChanged = false;
     private Thread chartGetDataThread = null, digitalViewGetDataThread = null, alarmsThread = null;
     private string licensePath="";
@@ -133,7 +134,7 @@ namespace DataViewer
     private int cnt1 = 0;
     private int cnt2 = 0;
     private bool gaugeMode = false;
-    private bool xymode = false;
+    internal bool xymode = false;
 
     #endregion
 
@@ -168,8 +169,8 @@ namespace DataViewer
           else if (str.StartsWith(Constants.SELECTEDJOB)) { if (str.Length > Constants.SELECTEDJOB.Length) { selectedJob = str.Remove(0, Constants.SELECTEDJOB.Length); } }
           else if (str.StartsWith(Constants.LIMITEDACCESS)) { limitedAccess = true; }
           else if (str.StartsWith(Constants.AP_QUICK_JOBREPORT)) { quickJobReport = true; }
-          else if (str.StartsWith(Constants.JOB_START)) { if (str.Length > Constants.JOB_START.Length) { if (DateTimeFunction.ParseFromSQLFormat(str.Remove(0, Constants.JOB_START.Length), ref dt)) JobStart = dt; } }
-          else if (str.StartsWith(Constants.JOB_END)) { if (str.Length > Constants.JOB_END.Length) { if (DateTimeFunction.ParseFromSQLFormat(str.Remove(0, Constants.JOB_END.Length), ref dt2)) JobEnd = dt2; } }
+          else if (str.StartsWith(Constants.JOB_START)) { if (str.Length > Constants.JOB_START.Length) { if (DateTimeFunction.ParseFromSQLFormat(str.Remove(0, Constants.JOB_START.Length), out dt)) JobStart = dt; } }
+          else if (str.StartsWith(Constants.JOB_END)) { if (str.Length > Constants.JOB_END.Length) { if (DateTimeFunction.ParseFromSQLFormat(str.Remove(0, Constants.JOB_END.Length), out dt2)) JobEnd = dt2; } }
           else if (str.StartsWith(Constants.TITLE)) { if (str.Length > Constants.TITLE.Length) { titleFromArguments = str.Remove(0, Constants.TITLE.Length); } }
         }
       }

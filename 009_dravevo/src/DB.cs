@@ -757,6 +757,23 @@ namespace dravevo
             return true;
         }
 
+        // replaces the value of one channel in row id of a data table: a new row of its
+        // _ModifiedData table (made like the data table plus DataID when missing), copied from the
+        // newest edit of the row or from the row itself, with the new value
+        public bool WriteModifiedValue(string table, int id, string channelName, double value)
+        {
+            string modified = GetModifiedDataTableName(table);
+            List<string> columns = ReadColumnNames(table).Where(x => x != "ID").ToList();
+            if (!columns.Contains(channelName) || !CheckIfTableExists(modified, out bool exists)) return false;
+            if (!exists && !Execute("SELECT TOP 0 * INTO " + Table(modified) + " FROM " + Table(table) + "; ALTER TABLE " + Table(modified) + " ADD [DataID] [int] NOT NULL")) return false;
+            string list = string.Join(",", columns.Select(x => Column(x)));
+            string values = string.Join(",", columns.Select(x => x == channelName ? "@v" : Column(x)));
+            return Execute("IF EXISTS (SELECT 1 FROM " + Table(modified) + " WHERE DataID = @id) " +
+                "INSERT INTO " + Table(modified) + " (DataID," + list + ") SELECT TOP 1 DataID," + values + " FROM " + Table(modified) + " WHERE DataID = @id ORDER BY ID DESC " +
+                "ELSE INSERT INTO " + Table(modified) + " (DataID," + list + ") SELECT ID," + values + " FROM " + Table(table) + " WHERE ID = @id",
+                new SqlParameter("@id", id), new SqlParameter("@v", value));
+        }
+
         // start/end rows of a unit's data table, the rows inside filter's time range (whole table
         // for null), the sample time in seconds and the unit's channels
         public DataTableInfoType ReadTableInfo(UnitType unit, string identifier, ExportDataFilterType filter, LngDictionary dictionary)

@@ -141,7 +141,7 @@ namespace LightningChartLib.WPF.Charting.Axes
         public bool Visible = true;
     }
 
-    public abstract class AxisBase
+    public abstract partial class AxisBase
     {
         public Color AxisColor, LabelsColor;
         public WpfFont LabelsFont = new WpfFont("Segoe UI", 10);
@@ -157,7 +157,7 @@ namespace LightningChartLib.WPF.Charting.Axes
         public object Tag;
     }
 
-    public class AxisX : AxisBase
+    public partial class AxisX : AxisBase
     {
         public XAxisScrollMode ScrollMode;
 
@@ -168,7 +168,7 @@ namespace LightningChartLib.WPF.Charting.Axes
         }
     }
 
-    public class AxisY : AxisBase
+    public partial class AxisY : AxisBase
     {
     }
 
@@ -180,7 +180,7 @@ namespace LightningChartLib.WPF.Charting.Axes
 
 namespace LightningChartLib.WPF.Charting.SeriesXY
 {
-    public class PointLineSeries
+    public partial class PointLineSeries
     {
         public SeriesPoint[] Points = new SeriesPoint[0];
         public int AssignYAxisIndex;
@@ -220,11 +220,11 @@ namespace LightningChartLib.WPF.Charting.Views.ViewXY
         public LineStyle ZoomRectLine = new LineStyle();
     }
 
-    public class LineSeriesCursor
+    public partial class LineSeriesCursor
     {
     }
 
-    public class ViewXY
+    public partial class ViewXY
     {
         public AxisLayout AxisLayout = new AxisLayout();
         public ViewBorder Border = new ViewBorder();
@@ -243,7 +243,7 @@ namespace LightningChartLib.WPF.Charting.Views.ViewXY
 
 namespace LightningChartLib.WPF.Charting.Annotations
 {
-    public class AnnotationXY
+    public partial class AnnotationXY
     {
     }
 }
