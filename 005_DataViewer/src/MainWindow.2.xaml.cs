@@ -391,6 +391,9 @@ namespace DataViewer
                 else
                 {
                     if (wasChanged) SaveSettings();
+                    // The dialog may have read the databases again, so the indexes point into its own
+                    // list: the databases of the chosen channels are read again.
+                    databaseList = DB.ReadDatabases(ldData.channelList, mainData, myLog, dictionary, ref currentDbIndex, ref currentJobIndex);
                     if (dataViewerOption == Constants.DIGITALVIEW)
                     {
                         RunDigitalView(ldData);
