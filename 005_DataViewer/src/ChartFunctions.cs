@@ -119,10 +119,13 @@ namespace DataViewer.ChartFunctions
                     {
                         any = ReadNewRecords(db);
                     }
+                    // a round without new records: the chart shows all there is
+                    if (!any) gd.go.viewIsReady = true;
                     if (any && !stop) gd.go.Dispatcher.Invoke(() =>
                     {
                         lock (data)
                         {
+                            if (stop) return;
                             RescaleChart();
                             gd.go.NewValues(LastValues(), data.Where(x => x.Count > 0).Select(x => x.Last().dateTime).DefaultIfEmpty().Max());
                             foreach (var d in data) d.Clear();

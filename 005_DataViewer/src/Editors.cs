@@ -14,13 +14,17 @@ namespace DataViewer
     /// </summary>
     public static class ListEditor
     {
-        public static bool ShowWindow<T>(Window owner, LngDictionary dictionary, string title, List<T> list, bool addAndRemove) where T : new()
+        public static bool ShowWindow<T>(Window owner, LngDictionary dictionary, string title, List<T> list, bool addAndRemove, params string[] readOnlyColumns) where T : new()
         {
             // the rows are copies until OK
             List<T> rows = Newtonsoft.Json.JsonConvert.DeserializeObject<List<T>>(Newtonsoft.Json.JsonConvert.SerializeObject(list));
             DataGrid grid = new DataGrid() { ItemsSource = rows, AutoGenerateColumns = true, CanUserAddRows = addAndRemove, CanUserDeleteRows = addAndRemove, Margin = new Thickness(5) };
-            grid.AutoGeneratingColumn += (s, e) => e.Column.Header = dictionary.Translate(e.PropertyName);
-            Window window = NewWindow(owner, title, grid, out Button ok);
+            grid.AutoGeneratingColumn += (s, e) =>
+            {
+                e.Column.Header = dictionary.Translate(e.PropertyName);
+                e.Column.IsReadOnly = Array.IndexOf(readOnlyColumns, e.PropertyName) != -1;
+            };
+            Window window = NewWindow(owner, dictionary, title, grid, out Button ok);
             ok.Click += (s, e) =>
             {
                 grid.CommitEdit(DataGridEditingUnit.Row, true);
@@ -35,10 +39,10 @@ namespace DataViewer
         /// <summary>
         /// Window with content above OK and Cancel
         /// </summary>
-        internal static Window NewWindow(Window owner, string title, UIElement content, out Button ok)
+        internal static Window NewWindow(Window owner, LngDictionary dictionary, string title, UIElement content, out Button ok)
         {
-            ok = new Button() { Content = ((MainWindow)owner).dictionary.Translate("OK"), Width = 80, Margin = new Thickness(5), IsDefault = true };
-            Button cancel = new Button() { Content = ((MainWindow)owner).dictionary.Translate("Cancel"), Width = 80, Margin = new Thickness(5), IsCancel = true };
+            ok = new Button() { Content = dictionary.Translate("OK"), Width = 80, Margin = new Thickness(5), IsDefault = true };
+            Button cancel = new Button() { Content = dictionary.Translate("Cancel"), Width = 80, Margin = new Thickness(5), IsCancel = true };
             StackPanel buttons = new StackPanel() { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             buttons.Children.Add(ok);
             buttons.Children.Add(cancel);
@@ -114,7 +118,7 @@ namespace DataViewer
 
         public bool ShowWindow(Window owner)
         {
-            Window window = ListEditor.NewWindow(owner, title, new ScrollViewer() { Content = grid, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, out Button ok);
+            Window window = ListEditor.NewWindow(owner, dictionary, title, new ScrollViewer() { Content = grid, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, out Button ok);
             ok.Click += (s, e) => window.DialogResult = true;
             if (window.ShowDialog() != true) return false;
             foreach (Action a in apply) a();

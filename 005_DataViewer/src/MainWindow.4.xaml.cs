@@ -148,13 +148,10 @@ namespace DataViewer
             Closed += Window_Closed;
 
             gdMainWindow = new Grid();
-
+            // the window's size before its settings are read
             Width = 900;
-
             Height = 600;
-
             MinWidth = 200;
-
             MinHeight = 150;
             gdMainWindow.ContextMenuOpening += gdMainWindow_ContextMenuOpening;
             gdMainWindow.MouseDown += gdMainWindow_MouseDown;
@@ -167,15 +164,12 @@ namespace DataViewer
             bdChartView.Child = dpChartViewFrame;
 
             lblTitle = new Label();
-
             lblTitle.HorizontalAlignment = HorizontalAlignment.Center;
-
             lblTitle.Padding = new Thickness(0);
             DockPanel.SetDock(lblTitle, Dock.Top);
             dpChartViewFrame.Children.Add(lblTitle);
 
             wpLegendOutside1 = new WrapPanel();
-
             wpLegendOutside1.HorizontalAlignment = HorizontalAlignment.Center;
             DockPanel.SetDock(wpLegendOutside1, Dock.Top);
             dpChartViewFrame.Children.Add(wpLegendOutside1);
@@ -209,7 +203,6 @@ namespace DataViewer
             dpChartViewFrame.Children.Add(gdDigitalView);
 
             wpLegendOutside2 = new WrapPanel();
-
             wpLegendOutside2.HorizontalAlignment = HorizontalAlignment.Center;
             DockPanel.SetDock(wpLegendOutside2, Dock.Bottom);
             dpChartViewFrame.Children.Add(wpLegendOutside2);
@@ -300,11 +293,8 @@ namespace DataViewer
             dpTable.Children.Add(lblTitle2);
 
             dgTable = new DataGrid();
-
             dgTable.IsReadOnly = true;
-
             dgTable.CanUserAddRows = false;
-
             dgTable.SelectionUnit = DataGridSelectionUnit.CellOrRowHeader;
             dgTable.Sorting += dgTable_Sorting;
             dgTable.SelectedCellsChanged += dgTable_SelectedCellsChanged;
@@ -373,13 +363,11 @@ namespace DataViewer
             cmMenu.Opened += cmMenu_Opened;
 
             cmView = new MenuItem();
-
             cmView.SetResourceReference(MenuItem.HeaderProperty, "ViewSettings");
             cmView.Click += cmView_Click;
             cmMenu.Items.Add(cmView);
 
             cmRectangleFunction = new MenuItem();
-
             cmRectangleFunction.SetResourceReference(MenuItem.HeaderProperty, "RectangleFunction");
             cmRectFuncZooming = new MenuItem();
             cmRectFuncZooming.SetResourceReference(MenuItem.HeaderProperty, "Zooming");
@@ -404,19 +392,16 @@ namespace DataViewer
             cmMenu.Items.Add(cmRectangleFunction);
 
             cmChannels = new MenuItem();
-
             cmChannels.SetResourceReference(MenuItem.HeaderProperty, "Channels");
             cmChannels.Click += cmChannelSettings_Click;
             cmMenu.Items.Add(cmChannels);
 
             cmSetVirtualChannels = new MenuItem();
-
             cmSetVirtualChannels.SetResourceReference(MenuItem.HeaderProperty, "VirtualChannels");
             cmSetVirtualChannels.Click += cmSetVirtualChannels_Click;
             cmMenu.Items.Add(cmSetVirtualChannels);
 
             cmEventLogger = new MenuItem();
-
             cmEventLogger.SetResourceReference(MenuItem.HeaderProperty, "EventLogger");
             cmEventLogger.Loaded += cmEventLogger_Loaded;
             cmAddEvent = new MenuItem();
@@ -469,7 +454,6 @@ namespace DataViewer
             cmMenu.Items.Add(cmEventLogger);
 
             cmAnnotation = new MenuItem();
-
             cmAnnotation.SetResourceReference(MenuItem.HeaderProperty, "Annotations");
             cmAddAnnotationWithCursor = new MenuItem();
             cmAddAnnotationWithCursor.SetResourceReference(MenuItem.HeaderProperty, "AddAnnotationWithCursor");
@@ -529,19 +513,16 @@ namespace DataViewer
             cmMenu.Items.Add(cmAnnotation);
 
             cmAlarms = new MenuItem();
-
             cmAlarms.SetResourceReference(MenuItem.HeaderProperty, "Alarms");
             cmAlarms.Click += cmAlarms_Click;
             cmMenu.Items.Add(cmAlarms);
 
             cmHorizontalLines = new MenuItem();
-
             cmHorizontalLines.SetResourceReference(MenuItem.HeaderProperty, "HorizontalLines");
             cmHorizontalLines.Click += cmHorizontalLines_Click;
             cmMenu.Items.Add(cmHorizontalLines);
 
             cmXAxis = new MenuItem();
-
             cmXAxis.SetResourceReference(MenuItem.HeaderProperty, "XAxis");
             cmXAxis.Loaded += cmXAxis_Loaded;
             cmXAxisSetZero = new MenuItem();
@@ -555,31 +536,26 @@ namespace DataViewer
             cmMenu.Items.Add(cmXAxis);
 
             cmReplay = new MenuItem();
-
             cmReplay.SetResourceReference(MenuItem.HeaderProperty, "Replay");
             cmReplay.Click += cmReplay_Click;
             cmMenu.Items.Add(cmReplay);
 
             cmPrint = new MenuItem();
-
             cmPrint.SetResourceReference(MenuItem.HeaderProperty, "Print");
             cmPrint.Click += cmPrint_Click;
             cmMenu.Items.Add(cmPrint);
 
             cmExport = new MenuItem();
-
             cmExport.SetResourceReference(MenuItem.HeaderProperty, "ExportToCSV");
             cmExport.Click += cmExport_Click;
             cmMenu.Items.Add(cmExport);
 
             cmCopyToClipboard = new MenuItem();
-
             cmCopyToClipboard.SetResourceReference(MenuItem.HeaderProperty, "CopyToClipboard");
             cmCopyToClipboard.Click += cmCopyToClipboard_Click;
             cmMenu.Items.Add(cmCopyToClipboard);
 
             cmSettingsAll = new MenuItem();
-
             cmSettingsAll.SetResourceReference(MenuItem.HeaderProperty, "Settings");
             cmSettingsAll.Click += cmSettingsAll_Click;
             cmMenu.Items.Add(cmSettingsAll);

@@ -117,6 +117,7 @@ namespace DataViewer
                     n.axisXTitleColor = n.axisXLabelsColor = n.axesYTitleColor = n.axesYLabelsColor = n.legendLabelsColor = MyGlobals.defaultLabelsColor[n.colorThemeInt];
                 }
                 _ldData.chartViewSettings = n;
+                // the setter gives the new settings the current theme
                 _ldData.colorTheme = _ldData.colorTheme;
             }
             ChartViewSettingsType vs = _ldData.chartViewSettings;

@@ -24,7 +24,8 @@ namespace DataViewer
         private List<float> latestValues = null;
         private DateTime latestDateTime;
         private volatile bool alarmSoundOn = false;
-        private bool viewIsReady = false;
+        // the view shows its data (a quick job report waits for it)
+        internal volatile bool viewIsReady = false;
         private DigitalViewDataReader digitalViewDataReader = null;
         // the value box being moved and where in it the mouse took it
         private ucValueBox draggedValueBox = null;
@@ -39,7 +40,7 @@ namespace DataViewer
             else for (int i = 0; i < values.Count; i++) if (!float.IsNaN(values[i])) latestValues[i] = values[i];
             if (dateTime != default(DateTime)) latestDateTime = dateTime;
             digitalViewIsChanged = true;
-            viewIsReady = true;
+            if (dataViewerOption != Constants.CHARTVIEW) viewIsReady = true;
         }
 
         /// <summary>
@@ -49,6 +50,14 @@ namespace DataViewer
         private void UpdateDigitalView(LDData _ldData)
         {
             if (_ldData == null || _ldData.channelList == null) return;
+            // the title above the digital view (the chart view's is set by UpdateChart)
+            if (dataViewerOption == Constants.DIGITALVIEW)
+            {
+                lblTitle.Content = _ldData.WindowTitle;
+                lblTitle.FontSize = _ldData.titleFontSize > 0 ? _ldData.titleFontSize : MyGlobals.defaultTitleFontSize;
+                lblTitle.Foreground = new SolidColorBrush(_ldData.titleColor);
+                lblTitle.Visibility = _ldData.showTitle ? Visibility.Visible : Visibility.Collapsed;
+            }
             bool sound = false;
             if (latestDateTime != default(DateTime)) lblCurrentDataTime.Content = latestDateTime.ToString("G");
             foreach (WrapPanel wp in spDigitalView.Children.OfType<WrapPanel>())
@@ -178,7 +187,7 @@ namespace DataViewer
         private void cmAlarms_Click(object sender, RoutedEventArgs e)
         {
             if (ldData == null || ldData.alarms == null) return;
-            if (ListEditor.ShowWindow(this, dictionary, dictionary.Translate("Alarms"), ldData.alarms, false))
+            if (ListEditor.ShowWindow(this, dictionary, dictionary.Translate("Alarms"), ldData.alarms, false, "tag"))
             {
                 SaveSettings();
                 digitalViewIsChanged = true;

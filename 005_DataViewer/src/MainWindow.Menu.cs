@@ -27,6 +27,7 @@ namespace DataViewer
         // time range (X values) of the filter region
         private double filterRegionMin, filterRegionMax;
         private Replay replayWindow = null;
+        private bool windowIsClosing = false;
 
         /// <summary>
         /// Shows the items of the current view; the chart's own items only in the chart view
@@ -583,7 +584,8 @@ namespace DataViewer
             replayWindow = null;
             replayEnabled = false;
             replayStart = false;
-            RunChartView(ldData);
+            // the panel also closes with the window: then nothing is read again
+            if (!windowIsClosing) RunChartView(ldData);
         }
 
         private void cmPrint_Click(object sender, RoutedEventArgs e)

@@ -30,6 +30,7 @@ namespace DataViewer
             myLog = new MyLog(mainData, "DataViewer");
             myLog.Save("Program start: " + dataViewerOption);
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            Closing += (s, a) => windowIsClosing = true;
 
             // licence: without a valid one the program runs in its demo mode (one channel, one
             // instance); the event logger has its own status
@@ -74,10 +75,11 @@ namespace DataViewer
                 ldData.titleFontSize = MyGlobals.defaultTitleFontSize;
                 ldData.showTitle = true;
                 ldData.WindowTitle = dictionary.Translate(dataViewerOption);
-                ldData.WindowWidth = Width;
-                ldData.WindowHeight = Height;
-                ldData.WindowX = Left;
-                ldData.WindowY = Top;
+                Rect r = WindowResizeBar.ResizeWindow.GetWindowCoordinates(this);
+                ldData.WindowWidth = r.Width;
+                ldData.WindowHeight = r.Height;
+                ldData.WindowX = r.Left;
+                ldData.WindowY = r.Top;
             }
             if (ldData.channelList == null) ldData.channelList = new List<ChannelViewType>();
             if (ldData.chartViewSettings != null)
