@@ -326,7 +326,6 @@ namespace DataViewer
             line.LineStyle.Color = color;
             line.LineStyle.Width = 1;
             line.Title.Text = text;
-            line.Title.Color = color;
             return line;
         }
 

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using LightningChartLib.WPF.Charting.Annotations;
 using LightningChartLib.WPF.Charting.Axes;
 using LightningChartLib.WPF.Charting.SeriesXY;
-using LightningChartLib.WPF.Charting.Titles;
 using LightningChartLib.WPF.Charting.Views.ViewXY;
 
 namespace LightningChartLib.WPF.Charting
@@ -31,16 +30,6 @@ namespace LightningChartLib.WPF.Charting
 
     public enum AnnotationStyle { Rectangle, RectangleArrow, RoundedRectangle, RoundedRectangleArrow, Arrow, Callout, RoundedCallout, Ellipse, EllipseArrow, Triangle, TriangleArrow }
     public enum CoordinateSystem { AxisValues, RelativeCoordinatesToTarget, ScreenCoordinates }
-}
-
-namespace LightningChartLib.WPF.Charting.Titles
-{
-    public class SeriesTitle
-    {
-        public string Text = "";
-        public Color Color;
-        public bool Visible = true;
-    }
 }
 
 namespace LightningChartLib.WPF.Charting.Axes
