@@ -200,14 +200,16 @@ namespace DataViewer.ChartFunctions
             return values.ToArray();
         }
 
+        // time of the first record of the first channel's table (now when there is none)
         private DateTime FirstRecordTime(DB db)
         {
             string table = DB.GetDataTableName(gd.channels[0].identifier, gd.channels[0].unitConnection);
-            for (int id = 1; id <= thehighestId || thehighestId == -1; id++)
+            if (db.ReadTopId(table, out int topId))
             {
-                float[] values = ReadLine(db, table, id, gd.channels.GetRange(0, 1), out DateTime dateTime);
-                if (values != null) return dateTime;
-                if (thehighestId == -1) break;
+                for (int id = 1; id <= topId; id++)
+                {
+                    if (ReadLine(db, table, id, gd.channels.GetRange(0, 1), out DateTime dateTime) != null) return dateTime;
+                }
             }
             return DateTime.Now;
         }

@@ -25,6 +25,8 @@ namespace DataViewer
                 Close();
                 return;
             }
+            // an unknown view option gives the default view
+            if (dataViewerOption != Constants.CHARTVIEW && dataViewerOption != Constants.DATATABLEVIEW) dataViewerOption = Constants.DIGITALVIEW;
             mainData = new SaveLoadMainData().Load(dmsConfigFilepath);
             System.Windows.Application.Current.Resources = dictionary.SetLanguage(mainData.language);
             myLog = new MyLog(mainData, "DataViewer");
@@ -102,6 +104,7 @@ namespace DataViewer
 
             // the job of the loaded channels
             lblConnectingToServer.Visibility = Visibility.Visible;
+            Dispatcher.Invoke(() => { }, DispatcherPriority.Render);
             try
             {
                 if (ldData.channelList.Count > 0) databaseList = ReadDatabases(ldData.channelList);
@@ -119,6 +122,8 @@ namespace DataViewer
                 GoToSetup();
             }
             else RunView();
+            // the setup can close the window
+            if (windowIsClosing) return;
 
             lsDataWatcher.Tick += lsDataWatcher_Tick;
             lsDataWatcher.Interval = TimeSpan.FromSeconds(1);
@@ -175,7 +180,8 @@ namespace DataViewer
         }
 
         /// <summary>
-        /// Once a second: the digital values, the alarms and in the chart view the events; a quick
+        /// Once a second: the digital values, the alarms, in the chart view the annotations following
+        /// the newest points and (every ten seconds) the events; a quick
         /// job report closes the window (which saves the report) once the view shows its data.
         /// </summary>
         private void lsDataWatcher_Tick(object sender, EventArgs e)
@@ -186,6 +192,7 @@ namespace DataViewer
                 UpdateDigitalView(ldData);
                 digitalViewIsChanged = false;
             }
+            if (dataViewerOption == Constants.CHARTVIEW) UpdateGrowingAnnotations();
             if (dataViewerOption == Constants.CHARTVIEW && chart != null && ++cnt1 >= 10)
             {
                 cnt1 = 0;
