@@ -12,8 +12,7 @@ namespace LightningChartLib.WPF.Charting
 {
     public class RangeChangeInfo
     {
-        public AxisBase Axis;
-        public double NewMin, NewMax, OldMin, OldMax;
+        public double NewMin, NewMax;
     }
 
     public class BeforeZoomingXYEventArgs : EventArgs
@@ -59,9 +58,6 @@ namespace LightningChartLib.WPF.Charting.Axes
 
     public partial class AxisX
     {
-        public AxisX() { }
-        public AxisX(ViewXY owner) { }
-
         public DateTime AxisValueToDateTime(double value)
         {
             return DateTime.MinValue.AddSeconds(value);
@@ -85,11 +81,6 @@ namespace LightningChartLib.WPF.Charting.SeriesXY
         public PointLineSeries(ViewXY owner, AxisX axisX, AxisY axisY)
         {
             AssignYAxisIndex = owner.YAxes.IndexOf(axisY);
-        }
-
-        public void Clear()
-        {
-            Points = new SeriesPoint[0];
         }
     }
 
@@ -122,7 +113,6 @@ namespace LightningChartLib.WPF.Charting.Views.ViewXY
     {
         public double ValueAtXAxis;
         public LineStyle LineStyle = new LineStyle();
-        public bool Visible = true;
 
         public LineSeriesCursor() { }
         public LineSeriesCursor(ViewXY owner, AxisX axisX) { }
@@ -149,7 +139,7 @@ namespace LightningChartLib.WPF.Charting.Annotations
         public PointDoubleXY LocationAxisValues = new PointDoubleXY();
         public PointDoubleXY LocationRelativeOffset = new PointDoubleXY();
         public CoordinateSystem LocationCoordinateSystem;
-        public bool AllowUserInteraction = true, Visible = true;
+        public bool AllowUserInteraction = true;
         public object Tag;
 
         public AnnotationXY() { }
