@@ -47,7 +47,8 @@ namespace DataViewer
             cmAlarms.Visibility = tableView ? Visibility.Collapsed : Visibility.Visible;
             cmView.Visibility = tableView ? Visibility.Collapsed : Visibility.Visible;
             bool job = ldData != null && ldData.channelList != null && ldData.channelList.Count > 0;
-            foreach (MenuItem item in new[] { cmEventLogger, cmAlarms, cmReplay, cmPrint, cmExport, cmCopyToClipboard, cmSetVirtualChannels }) item.IsEnabled = job;
+            // (the event logger item is enabled by its Loaded handler)
+            foreach (MenuItem item in new[] { cmAlarms, cmReplay, cmPrint, cmExport, cmCopyToClipboard }) item.IsEnabled = job;
             // the virtual channels need a licence
             cmSetVirtualChannels.IsEnabled = job && licStatus.valid;
             cmRectFuncZooming.IsChecked = rectangleFunction == MouseRectangleFunctions.Zooming;
