@@ -57,7 +57,7 @@ namespace UnitTest
         {
             var pad = new PumpingScheduleType.PumpingStageType { StepNumber = 1, Name = "Pad", Fluid = fluids.Fluids[0], Proppant = proppants.Proppants[0], StepCleanVolumeDesign = 20, StepSlurryTotalDesign = 20, StepFluidTotalDesign = 20, SlurryFlowRateAverageDesign = 10, JobSlurryTotalDesign = 20, Additives = new List<PumpingScheduleType.AdditiveType>() };
             var sand = new PumpingScheduleType.PumpingStageType { StepNumber = 2, Name = "Sand", Fluid = fluids.Fluids[0], Proppant = proppants.Proppants[1], StepCleanVolumeDesign = 30, StepSlurryTotalDesign = 32, StepFluidTotalDesign = 30, SlurryFlowRateAverageDesign = 12, JobSlurryTotalDesign = 52, StepProppantTotalDesign = 3600, ProppantRateAverageDesign = 1350, ProppantConcentrationStartDesign = 60, ProppantConcentrationEndDesign = 180, ProppantConcentrationAverageDesign = 120,
-                Additives = new List<PumpingScheduleType.AdditiveType> { new PumpingScheduleType.AdditiveType { Id = 7, Unit = PumpingScheduleType.AdditiveUnits.FHU, UnitId = 2, Type = PumpingScheduleType.AdditiveTypes.Liquid, ConcentrationDesign = 1.5, StageTotalDesign = 45, RateDesign = 18 } } };
+                Additives = new List<PumpingScheduleType.AdditiveType> { new PumpingScheduleType.AdditiveType { Id = 7, Unit = PumpingScheduleType.AdditiveUnits.HydrationUnit, UnitId = 2, Type = PumpingScheduleType.AdditiveTypes.Liquid, ConcentrationDesign = 1.5, StageTotalDesign = 45, RateDesign = 18 } } };
             return new List<List<PumpingScheduleType.PumpingStageType>> { new List<PumpingScheduleType.PumpingStageType> { pad, sand } };
         }
 
@@ -163,7 +163,7 @@ namespace UnitTest
             Assert.AreEqual(180, sand.ProppantConcentrationEndDesign, 1e-4);
             var additive = sand.Additives.Single();
             Assert.AreEqual(PumpingScheduleType.AdditiveTypes.Liquid, additive.Type);
-            Assert.AreEqual(PumpingScheduleType.AdditiveUnits.FHU, additive.Unit);
+            Assert.AreEqual(PumpingScheduleType.AdditiveUnits.HydrationUnit, additive.Unit);
             Assert.AreEqual(7, additive.Id);
             Assert.AreEqual(45, additive.StageTotalDesign, 1e-6);
             Assert.AreEqual(1.5, additive.ConcentrationDesign, 1e-9);

@@ -97,7 +97,7 @@ namespace dravevo
         }
 
         // [database].[dbo].[table]
-        internal string Table(string table)
+        public string Table(string table)
         {
             return "[" + DatabaseName + "].[dbo]." + Column(table);
         }

@@ -22,7 +22,9 @@ namespace dravevo
 
         public class EventType
         {
-            public enum Types { Event, Warning, Alarm }
+            // a plain event (the default) is "none" to the view filter (LDData.IsHidden) and "Event" to
+            // the job simulation; information, warning and alarm rank above it
+            public enum Types { Event = 0, none = 0, information, warning, alarm }
 
             public int eventNumber { get; set; } // ID in the events table
             public DateTime Datetime { get; set; }

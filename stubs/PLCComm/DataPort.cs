@@ -50,6 +50,11 @@ namespace PLCComm
             public string text;
         }
 
+        public class OutputsState
+        {
+            public byte[] data;
+        }
+
         public class EventOrDiagnosticMessage { }
 
         public class ChannelNameUnitAndParameters { }
@@ -102,6 +107,19 @@ namespace PLCComm
         }
 
         public void Send_ChannelConfig(ChannelConfig config, int timeout)
+        {
+        }
+
+        // no device is ever connected
+        public bool IsConnected { get { return false; } }
+
+        public bool Read_OutputsState(int first, int timeout, out OutputsState state)
+        {
+            state = null;
+            return false;
+        }
+
+        public void Send_OutputChannelConfig(OutputChannelConfig config, int timeout)
         {
         }
     }
