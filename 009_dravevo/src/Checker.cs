@@ -52,7 +52,7 @@ namespace dravevo
             statuses.expDate = lifetime ? DateTime.MaxValue : expDate;
             if (!lifetime)
             {
-                int warningDays = new DMSSettings().LicenseWarningDays;
+                int warningDays = Globals.ReadLicenseWarningDays(mainData);
                 double daysLeft = (expDate - DateTime.UtcNow.Date).TotalDays;
                 statuses.warning1 = daysLeft <= warningDays;
                 statuses.warning2 = daysLeft <= warningDays / 3.0;

@@ -6,7 +6,8 @@ namespace dravevo
 {
     /// <summary>
     /// Main settings of the DMS programs, stored as JSON (cfg/dms.json) by SaveLoadMainData.
-    /// A new object holds the defaults of Globals (same names and values) and SQLData.
+    /// A new object holds the defaults of Globals (same names and values) and SQLData. They are
+    /// written out, not read from Globals or Constants, whose static colour fields need WPF.
     /// </summary>
     public class MainData
     {
