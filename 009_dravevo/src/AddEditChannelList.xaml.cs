@@ -219,6 +219,7 @@ namespace dravevo
                                 tbTranslation.VerticalAlignment = VerticalAlignment.Center;
                                 tbTranslation.HorizontalContentAlignment = HorizontalAlignment.Center;
                                 tbTranslation.VerticalContentAlignment = VerticalAlignment.Center;
+                                tbTranslation.TextChanged += tb_TextChanged;
                                 // j follows the order of GetLanguageList. The tab order below must
                                 // match it, because GetStringFromChannelInfo maps tab index j back
                                 // to a language shortcut.
@@ -453,6 +454,7 @@ namespace dravevo
                 tbTranslation.VerticalAlignment = VerticalAlignment.Center;
                 tbTranslation.HorizontalContentAlignment = HorizontalAlignment.Center;
                 tbTranslation.VerticalContentAlignment = VerticalAlignment.Center;
+                tbTranslation.TextChanged += tb_TextChanged;
                 tabItem.Content = tbTranslation;
 
                 ef.tcTranslations.Items.Add(tabItem);
