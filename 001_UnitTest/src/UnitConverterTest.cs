@@ -34,9 +34,12 @@ namespace UnitTest
         {
             UnitConverter converter = new UnitConverter(ShippedFile());
 
-            // the defaults are the calculation units of BottomHoleSettings.Units
-            Assert.AreEqual("m³/min", converter.GetDefaultUnit("volume flow rate"));
-            Assert.AreEqual("kg/m³", converter.GetDefaultUnit("density"));
+            // the file's defaults are the calculation units of BottomHoleSettings.Units
+            BottomHoleSettings.Units units = new BottomHoleSettings.Units(converter);
+            Assert.AreEqual(BottomHoleSettings.Units.CALC_DEPTH_LEGTH_UNIT, units.DepthLengthUnit);
+            Assert.AreEqual(BottomHoleSettings.Units.CALC_VOLUME_FLOW_RATE_UNIT, units.VolumeFlowRateUnit);
+            Assert.AreEqual(BottomHoleSettings.Units.CALC_PRESSURE_DERIVATIVE_UNIT, units.PressureDerivativeUnit);
+            Assert.AreEqual(BottomHoleSettings.Units.CALC_MASS_CONCENTRATION, units.AdditivesMassConcentration);
             Assert.AreEqual("", converter.GetDefaultUnit("no such size"));
             Assert.IsTrue(converter.TryGetMainUnit("volume", out UnitConverter.unitType main));
             Assert.AreEqual("l", main.name);
