@@ -227,7 +227,7 @@ namespace dravevo
 						if (i < 0) break;
 						prevousUnit = "";
 
-						if (dataTablesInfo[i].startID == -1 || dataTablesInfo[i].startID == -1)
+						if (dataTablesInfo[i].startID == -1 || dataTablesInfo[i].endID == -1)
 						{
 							if (dataTablesInfo[i].unitConnection != prevousUnit)
 							{
