@@ -383,7 +383,7 @@ namespace DataViewer
                 selectChannels = new SelectingChannels(databaseList, true, showModifiedData, true, false, ldData, mainData, currentDbIndex, currentJobIndex, primaryServer, ServerList, previousJobName, dictionary, myLog);
             selectChannels.XYMode = xymode;
             bool wasChanged = false, doClose = false;
-            if (selectChannels.ShowWindow(this, ref currentDbIndex, ref currentJobIndex, ref showModifiedData, ref wasChanged, ref doClose))
+            if (selectChannels.ShowWindow(this, out currentDbIndex, out currentJobIndex, out showModifiedData, out wasChanged, out doClose))
             {
                 // The dialog can ask for the whole viewer to close, whether it was confirmed or
                 // cancelled.
@@ -391,6 +391,9 @@ namespace DataViewer
                 else
                 {
                     if (wasChanged) SaveSettings();
+                    // The dialog may have read the databases again, so the indexes point into its own
+                    // list: the databases of the chosen channels are read again.
+                    databaseList = DB.ReadDatabases(ldData.channelList, mainData, myLog, dictionary, ref currentDbIndex, ref currentJobIndex);
                     if (dataViewerOption == Constants.DIGITALVIEW)
                     {
                         RunDigitalView(ldData);
@@ -840,7 +843,7 @@ namespace DataViewer
                     }
                     bool isText = false;
                     UnitConverter.unitType unitParameters = new UnitConverter.unitType();
-                    if (unitConverter.TryGetUnitParameters(channels[i].channelUnitName, ref unitParameters))
+                    if (unitConverter.TryGetUnitParameters(channels[i].channelUnitName, out unitParameters))
                     {
                         // A unit with physical size "text list" makes the box show text instead of
                         // a number.
