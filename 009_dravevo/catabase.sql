@@ -64,12 +64,12 @@ CREATE TABLE [dbo].[20240131154500_ETH1_Data](
     [Q1] [real] NULL
 );
 
-CREATE TABLE [dbo].[20240131154500_ETH1_ModifiedData](
+CREATE TABLE [dbo].[20240131154500_ETH1_ModifiedData]( -- made from _Data by DB.WriteModifiedValue
     [ID] [int] PRIMARY KEY IDENTITY(1,1) NOT NULL,
-    [DataID] [int] NOT NULL,                 -- ID of the _Data row it replaces
     [DateTime] [datetime] NOT NULL,
     [P1] [real] NULL,
-    [Q1] [real] NULL
+    [Q1] [real] NULL,
+    [DataID] [int] NOT NULL                  -- ID of the _Data row it replaces; the newest edit (highest ID) counts
 );
 
 CREATE TABLE [dbo].[20240131154500_Events](
