@@ -31,8 +31,11 @@ namespace dct
         // the text of the language
         const string TEMPORARY = "temp";
 
-        private ResourceDictionary Resources;
-        private ResourceDictionary texts;
+        // ResourceDictionaries kept as IDictionary: a field of a PresentationFramework type would stop
+        // every class holding an LngDictionary (DataReaderPort, UnitList) from loading where WPF is
+        // missing (Mono); texts is null only in an object made without its constructor there
+        private System.Collections.IDictionary Resources;
+        private System.Collections.IDictionary texts;
         private List<LangType> languages = new List<LangType>();
         private int language;
         private string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LANGUAGEFOLDER);
@@ -57,7 +60,7 @@ namespace dct
         /// </summary>
         public string Translate(string key)
         {
-            if (key != null && texts.Contains(key))
+            if (key != null && texts != null && texts.Contains(key))
                 return texts[key].ToString();
             return key;
         }
@@ -71,15 +74,16 @@ namespace dct
             int index = languages.FindIndex(x => x.shortCut == shortCut);
             if (index == -1)
                 index = languages.FindIndex(x => x.shortCut == DEFAULTLANGUAGE);
+            ResourceDictionary resources = (ResourceDictionary)Resources;
             ResourceDictionary newTexts = ReadTexts(languages[index].shortCut);
-            int i = Resources.MergedDictionaries.IndexOf(texts);
+            int i = resources.MergedDictionaries.IndexOf((ResourceDictionary)texts);
             if (i == -1)
-                Resources.MergedDictionaries.Add(newTexts);
+                resources.MergedDictionaries.Add(newTexts);
             else
-                Resources.MergedDictionaries[i] = newTexts;
+                resources.MergedDictionaries[i] = newTexts;
             texts = newTexts;
             language = index;
-            return Resources;
+            return resources;
         }
 
         /// <summary>
@@ -87,9 +91,10 @@ namespace dct
         /// </summary>
         public ResourceDictionary SetLanguage()
         {
-            if (!Resources.MergedDictionaries.Contains(texts))
-                Resources.MergedDictionaries.Add(texts);
-            return Resources;
+            ResourceDictionary resources = (ResourceDictionary)Resources;
+            if (!resources.MergedDictionaries.Contains((ResourceDictionary)texts))
+                resources.MergedDictionaries.Add((ResourceDictionary)texts);
+            return resources;
         }
 
         /// <summary>
