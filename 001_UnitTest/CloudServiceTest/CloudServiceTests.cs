@@ -46,10 +46,10 @@ namespace CloudServiceTest
 
             dbConnection = "Data Source=" + Path.Combine(folder, "catabase.db");
             Sql(File.ReadAllText(Path.Combine(root, "stubs", "catabase-sqlite.sql")));
-            Sql($@"INSERT INTO joblist (identifier, name, startJob, stopJob, roleInSystem, connectedUnits, dataSize_kB, dataTablesExist, type) VALUES
-                ('{Stopped}', 'Stopped job', '2026-03-10 08:00:00', '2026-03-10 09:00:00', 'PrimaryServer', 1, 1, 'True', 1),
-                ('{Running}', 'Running job', '2026-04-01 08:00:00', '0001-01-01 00:00:00', 'PrimaryServer', 0, 0, 'False', 1);
-                CREATE TABLE [{Stopped}UnitList] (ID INTEGER PRIMARY KEY, connection TEXT, name TEXT, nameUser TEXT, uid TEXT);
+            Sql(@"INSERT INTO joblist (identifier, name, startJob, stopJob, roleInSystem, connectedUnits, dataSize_kB, dataTablesExist, type) VALUES
+                (@p0, 'Stopped job', '2026-03-10 08:00:00', '2026-03-10 09:00:00', 'PrimaryServer', 1, 1, 'True', 0),
+                (@p1, 'Running job', '2026-04-01 08:00:00', NULL, 'PrimaryServer', 0, 0, 'False', 0)", Stopped, Running);
+            Sql($@"CREATE TABLE [{Stopped}UnitList] (ID INTEGER PRIMARY KEY, connection TEXT, name TEXT, nameUser TEXT, uid TEXT);
                 INSERT INTO [{Stopped}UnitList] (connection, name, nameUser, uid) VALUES ('ETH1', 'MPC', 'Pump 1', 'u1');
                 CREATE TABLE [{Stopped}_ETH1_Channels] (ID INTEGER PRIMARY KEY, name TEXT, unit TEXT, translations TEXT, parameters TEXT);
                 INSERT INTO [{Stopped}_ETH1_Channels] (name, translations, unit) VALUES ('Rate', 'Rate', 'm3/min'), ('Density', 'Density', 'kg/m3');
@@ -192,7 +192,7 @@ namespace CloudServiceTest
             var paged = (await Get("api/Jobs/import/paged?skip=0&take=5&jobTypes=MultipleExport&jobTypes=FilesExport")).AsArray();
             CollectionAssert.AreEqual(new[] { Stopped, "J20260210080000" }, paged.Select(c => (string)c["identifier"]).ToArray());
             Assert.AreEqual(2, (int)paged[0]["status"]);
-            Assert.AreEqual(1, (int)paged[0]["localJobType"]);
+            Assert.AreEqual(0, (int)paged[0]["localJobType"]);
         }
 
         [TestMethod]
@@ -295,12 +295,16 @@ namespace CloudServiceTest
             throw new TimeoutException(identifier);
         }
 
-        private static string Sql(string sql)
+        private static string Sql(string sql, params object[] values)
         {
             using var connection = new SqliteConnection(dbConnection);
             connection.Open();
             using var command = connection.CreateCommand();
             command.CommandText = sql;
+            for (int i = 0; i < values.Length; i++)
+            {
+                command.Parameters.AddWithValue("@p" + i, values[i]);
+            }
             return Convert.ToString(command.ExecuteScalar());
         }
 

@@ -24,8 +24,9 @@ namespace dmsCloudService.DbLayer
         public bool IsSqlite { get; }
         public string ConnectionString { get; }
 
-        // Column of an auto-numbered key, per dialect
+        // Column of an auto-numbered key, and the type of long text, per dialect
         public string IdColumn => IsSqlite ? "[ID] INTEGER PRIMARY KEY AUTOINCREMENT" : "[ID] int IDENTITY(1,1) PRIMARY KEY";
+        public string LongText => IsSqlite ? "text" : "nvarchar(MAX)";
 
         public static string UnitTableName(string identifier) => identifier + "UnitList";
         public static string ChannelTableName(string identifier, string connection) => identifier + "_" + connection + "_Channels";

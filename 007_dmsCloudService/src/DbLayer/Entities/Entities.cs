@@ -11,14 +11,14 @@ namespace dmsCloudService.DbLayer.Entities
         public string Identifier { get; set; }
         public string Name { get; set; }
         public DateTime? StartDateTime { get; set; }
-        // null while the job runs (the desktop writes 0001-01-01 or NULL then)
+        // null while the job runs
         public DateTime? StopDateTime { get; set; }
         public string RoleInSystem { get; set; }
         public int ConnectedUnits { get; set; }
         public int DataSizeKb { get; set; }
         // "True"/"False", as the desktop writes it
         public string DataTablesExist { get; set; }
-        // desktop codes: 1 Job, 2 ImportedFromFile, 3 Simulation, ... 6 JobImportedFromCloud
+        // Constants.JOBTYPE_*: 0 job, 1 imported, 2 simulation, 3 unit, 4 location
         public int JobType { get; set; }
     }
 

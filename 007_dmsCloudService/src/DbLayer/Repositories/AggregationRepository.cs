@@ -50,7 +50,7 @@ namespace dmsCloudService.DbLayer.Repositories
             var table = Database.Quote(Database.DataTableName(identifier, connection));
             var columns = channelNames.Select(Database.Quote).ToList();
             using var dbConnection = await database.OpenAsync();
-            await Database.Execute(dbConnection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [DateTime] datetime" + string.Concat(columns.Select(c => ", " + c + " real")) + ")");
+            await Database.Execute(dbConnection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [DateTime] datetime NOT NULL" + string.Concat(columns.Select(c => ", " + c + " real NULL")) + ")");
             var insert = "INSERT INTO " + table + " ([DateTime]" + string.Concat(columns.Select(c => ", " + c)) + ") VALUES (@p0" + string.Concat(columns.Select((_, i) => ", @p" + (i + 1))) + ")";
             using var transaction = await dbConnection.BeginTransactionAsync();
             foreach (var row in rows)

@@ -44,7 +44,7 @@ namespace dmsCloudService.DbLayer.Repositories
         {
             var table = Database.Quote(Database.ChannelTableName(identifier, connection));
             using var dbConnection = await database.OpenAsync();
-            await Database.Execute(dbConnection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [name] nvarchar(100), [unit] nvarchar(100), [translations] nvarchar(400), [parameters] nvarchar(400))");
+            await Database.Execute(dbConnection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [name] nvarchar(100) NOT NULL, [unit] nvarchar(100) NULL, [translations] " + database.LongText + " NULL, [parameters] " + database.LongText + " NULL)");
             foreach (var channel in channels)
             {
                 await Database.Execute(dbConnection, "INSERT INTO " + table + " ([name], [translations], [unit]) VALUES (@p0, @p1, @p2)",

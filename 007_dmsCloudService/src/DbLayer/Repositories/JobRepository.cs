@@ -71,25 +71,18 @@ namespace dmsCloudService.DbLayer.Repositories
                     StartDateTime = ReadDateTime(reader, 3),
                     StopDateTime = ReadDateTime(reader, 4),
                     RoleInSystem = reader.GetValue(5) as string,
-                    ConnectedUnits = reader.IsDBNull(6) ? 0 : Convert.ToInt32(reader.GetValue(6)),
-                    DataSizeKb = reader.IsDBNull(7) ? 0 : Convert.ToInt32(reader.GetValue(7)),
-                    // a bit column reads as True/False, a text column as written
-                    DataTablesExist = reader.IsDBNull(8) ? null : Convert.ToString(reader.GetValue(8)),
-                    JobType = reader.IsDBNull(9) ? 0 : Convert.ToInt32(reader.GetValue(9)),
+                    ConnectedUnits = Convert.ToInt32(reader.GetValue(6)),
+                    DataSizeKb = Convert.ToInt32(reader.GetValue(7)),
+                    DataTablesExist = reader.GetValue(8) as string,
+                    JobType = Convert.ToInt32(reader.GetValue(9)),
                 });
             }
             return jobs;
         }
 
-        // The desktop writes 0001-01-01 for "no time"; that reads as null
         private static DateTime? ReadDateTime(DbDataReader reader, int i)
         {
-            if (reader.IsDBNull(i))
-            {
-                return null;
-            }
-            var value = reader.GetDateTime(i);
-            return value.Year <= 1 ? null : value;
+            return reader.IsDBNull(i) ? null : reader.GetDateTime(i);
         }
     }
 }

@@ -71,7 +71,7 @@ namespace dmsCloudService.DbLayer.Repositories
         {
             var table = Database.Quote(Database.UnitTableName(identifier));
             using var connection = await database.OpenAsync();
-            await Database.Execute(connection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [connection] nvarchar(100), [name] nvarchar(200), [nameUser] nvarchar(400), [uid] nvarchar(100))");
+            await Database.Execute(connection, "CREATE TABLE " + table + " (" + database.IdColumn + ", [connection] nvarchar(50) NOT NULL, [name] " + database.LongText + " NULL, [nameUser] " + database.LongText + " NULL, [uid] nvarchar(100) NULL)");
             foreach (var unit in units)
             {
                 await Database.Execute(connection, "INSERT INTO " + table + " ([connection], [name], [nameUser], [uid]) VALUES (@p0, @p1, @p2, @p3)",
