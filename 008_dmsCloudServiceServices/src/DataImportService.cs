@@ -83,7 +83,8 @@ namespace dmsCloudService.Services
                 var units = data.GroupBy(c => c.UnitConnection).ToList();
                 tablesCreated = true;
                 await unitRepository.InsertUnits(identifier, units.Select(c => new Unit { Connection = c.Key, Name = c.First().UnitName, NameUser = c.First().UnitNameUser }));
-                var values = 0;
+                // bytes of the data rows: ID int, DateTime datetime and a real a channel
+                long dataSize = 0;
                 foreach (var unit in units)
                 {
                     token.ThrowIfCancellationRequested();
@@ -102,10 +103,10 @@ namespace dmsCloudService.Services
                                 rows[channels[i].Times[k]] = row = new double?[channels.Count];
                             }
                             row[i] = channels[i].Values[k];
-                            values++;
                         }
                     }
                     await aggregationRepository.InsertRows(identifier, unit.Key, channels.Select(c => c.Name).ToList(), rows);
+                    dataSize += rows.Count * (4 + 8 + 4 * channels.Count);
                     state.Progress = connections.Count * 100 / (units.Count + 1);
                 }
                 token.ThrowIfCancellationRequested();
@@ -118,8 +119,7 @@ namespace dmsCloudService.Services
                     StopDateTime = cloudJob.StopTime,
                     RoleInSystem = "PrimaryServer",
                     ConnectedUnits = units.Count,
-                    // 9 bytes a stored value, as the desktop estimates
-                    DataSizeKb = values * 9 / 1000,
+                    DataSizeKb = (int)(dataSize / 1000),
                     DataTablesExist = "True",
                     JobType = JobImportedFromCloud,
                 });
