@@ -93,7 +93,6 @@ namespace dmsCloudService.Services
         {
             var accessToken = exportMonitor.AccessToken;
             var headers = exportMonitor.Headers;
-            var cloudReached = await dmsCloudApiClient.Ping(accessToken, headers);
 
             foreach (var group in channels.GroupBy(c => c.JobIdentifier))
             {
@@ -102,10 +101,6 @@ namespace dmsCloudService.Services
                 state.ChannelsExported = 0;
                 try
                 {
-                    if (!cloudReached)
-                    {
-                        throw new InvalidOperationException("The DMS Cloud can not be reached");
-                    }
                     var job = await jobRepository.GetJobByIdentifier(group.Key);
                     var cloudJob = await dmsCloudApiClient.GetJobByIdentifierShort(group.Key, accessToken, headers)
                         ?? await dmsCloudApiClient.CreateJob(new JobShortResponse { Identifier = job.Identifier, Name = job.Name, StartTime = job.StartDateTime, LicenseId = licenseId, JobType = JobType.GeneralExport },

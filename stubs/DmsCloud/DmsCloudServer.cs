@@ -138,7 +138,6 @@ namespace DmsCloud
             });
             app.MapGet("/auth/jobpasswords/by-jobid/{jobId:int}", (int jobId) =>
                 passwords.TryGetValue(jobId, out var password) ? Results.Text(password) : Results.NotFound());
-            app.MapGet("/ping", () => Results.Ok());
 
             // catalog: tables and rows from the data folder, paged and sorted
             app.MapGet("/catalog/tables", (int? pageNumber, int? pageSize, string searchTerm, string sortBy, string sortOrder) =>

@@ -30,7 +30,6 @@ namespace dmsCloudService.ApiClient
         private const string JobsShortUrl = "jobs/short";
         private const string JobsShortPagedUrl = "jobs/short/paged?skip={0}&take={1}";
         private const string JobChannelsUrl = "jobs/{0}/channels";
-        private const string PingUrl = "ping";
         private const string LicenseCheckUrl = "licenses/check";
 
         public DmsCloudApiClient(HttpClient client) : base(client)
@@ -111,18 +110,6 @@ namespace dmsCloudService.ApiClient
         {
             var path = string.Format(JobsShortPagedUrl, skip, take) + string.Concat(jobTypes.Select(c => "&jobTypes=" + c));
             return await Get<IEnumerable<JobShortResponse>>(path, accessToken, headers);
-        }
-
-        public async Task<bool> Ping(string accessToken, IDictionary<string, string> headers)
-        {
-            try
-            {
-                return await PingGet(PingUrl, accessToken, headers);
-            }
-            catch (HttpRequestException)
-            {
-                return false;
-            }
         }
 
         /// <summary>

@@ -24,7 +24,6 @@ namespace dmsCloudService.ApiClient
         Task<bool> UpdateJobById(int id, DateTime? startTime, DateTime? stopTime, string name, string accessToken, IDictionary<string, string> headers, bool setStopTime);
         Task<IEnumerable<JobShortResponse>> GetCloudJobsShort(string accessToken, IDictionary<string, string> headers);
         Task<IEnumerable<JobShortResponse>> GetCloudJobsShortPaged(IEnumerable<JobType> jobTypes, int skip, int take, string accessToken, IDictionary<string, string> headers);
-        Task<bool> Ping(string accessToken, IDictionary<string, string> headers);
         Task<JobShortResponse> CreateJob(JobShortResponse job, Guid companyId, string accessToken, IDictionary<string, string> headers);
         Task<bool> UploadChannelData(int jobId, JobChannelData data, string accessToken, IDictionary<string, string> headers);
         Task<IEnumerable<JobChannelData>> GetJobChannelData(int jobId, string accessToken, IDictionary<string, string> headers);
