@@ -93,6 +93,8 @@ namespace dmsCloudService.Services.Responses
         public bool IsCompleted { get; set; }
         public bool IsFailed { get; set; }
         public bool IsPaused { get; set; }
+        // completed by a cancel or stop, not by its end
+        public bool IsStopped { get; set; }
         public int ChannelsTotal { get; set; }
         public int ChannelsExported { get; set; }
     }
