@@ -116,7 +116,7 @@ namespace DmsCloud
                 }
                 var token = Guid.NewGuid().ToString("N");
                 tokens[token] = true;
-                return Results.Json(new { access_token = token, token_type = "Bearer", expires_in = 3600 });
+                return Results.Json(new { access_token = token });
             });
             app.MapGet("/auth/companies/by-email/{email}/v2", (string email) =>
             {
@@ -295,7 +295,7 @@ namespace DmsCloud
                 : rows.OrderByDescending(c => c[key]?.ToString(), StringComparer.Ordinal);
             var size = pageSize ?? 20;
             var page = rows.Skip(((pageNumber ?? 1) - 1) * size).Take(size).Select(c => c.DeepClone()).ToArray();
-            return new JsonObject { ["items"] = new JsonArray(page), ["totalCount"] = items.Count };
+            return new JsonObject { ["items"] = new JsonArray(page) };
         }
     }
 }
