@@ -83,6 +83,8 @@ namespace CloudServiceTest
         {
             var home = await Get("home");
             Assert.AreEqual("dms-cloud-service", (string)home["service"]);
+            // the start sets the startup time
+            Assert.AreNotEqual(default(DateTime).ToString("dd MMM yyyy HH:mm:ss"), (string)home["startupTime"]);
         }
 
         [TestMethod]
