@@ -202,6 +202,7 @@ namespace CloudServiceTest
         {
             await client.PostAsJsonAsync("api/Import/start", new { jobs = new[] { new { identifier = "J20260110080000" } } });
             Assert.AreEqual(2, await ImportStatus("J20260110080000"));
+            Assert.AreEqual(100, (int)(await Get("api/Import"))["jobs"]["J20260110080000"]["progress"]);
             var job = (await Get("api/Jobs/J20260110080000/with-statuses"));
             Assert.AreEqual(1, (int)job["jobType"]);
             Assert.AreEqual("101.5;102.25;", Sql("SELECT group_concat(ifnull(Pressure, ''), ';') FROM [J20260110080000_COM1_Data]"));
