@@ -116,7 +116,7 @@ namespace DmsCloud
                 }
                 var token = Guid.NewGuid().ToString("N");
                 tokens[token] = true;
-                return Results.Json(new { access_token = token, token_type = "Bearer", expires_in = 3600 });
+                return Results.Json(new { access_token = token });
             });
             app.MapGet("/auth/companies/by-email/{email}/v2", (string email) =>
             {
@@ -138,7 +138,6 @@ namespace DmsCloud
             });
             app.MapGet("/auth/jobpasswords/by-jobid/{jobId:int}", (int jobId) =>
                 passwords.TryGetValue(jobId, out var password) ? Results.Text(password) : Results.NotFound());
-            app.MapGet("/ping", () => Results.Ok());
 
             // catalog: tables and rows from the data folder, paged and sorted
             app.MapGet("/catalog/tables", (int? pageNumber, int? pageSize, string searchTerm, string sortBy, string sortOrder) =>
@@ -296,7 +295,7 @@ namespace DmsCloud
                 : rows.OrderByDescending(c => c[key]?.ToString(), StringComparer.Ordinal);
             var size = pageSize ?? 20;
             var page = rows.Skip(((pageNumber ?? 1) - 1) * size).Take(size).Select(c => c.DeepClone()).ToArray();
-            return new JsonObject { ["items"] = new JsonArray(page), ["totalCount"] = items.Count };
+            return new JsonObject { ["items"] = new JsonArray(page) };
         }
     }
 }
