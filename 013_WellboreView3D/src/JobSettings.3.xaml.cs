@@ -792,6 +792,8 @@ namespace WellboreView3D
         /// </summary>
         private bool CheckIfToShow(string attributes, string attribute)
         {
+            // the letter codes stand before the first space; the column's name may follow them
+            attributes = attributes.Split(' ')[0];
             if (mode == MainWindow.Modes.JobSimulation)
             {
                 if (attributes.Contains("S") && attributes.Contains(attribute))
