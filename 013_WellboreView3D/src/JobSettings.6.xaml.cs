@@ -290,7 +290,7 @@ namespace WellboreView3D {
             cbDeviationData.Width = 200;
 
             // the picker opens on the cells of the columns headed exactly "Tubing" and "Casing"
-            AddColumn(dgTubularData, null, "No.", "id", true);
+            AddColumn(dgTubularData, null, dictionary.Translate("Nr"), "id", true);
             AddColumn(dgTubularData, null, dictionary.Translate("TopMD"), "topMD");
             AddColumn(dgTubularData, null, dictionary.Translate("BottomMD"), "bottomMD");
             AddColumn(dgTubularData, null, "Tubing", "outerDiameter", true);
@@ -321,7 +321,7 @@ namespace WellboreView3D {
             // pumping schedule
             TBSelectedSchedule.VerticalAlignment = VerticalAlignment.Center;
             TBSelectedSchedule.Margin = new Thickness(6, 0, 6, 0);
-            StackPanel spStages = Row(Text(new System.Windows.Controls.Label(), "Zone"), Text(BtnPreviousStage, "<"), TBSelectedSchedule, Text(BtnNextStage, ">"),
+            StackPanel spStages = Row(Text(new System.Windows.Controls.Label(), "Zone"), Text(BtnPreviousStage, "PreviousZone"), TBSelectedSchedule, Text(BtnNextStage, "NextZone"),
                 Text(BtnAddNewStage, "AddZone"), Text(BtnDuplicateStage, "DuplicateZone"), Text(BtnRemoveStage, "RemoveZone"));
             spPagesButtons.Orientation = Orientation.Horizontal;
             spPagesButtons.Margin = new Thickness(12, 0, 0, 0);
@@ -344,7 +344,7 @@ namespace WellboreView3D {
             dgPumpingSchedule.HeadersVisibility = DataGridHeadersVisibility.None;
             spPumpingScheduleHeader.Orientation = Orientation.Horizontal;
             spAdditivesHeader.Orientation = Orientation.Horizontal;
-            StepColumn("No.", "-SFPAB", "StepNumber", 40, true, null, null);
+            StepColumn("Nr", "-SFPAB", "StepNumber", 40, true, null, null);
             StepColumn("Name", "-SAB", "Name", 100, false, null, null);
             StepColumn("Fluid", "-SFB", "Fluid.Name", 110, true, null, btnChooseFluid_Click);
             StepColumn("CleanVolume", "-SF", "StepCleanVolumeDesign", 70, false, rounding, null);
@@ -368,11 +368,11 @@ namespace WellboreView3D {
             bdFluidFrictionToolTip.BorderBrush = Brushes.Gray;
             bdFluidFrictionToolTip.BorderThickness = new Thickness(1);
             bdFluidFrictionToolTip.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-            spPumpingScheduleHeader.Children.Add(HeaderCell(bdFluidFactors, "FrictionFactors XA / XB", fluidCodes, 140, bdFluidFrictionToolTip));
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdFluidFactors, "FrictionFactors", fluidCodes, 140, bdFluidFrictionToolTip));
             StepColumn(null, fluidCodes, "Fluid.DefaultFactorXA", 70, false, rounding, null);
             StepColumn(null, fluidCodes, "Fluid.DefaultFactorXB", 70, false, rounding, null);
             StepColumn("Proppant", "-SPB", "Proppant.Name", 110, true, null, btnChooseProppant_Click);
-            spPumpingScheduleHeader.Children.Add(HeaderCell(bdProppantConcentrationHeader, "ProppantConcentration Start / End", "-SPB", 140));
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdProppantConcentrationHeader, "ProppantConcentrationStartEnd", "-SPB", 140));
             StepColumn(null, "-SPB", "ProppantConcentrationStartDesign", 70, false, rounding, null);
             StepColumn(null, "-SPB", "ProppantConcentrationEndDesign", 70, false, rounding, null);
             StepColumn("ProppantConcentrationAverage", "-SP", "ProppantConcentrationAverageDesign", 70, true, rounding, null);
@@ -389,7 +389,7 @@ namespace WellboreView3D {
             bdProppantCorrectionToolTip.BorderBrush = Brushes.Gray;
             bdProppantCorrectionToolTip.BorderThickness = new Thickness(1);
             bdProppantCorrectionToolTip.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-            spPumpingScheduleHeader.Children.Add(HeaderCell(bdProppantFactors, "ProppantCorrectionFactors XC1..XC5", proppantCodes, 350, bdProppantCorrectionToolTip));
+            spPumpingScheduleHeader.Children.Add(HeaderCell(bdProppantFactors, "ProppantCorrectionFactors", proppantCodes, 350, bdProppantCorrectionToolTip));
             for (int i = 1; i <= 5; i++)
                 StepColumn(null, proppantCodes, "Proppant.DefaultFactorXC" + i, 70, false, rounding, null);
             StepColumn("BHPDesign", "-B", "BHPDesign", 70, false, rounding, null);
