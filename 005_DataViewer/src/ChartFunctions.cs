@@ -92,18 +92,6 @@ namespace DataViewer.ChartFunctions
         }
 
         /// <summary>
-        /// Starts again from the first record (the series must be cleared by the caller)
-        /// </summary>
-        public void Restart()
-        {
-            lock (data)
-            {
-                for (int i = 0; i < startIds.Count; i++) startIds[i] = 1;
-                replayTime = DateTime.MinValue;
-            }
-        }
-
-        /// <summary>
         /// The thread body
         /// </summary>
         public void Run()
@@ -173,7 +161,7 @@ namespace DataViewer.ChartFunctions
                     int count = 0;
                     while (id <= topId && count < MAX_RECORDS_PER_READ && !(replay && !replayRunning))
                     {
-                        float[] values = ReadLine(db, table, id, group, out DateTime dateTime);
+                        float[] values = ReadLine(db, id, group, out DateTime dateTime);
                         if (values != null)
                         {
                             // in replay a record waits until the replay clock reaches it
@@ -192,7 +180,7 @@ namespace DataViewer.ChartFunctions
             return any;
         }
 
-        private float[] ReadLine(DB db, string table, int id, List<ChannelViewType> group, out DateTime dateTime)
+        private float[] ReadLine(DB db, int id, List<ChannelViewType> group, out DateTime dateTime)
         {
             List<float> values = null;
             dateTime = default(DateTime);
@@ -208,7 +196,7 @@ namespace DataViewer.ChartFunctions
             {
                 for (int id = 1; id <= topId; id++)
                 {
-                    if (ReadLine(db, table, id, gd.channels.GetRange(0, 1), out DateTime dateTime) != null) return dateTime;
+                    if (ReadLine(db, id, gd.channels.GetRange(0, 1), out DateTime dateTime) != null) return dateTime;
                 }
             }
             return DateTime.Now;
