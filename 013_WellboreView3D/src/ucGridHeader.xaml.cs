@@ -8,8 +8,6 @@ namespace WellboreView3D
     /// </summary>
     public partial class ucGridHeader : UserControl
     {
-        private string concentrationUnit = "", rateUnit = "", totalUnit = "";
-
         public ucGridHeader()
         {
             InitializeComponent();
@@ -17,31 +15,32 @@ namespace WellboreView3D
 
         public string Header
         {
-            get { return tbHeader.Text; }
             set { tbHeader.Text = value; }
         }
 
         public string ConcentrationUnit
         {
-            get { return concentrationUnit; }
-            set { concentrationUnit = value; tbConcentration.Text = "Conc. [" + value + "]"; }
+            set { tbConcentration.Text = ColumnText("Concentration", value); }
         }
 
         public string RateUnit
         {
-            get { return rateUnit; }
-            set { rateUnit = value; tbRate.Text = "Rate [" + value + "]"; }
+            set { tbRate.Text = ColumnText("Rate", value); }
         }
 
         public string TotalUnit
         {
-            get { return totalUnit; }
             set
             {
-                totalUnit = value;
-                tbStageTotal.Text = "Stage [" + value + "]";
-                tbJobTotal.Text = "Job [" + value + "]";
+                tbStageTotal.Text = ColumnText("StageTotal", value);
+                tbJobTotal.Text = ColumnText("JobTotal", value);
             }
+        }
+
+        // the column's name from the language dictionary (the application's resources) and its unit
+        private string ColumnText(string key, string unit)
+        {
+            return (TryFindResource(key) as string ?? key) + " [" + unit + "]";
         }
     }
 }
