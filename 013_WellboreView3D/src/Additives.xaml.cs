@@ -31,7 +31,6 @@ namespace WellboreView3D
         {
             this.additives = additives;
             this.dictionary = dictionary;
-            Title = dictionary.Translate("Additives");
             dgAdditives.ItemsSource = additives;
             ShowDialog();
             return done;

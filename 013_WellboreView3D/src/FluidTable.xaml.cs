@@ -12,7 +12,6 @@ namespace WellboreView3D
     /// </summary>
     public partial class FluidTable : Window
     {
-        private MainData mainData;
         private dct.LngDictionary dictionary;
         private BottomHoleSettings bottomHoleSettings;
         private FluidTableType fluidTable;
@@ -20,12 +19,10 @@ namespace WellboreView3D
 
         public FluidTable(MainData mainData, dct.LngDictionary dictionary, BottomHoleSettings bottomHoleSettings)
         {
-            this.mainData = mainData;
             this.dictionary = dictionary;
             this.bottomHoleSettings = bottomHoleSettings;
             InitializeComponent();
 
-            Title = dictionary.Translate("Fluids");
             dgtcDensity.Header = dictionary.Translate("Density") + " [" + BottomHoleSettings.Units.CALC_DENSITY_UNIT + "]";
             fluidTable = new FluidTableType(Path.Combine(mainData.mainDirectoryPath, Globals.WellboreViewDataFolder, Globals.FluidDataFilename));
             cbFilter.Items.Add(dictionary.Translate("All"));

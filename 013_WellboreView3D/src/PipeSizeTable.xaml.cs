@@ -28,7 +28,6 @@ namespace WellboreView3D
             this.dictionary = dictionary;
             InitializeComponent();
 
-            Title = dictionary.Translate("PipeSizes");
             PipeSizes pipeSizes = new PipeSizes();
             pipeSizes.ReadFromFile(Path.Combine(mainData.mainDirectoryPath, Globals.WellboreViewDataFolder, Globals.TubularDataFilename));
 

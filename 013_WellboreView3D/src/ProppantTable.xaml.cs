@@ -18,7 +18,6 @@ namespace WellboreView3D
             this.dictionary = dictionary;
             InitializeComponent();
 
-            Title = dictionary.Translate("Proppants");
             ProppantTableType proppantTable = new ProppantTableType(Path.Combine(mainData.mainDirectoryPath, Globals.WellboreViewDataFolder, Globals.ProppantDataFilename));
             if (proppantTable.GetProppant("-") == null)
                 proppantTable.Proppants.Insert(0, new ProppantTableType.ProppantType() { Name = "-" });

@@ -27,7 +27,6 @@ namespace WellboreView3D
             this.dictionary = dictionary;
             this.unitConverter = unitConverter;
             InitializeComponent();
-            Title = dictionary.Translate("Save");
         }
 
         private void btnSaveToDMS_Click(object sender, RoutedEventArgs e)

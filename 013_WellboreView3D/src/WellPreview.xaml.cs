@@ -18,7 +18,6 @@ namespace WellboreView3D
         public WellPreview(WellParameters wellParameters, UnitConverter unitConverter, dct.LngDictionary dictionary, LDData ldData, MainData mainData)
         {
             InitializeComponent();
-            Title = dictionary.Translate("Preview");
             DrawWell(lcuWell, wellParameters, 0, unitConverter, ldData.bottomHoleSettings.units.DepthLengthUnit, dictionary);
 
             // volume of the model of the deepest zone, shown in the volume unit of the settings
