@@ -28,7 +28,7 @@ namespace LightningChartLib.WPF.Charting
     }
 
     public enum AnnotationStyle { Rectangle, RectangleArrow, RoundedRectangle, RoundedRectangleArrow, Arrow, Callout, RoundedCallout, Ellipse, EllipseArrow, Triangle, TriangleArrow }
-    public enum CoordinateSystem { AxisValues, RelativeCoordinatesToTarget, ScreenCoordinates }
+    public enum CoordinateSystem { RelativeCoordinatesToTarget, ScreenCoordinates }
 }
 
 namespace LightningChartLib.WPF.Charting.Axes
@@ -114,7 +114,6 @@ namespace LightningChartLib.WPF.Charting.Views.ViewXY
         public double ValueAtXAxis;
         public LineStyle LineStyle = new LineStyle();
 
-        public LineSeriesCursor() { }
         public LineSeriesCursor(ViewXY owner, AxisX axisX) { }
     }
 }
@@ -142,7 +141,6 @@ namespace LightningChartLib.WPF.Charting.Annotations
         public bool AllowUserInteraction = true;
         public object Tag;
 
-        public AnnotationXY() { }
         public AnnotationXY(ViewXY owner, AxisX axisX, AxisY axisY) { }
     }
 }

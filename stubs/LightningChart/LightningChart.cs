@@ -51,12 +51,10 @@ namespace LightningChartLib.WPF.Charting
 
     public class WpfFont
     {
-        public string Family;
         public double Size;
 
         public WpfFont(string family, double size)
         {
-            Family = family;
             Size = size;
         }
     }

@@ -10,8 +10,8 @@ using LightningChartLib.WPF.Charting.Views.View3D;
 
 namespace LightningChartLib.WPF.Charting
 {
-    public enum ActiveView { ViewXY, View3D }
-    public enum Axis3DBinding { Primary, Secondary }
+    public enum ActiveView { View3D }
+    public enum Axis3DBinding { Primary }
 
     public struct SeriesPoint3D
     {
@@ -29,7 +29,7 @@ namespace LightningChartLib.WPF.Charting
 
     public partial class LightningChart
     {
-        public ActiveView ActiveView = ActiveView.ViewXY;
+        public ActiveView ActiveView;
         public View3D View3D = new View3D();
     }
 
