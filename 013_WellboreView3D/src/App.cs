@@ -4,8 +4,8 @@ using System.Windows;
 namespace WellboreView3D
 {
     /// <summary>
-    /// Start of BottomHole.exe: the application object (its resources are the language and style
-    /// dictionaries the main window sets) and the main window.
+    /// Start of BottomHole.exe: the application object (its resources get the language dictionary
+    /// the main window sets) and the main window.
     /// </summary>
     public class App : Application
     {
