@@ -47,17 +47,11 @@ namespace WellboreView3D
             chart.View3D.PointLineSeries3D.Clear();
             List<WellParameters.WellDeviationDataPoint> survey = wellParameters.DeviationData ?? new List<WellParameters.WellDeviationDataPoint>();
 
-            // the depth unit is linear in the calculation unit: value * factor + offset
-            double factor = 1, offset = 0;
-            UnitConverter.unitType calc, user;
-            if (unitConverter.TryGetUnitParameters(BottomHoleSettings.Units.CALC_DEPTH_LEGTH_UNIT, out calc) && unitConverter.TryGetUnitParameters(depthUnit, out user))
-            {
-                offset = UnitConverter.CalculateValue(0, calc.factor, calc.offset, user.factor, user.offset);
-                factor = UnitConverter.CalculateValue(1, calc.factor, calc.offset, user.factor, user.offset) - offset;
-            }
-            else
-                depthUnit = BottomHoleSettings.Units.CALC_DEPTH_LEGTH_UNIT;
-            Func<WellParameters.WellDeviationDataPoint, SeriesPoint3D> toPoint = p => new SeriesPoint3D(p.ew * factor + offset, -(p.tvd * factor + offset), p.ns * factor + offset);
+            // shown in depthUnit, or in the calculation unit when depthUnit is no length unit
+            string calcUnit = BottomHoleSettings.Units.CALC_DEPTH_LEGTH_UNIT;
+            if (!unitConverter.TryCalculateValue(0, calcUnit, depthUnit, out _)) depthUnit = calcUnit;
+            Func<double, double> toUnit = v => { unitConverter.TryCalculateValue(v, calcUnit, depthUnit, out double d); return d; };
+            Func<WellParameters.WellDeviationDataPoint, SeriesPoint3D> toPoint = p => new SeriesPoint3D(toUnit(p.ew), -toUnit(p.tvd), toUnit(p.ns));
 
             PointLineSeries3D well = new PointLineSeries3D(chart.View3D, Axis3DBinding.Primary, Axis3DBinding.Primary, Axis3DBinding.Primary);
             well.Title.Text = dictionary.Translate("Well");
