@@ -31,36 +31,30 @@ namespace WellboreView3D
             PipeSizes pipeSizes = new PipeSizes();
             pipeSizes.ReadFromFile(Path.Combine(mainData.mainDirectoryPath, Globals.WellboreViewDataFolder, Globals.TubularDataFilename));
 
-            string lengthUnit = unitConverter.GetDefaultUnit("length");
-            string weightUnit = unitConverter.GetDefaultUnit("linear mass");
-            dgtcOD.Header = "OD [" + Convert(unitConverter, BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, ref lengthUnit) + "]";
+            string lengthUnit = ShownUnit(unitConverter, BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, unitConverter.GetDefaultUnit("length"));
+            string weightUnit = ShownUnit(unitConverter, BottomHoleSettings.Units.CALC_LINEAR_WEIGHT_UNIT, unitConverter.GetDefaultUnit("linear mass"));
+            dgtcOD.Header = "OD [" + lengthUnit + "]";
             dgtcID.Header = "ID [" + lengthUnit + "]";
-            dgtcWeight.Header = dictionary.Translate("Weight") + " [" + Convert(unitConverter, BottomHoleSettings.Units.CALC_LINEAR_WEIGHT_UNIT, ref weightUnit) + "]";
-            string l = lengthUnit, w = weightUnit;
+            dgtcWeight.Header = dictionary.Translate("Weight") + " [" + weightUnit + "]";
             dgPipes.ItemsSource = pipeSizes.PipeList.Select(p => new PipeRow()
             {
                 Pipe = p,
-                OD = ToUnit(unitConverter, p.OD, BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, l),
-                ID = ToUnit(unitConverter, p.ID, BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, l),
-                Weight = ToUnit(unitConverter, p.Weight, BottomHoleSettings.Units.CALC_LINEAR_WEIGHT_UNIT, w)
+                OD = ToUnit(unitConverter, p.OD, BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, lengthUnit),
+                ID = ToUnit(unitConverter, p.ID, BottomHoleSettings.Units.CALC_INNER_DIAMETER_UNIT, lengthUnit),
+                Weight = ToUnit(unitConverter, p.Weight, BottomHoleSettings.Units.CALC_LINEAR_WEIGHT_UNIT, weightUnit)
             }).ToList();
         }
 
-        // the unit itself when both units are known, else the calculation unit
-        private static string Convert(UnitConverter unitConverter, string calcUnit, ref string unit)
+        // the unit when values of the calculation unit convert into it, else the calculation unit
+        private static string ShownUnit(UnitConverter unitConverter, string calcUnit, string unit)
         {
-            UnitConverter.unitType u;
-            if (string.IsNullOrEmpty(unit) || !unitConverter.TryGetUnitParameters(unit, out u) || !unitConverter.TryGetUnitParameters(calcUnit, out u))
-                unit = calcUnit;
-            return unit;
+            return unitConverter.TryCalculateValue(0, calcUnit, unit, out _) ? unit : calcUnit;
         }
 
         private static double ToUnit(UnitConverter unitConverter, double value, string calcUnit, string unit)
         {
-            UnitConverter.unitType from, to;
-            if (unit == calcUnit || !unitConverter.TryGetUnitParameters(calcUnit, out from) || !unitConverter.TryGetUnitParameters(unit, out to))
-                return value;
-            return ConvertDouble.ToDouble(UnitConverter.CalculateValue(value, from.factor, from.offset, to.factor, to.offset), 4);
+            unitConverter.TryCalculateValue(value, calcUnit, unit, out double converted);
+            return ConvertDouble.ToDouble(converted, 4);
         }
 
         /// <summary>

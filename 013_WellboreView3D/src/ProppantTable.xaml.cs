@@ -25,11 +25,12 @@ namespace WellboreView3D
             // bulk density is stored in kg/m³
             string unit = bottomHoleSettings.units.BulkDensity;
             UnitConverter unitConverter = new UnitConverter(DB.GetConnectionString(mainData), mainData.SQLDatabaseName, nameof(UnitConverter));
-            UnitConverter.unitType from, to = null;
-            bool convert = unitConverter.TryGetUnitParameters(BottomHoleSettings.Units.CALC_MASS_CONCENTRATION, out from) && unitConverter.TryGetUnitParameters(unit, out to);
-            if (!convert) unit = BottomHoleSettings.Units.CALC_MASS_CONCENTRATION;
+            if (!unitConverter.TryCalculateValue(0, BottomHoleSettings.Units.CALC_MASS_CONCENTRATION, unit, out _)) unit = BottomHoleSettings.Units.CALC_MASS_CONCENTRATION;
             foreach (ProppantTableType.ProppantType p in proppantTable.Proppants)
-                p.BulkDensityInSelectedUnit = convert ? ConvertDouble.ToDouble(UnitConverter.CalculateValue(p.BulkDensity, from.factor, from.offset, to.factor, to.offset), 3) : p.BulkDensity;
+            {
+                unitConverter.TryCalculateValue(p.BulkDensity, BottomHoleSettings.Units.CALC_MASS_CONCENTRATION, unit, out double bulkDensity);
+                p.BulkDensityInSelectedUnit = ConvertDouble.ToDouble(bulkDensity, 3);
+            }
             dgtcBulkDensity.Header = dictionary.Translate("BulkDensity") + " [" + unit + "]";
             dgProppants.ItemsSource = proppantTable.Proppants;
         }
