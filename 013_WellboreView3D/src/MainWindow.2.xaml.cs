@@ -468,10 +468,9 @@ namespace WellboreView3D
         private double ToCalcUnit(UnitConverter unitConverter, double value, int i)
         {
             string[] calcUnits = { BottomHoleSettings.Units.CALC_VOLUME_UNIT, BottomHoleSettings.Units.CALC_PRESSURE_UNIT, BottomHoleSettings.Units.CALC_VOLUME_FLOW_RATE_UNIT };
-            string unit = channelLists.toReadFromDatabase[i].channelUnitName;
-            if (unit == calcUnits[i] || !unitConverter.TryGetUnitParameters(unit, out UnitConverter.unitType from) || !unitConverter.TryGetUnitParameters(calcUnits[i], out UnitConverter.unitType to))
-                return value;
-            return UnitConverter.CalculateValue(value, from.factor, from.offset, to.factor, to.offset);
+            // a unit that does not convert leaves the value as it is
+            unitConverter.TryCalculateValue(value, channelLists.toReadFromDatabase[i].channelUnitName, calcUnits[i], out double converted);
+            return converted;
         }
 
         /// <summary>
