@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
+using System.Reflection;
+using System.Runtime.Serialization;
 using dravevo;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -9,10 +11,9 @@ namespace UnitTest
     [TestClass]
     public class ChannelListTest
     {
-        // UnitList's instance methods (ReadChannelList, ReadFromFile, the writers) cannot run under
-        // Mono: UnitList holds a dct.LngDictionary, whose ResourceDictionary fields need
-        // PresentationFramework. Channel list lines are parsed here by the static parsers that
-        // ReadChannelList runs for each line, into ChannelListType as it does.
+        // UnitList.ReadChannelList names a MessageBox (no PresentationFramework under Mono):
+        // channel list lines are parsed here by the static parsers that it runs for each line,
+        // into ChannelListType as it does.
         static ChannelListType ParseLine(string line)
         {
             string[] values = line.Split(';');
@@ -60,26 +61,46 @@ namespace UnitTest
             Assert.IsTrue(UnitList.CheckIfIsOutputAndGetParameters(output, out string unit, out string source, out ChannelListType.OutputWorkModes mode,
                 out ChannelListType.OutputStates state, out double min, out double max, out dataType, out bool latch));
             Assert.AreEqual(ChannelListType.OutputWorkModes.Window, mode);
-            Assert.AreEqual(ChannelListType.OutputWorkModes.MinMax, mode);
             Assert.AreEqual(ChannelListType.OutputStates.NormalClosed, state);
             Assert.AreEqual(5, max, 1e-12);
         }
 
         [TestMethod]
-        public void UnitsOfASavedLayoutAreReadBack()
+        public void UnitListIsWrittenAndReadBack()
         {
-            string path = Path.Combine(Path.GetTempPath(), "ld_" + Path.GetRandomFileName());
-            DataReaderSettings settings = new DataReaderSettings();
-            settings.unitList.Add(new UnitListType() { connectionType = "ETH", id = "U1", protocol = "modbusTCP", ethIP = "127.0.0.1", ethPorts = new List<int> { 502 } });
-            settings.unitList.Add(new UnitListType() { connectionType = "COM", id = "U2", protocol = "ascii", comPortParity = Parity.Even, comPortStopBits = StopBits.Two });
-            Serialization.SerializeObject(path, settings);
-
-            DataReaderSettings read = Serialization.DeserializeObject<DataReaderSettings>(path);
-            File.Delete(path);
-            Assert.IsNotNull(read);
-            Assert.AreEqual(502, read.unitList[0].ethPorts[0]);
-            Assert.AreEqual(Parity.Even, read.unitList[1].comPortParity);
-            Assert.AreEqual(StopBits.Two, read.unitList[1].comPortStopBits);
+            string path = Path.Combine(Path.GetTempPath(), "units_" + Path.GetRandomFileName() + ".txt");
+            List<UnitListType> units = new List<UnitListType>
+            {
+                new UnitListType { connectionType = "ETH", id = "U1", protocol = "ModbusTCP", ethIP = "10.0.0.5", ethPorts = new List<int> { 502, 503 }, name = "Blender", timeout = 5000 },
+                new UnitListType { connectionType = "COM", id = "U2", protocol = "Ascii", comPortName = "COM3", comPortBaudRate = 9600, comPortDataBits = 8,
+                    comPortParity = Parity.Even, comPortStopBits = StopBits.Two, timeFormat = "HH:mm:ss;fff", separatorString = ";", dataTimeout = 200 },
+            };
+            // the reader names each unit in the dictionary's language; its constructor loads WPF
+            // resources (not in Mono): an object made without it, with no languages
+            dct.LngDictionary dictionary = (dct.LngDictionary)FormatterServices.GetUninitializedObject(typeof(dct.LngDictionary));
+            typeof(dct.LngDictionary).GetField("languages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dictionary, new List<dct.LangType>());
+            List<UnitListType> read = new List<UnitListType>();
+            try
+            {
+                Assert.IsTrue(new UnitList().WriteToFile(path, units));
+                Assert.AreEqual("true", new UnitList().ReadFromFile(path, read, dictionary));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+            Assert.AreEqual(2, read.Count);
+            CollectionAssert.AreEqual(new List<int> { 502, 503 }, read[0].ethPorts);
+            Assert.AreEqual("10.0.0.5", read[0].ethIP);
+            Assert.AreEqual(5000, read[0].timeout);
+            Assert.AreEqual(-1, read[0].dataTimeout);
+            Assert.AreEqual("COM3", read[1].comPortName);
+            Assert.AreEqual(Parity.Even, read[1].comPortParity);
+            Assert.AreEqual(StopBits.Two, read[1].comPortStopBits);
+            // the time format's ';' and the separator come back from their names
+            Assert.AreEqual("HH:mm:ss;fff", read[1].timeFormat);
+            Assert.AreEqual("Semicolon", read[1].separatorString);
+            Assert.AreEqual(200, read[1].dataTimeout);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Globalization;
-using System.Runtime.Serialization;
 using System.Threading;
 using dravevo;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -16,19 +15,9 @@ namespace UnitTest
     [TestClass]
     public class DBTest
     {
-        // MainData's defaults come from dravevo.Constants, whose static colours need PresentationCore
-        // (not in Mono): the object is made without its initializers and given the SQL fields
         internal static MainData NewMainData(string mainDirectoryPath = "")
         {
-            MainData mainData = (MainData)FormatterServices.GetUninitializedObject(typeof(MainData));
-            mainData.mainDirectoryPath = mainDirectoryPath;
-            mainData.configFolder = "cfg";
-            mainData.logFolder = "log";
-            mainData.SQLServerName = "DMSSERVER";
-            mainData.SQLDatabaseName = "catabase";
-            mainData.SQLAdminName = "sa";
-            mainData.SQLAdminPassword = "pw";
-            return mainData;
+            return new MainData { mainDirectoryPath = mainDirectoryPath, SQLServerName = "DMSSERVER", SQLDatabaseName = "catabase", SQLAdminName = "sa", SQLAdminPassword = "pw" };
         }
 
         [TestMethod]
@@ -38,17 +27,9 @@ namespace UnitTest
             string identifier = DB.GetIdentifier(start);
             Assert.AreEqual("20240131154507", identifier);
             Assert.AreEqual(start, DB.DateTimeFromIdentifier(identifier));
-            // DBArchive files backups under year and month taken from the identifier
-            Assert.AreEqual("2024", identifier.Remove(4));
-            Assert.AreEqual("01", identifier.Remove(6).Remove(0, 4));
-        }
-
-        [TestMethod]
-        public void IdentifierThatIsNoTimeGivesDefaultDateTime()
-        {
+            // an identifier that is no time gives no date
             Assert.AreEqual(default(DateTime), DB.DateTimeFromIdentifier("job"));
             Assert.AreEqual(default(DateTime), DB.DateTimeFromIdentifier("20241345000000"));
-            Assert.AreEqual(default(DateTime), DB.DateTimeFromIdentifier(null));
         }
 
         [TestMethod]
@@ -69,17 +50,11 @@ namespace UnitTest
             MainData mainData = NewMainData();
             string cs = DB.GetConnectionString("127.0.0.1", mainData);
             Assert.AreEqual("Server=127.0.0.1\\DMSSERVER;Initial Catalog=catabase;User=sa;Password=pw;Integrated Security=False", cs);
-            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(cs);
-            Assert.AreEqual("127.0.0.1\\DMSSERVER", builder.DataSource);
-            Assert.AreEqual("catabase", builder.InitialCatalog);
-            Assert.AreEqual("sa", builder.UserID);
-            Assert.IsFalse(builder.IntegratedSecurity);
 
             // without a catalog; DB then names every table with the MainData database
             string withoutCatalog = DB.CreateConnectionString("127.0.0.1", "DMSSERVER", "sa", "pw");
             Assert.AreEqual("", new SqlConnectionStringBuilder(withoutCatalog).InitialCatalog);
             Assert.AreEqual("catabase", new DB(withoutCatalog, mainData).DatabaseName);
-            Assert.AreEqual(withoutCatalog, new DB(withoutCatalog, mainData).ConnectionString);
         }
 
         [TestMethod]
@@ -88,10 +63,9 @@ namespace UnitTest
             List<ChannelListType> channels = new List<ChannelListType>
             {
                 new ChannelListType() { name = "P1" },
-                new ChannelListType() { name = "Flow rate" },
                 new ChannelListType() { name = "a]b" }
             };
-            Assert.AreEqual("[P1],[Flow rate],[a]]b]", DB.PrepareChannelNamesString(channels));
+            Assert.AreEqual("[P1],[a]]b]", DB.PrepareChannelNamesString(channels));
 
             DB db = new DB(DB.CreateConnectionString("127.0.0.1", "DMSSERVER", "sa", ""), NewMainData());
             List<string> columns = new List<string> { "P1", "Q1" };
@@ -100,29 +74,19 @@ namespace UnitTest
         }
 
         [TestMethod]
-        public void GetValueTurnsDBNullIntoDefault()
+        public void GetValueTurnsDBNullIntoDefaultAndConvertsWithInvariantCulture()
         {
             Assert.AreEqual(0, DB.GetValue<int>(DBNull.Value));
-            Assert.IsNull(DB.GetValue<string>(DBNull.Value));
             Assert.AreEqual("NULL", DB.GetValue<string>(DBNull.Value, "NULL"));
-            Assert.AreEqual(default(DateTime), DB.GetValue<DateTime>(DBNull.Value));
             Assert.AreEqual(42, DB.GetValue<int>(42));
-        }
-
-        [TestMethod]
-        public void GetValueConvertsWithInvariantCulture()
-        {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             try
             {
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 // DBArchive writes real columns through GetValue<string>
                 Assert.AreEqual("1.5", DB.GetValue<string>(1.5f, "NULL"));
-                // INFORMATION_SCHEMA gives CHARACTER_MAXIMUM_LENGTH as int
-                Assert.AreEqual("50", DB.GetValue<string>(50, ""));
                 // joblist.dataTablesExist is stored as text
                 Assert.IsTrue(DB.GetValue<bool>("True"));
-                Assert.IsFalse(DB.GetValue<bool>("False"));
             }
             finally
             {

@@ -54,6 +54,8 @@ namespace UnitTest
             WriteLicenseFile(null, "0101209901012100");
             Assert.IsFalse(Access(out Checker.Statuses status));
             Assert.IsFalse(status.valid);
+            // refused before its dates are taken
+            Assert.AreEqual(default(DateTime), status.expDate);
         }
 
         [TestMethod]
@@ -62,6 +64,8 @@ namespace UnitTest
             WriteLicenseFile("0123456789ABCDEF0123", "0101209901012100");
             Assert.IsFalse(Access(out Checker.Statuses status));
             Assert.IsFalse(status.valid);
+            // refused before its dates are taken
+            Assert.AreEqual(default(DateTime), status.expDate);
         }
 
         [TestMethod]

@@ -19,10 +19,11 @@ namespace UnitTest
             server.Listen(name, 1);
             NamedPipes client = new NamedPipes();
 
-            // the listener keeps only messages that start with the awaited text while it waits
+            // the listener keeps only messages that start with the awaited text while it waits:
+            // sent until the wait takes one (at most its 5 s)
             Task<bool> wait = Task.Run(() => server.WaitForMessage(NamedPipes.MESSAGE_LANGUAGE, 5000));
-            System.Threading.Thread.Sleep(100);
-            client.Send(NamedPipes.MESSAGE_LANGUAGE + ":en-GB", name, 2000);
+            do client.Send(NamedPipes.MESSAGE_LANGUAGE + ":en-GB", name, 2000);
+            while (!wait.Wait(100));
 
             Assert.IsTrue(wait.Result);
             Assert.AreEqual(NamedPipes.MESSAGE_LANGUAGE + ":en-GB", server.Messages[0].text);

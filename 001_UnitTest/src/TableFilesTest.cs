@@ -46,5 +46,26 @@ namespace UnitTest
             Assert.AreEqual(1.88, first.BulkDensity, 1e-9);
             Assert.AreEqual(0.9, first.DefaultFactorXC5, 1e-9);
         }
+
+        [TestMethod]
+        public void PipeTableIsWrittenSortedByOuterDiameterInEitherUnit()
+        {
+            // PipeSizes.ReadFromFile names a MessageBox (no PresentationFramework under Mono): the
+            // written lines are checked here
+            string path = Path.Combine(Path.GetTempPath(), "pipes_" + Path.GetRandomFileName() + ".txt");
+            PipeSizes pipes = new PipeSizes();
+            pipes.PipeList.Add(new PipeSizes.PipeSizeType { NominalPipeSize = "3 1/2", OD_mm = 88.9, ID_mm = 76, Weight_kg_m = 13.7 });
+            pipes.PipeList.Add(new PipeSizes.PipeSizeType { NominalPipeSize = "2 3/8", OD_inch = 2.375, ID_inch = 1.995, Weight_lb_ft = 4.7 });
+            Assert.IsTrue(pipes.WriteToFile(path));
+
+            string[] lines = File.ReadAllLines(path, System.Text.Encoding.Unicode);
+            File.Delete(path);
+            Assert.AreEqual(2, lines.Length);
+            string[] first = lines[0].Split(';');
+            Assert.AreEqual(7, first.Length);
+            Assert.AreEqual("2 3/8", first[0]);
+            Assert.AreEqual(2.375, double.Parse(first[1]), 1e-9);
+            Assert.AreEqual("3 1/2", lines[1].Split(';')[0]);
+        }
     }
 }

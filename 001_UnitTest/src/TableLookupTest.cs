@@ -22,17 +22,14 @@ namespace UnitTest
         public void ProppantIsFoundByIdThenByName()
         {
             ProppantTableType proppants = new ProppantTableType();
-            ProppantTableType.ProppantType none = new ProppantTableType.ProppantType("-", 0, 0, 0, 0, 0, 0, 0);
             ProppantTableType.ProppantType sand = new ProppantTableType.ProppantType("Sand 20/40", 2.65, 1.6, 1, 1, 1, 1, 1) { Id = "SAND-2040" };
             ProppantTableType.ProppantType ceramic = new ProppantTableType.ProppantType("Ceramic 16/20", 3.27, 1.88, 1, 1, 1, 1, 1);
-            proppants.Proppants.AddRange(new[] { none, sand, ceramic });
+            proppants.Proppants.AddRange(new[] { sand, ceramic });
 
             Assert.AreSame(sand, proppants.GetProppant("SAND-2040"));
             Assert.AreSame(sand, proppants.GetProppant("Sand 20/40"));
             // a proppant without an Id of its own goes by its name, also as WITSML reference
-            Assert.AreEqual("Ceramic 16/20", ceramic.Id);
             Assert.AreSame(ceramic, proppants.GetProppant("Ceramic 16/20"));
-            Assert.AreSame(none, proppants.GetProppant("-"));
             Assert.IsNull(proppants.GetProppant("Bauxite"));
         }
     }

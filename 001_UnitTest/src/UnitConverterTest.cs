@@ -72,11 +72,7 @@ namespace UnitTest
             File.WriteAllText(Path.Combine(folder, "units", "UnitConverter.txt"), "pressure;psi;0.0689475729;0\npressure;bar;1;0\n");
             string table = Path.Combine(folder, "table.txt");
             File.WriteAllText(table, "pressure;bar;1;0\n");
-            // MainData's defaults come from Constants, whose colours need PresentationCore (not in
-            // Mono): the object is made without running its initialisers
-            MainData mainData = (MainData)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MainData));
-            mainData.mainDirectoryPath = folder;
-            mainData.unitsFolder = "units";
+            MainData mainData = new MainData { mainDirectoryPath = folder };
 
             UnitConverter converter = new UnitConverter(table);
             Assert.AreEqual("bar", converter.GetDefaultUnit("pressure"));
