@@ -66,7 +66,7 @@ namespace UnitTest
         }
 
         [TestMethod]
-        public void UnitListIsWrittenAndReadBack()
+        public void MeasuringUnitListIsWrittenAndReadBack()
         {
             string path = Path.Combine(Path.GetTempPath(), "units_" + Path.GetRandomFileName() + ".txt");
             List<UnitListType> units = new List<UnitListType>

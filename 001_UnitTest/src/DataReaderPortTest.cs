@@ -49,7 +49,6 @@ namespace UnitTest
             UnitListType unit = new UnitListType { connectionType = "ETH", protocol = protocol, ethIP = "127.0.0.1", separatorString = "Semicolon", timeout = 3000 };
             unit.ethPorts.Add(((IPEndPoint)device.LocalEndpoint).Port);
             MainData mainData = DBTest.NewMainData(Path.GetTempPath());
-            mainData.unitsFolder = "units";
             dct.LngDictionary dictionary = (dct.LngDictionary)FormatterServices.GetUninitializedObject(typeof(dct.LngDictionary));
             DataReaderPort newPort = new DataReaderPort(unit, mainData, dictionary);
             newPort.portConnected += p => { };

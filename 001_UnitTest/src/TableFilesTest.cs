@@ -54,8 +54,8 @@ namespace UnitTest
             // written lines are checked here
             string path = Path.Combine(Path.GetTempPath(), "pipes_" + Path.GetRandomFileName() + ".txt");
             PipeSizes pipes = new PipeSizes();
-            pipes.PipeList.Add(new PipeSizes.PipeSizeType { NominalPipeSize = "3 1/2", OD_mm = 88.9, ID_mm = 76, Weight_kg_m = 13.7 });
-            pipes.PipeList.Add(new PipeSizes.PipeSizeType { NominalPipeSize = "2 3/8", OD_inch = 2.375, ID_inch = 1.995, Weight_lb_ft = 4.7 });
+            pipes.PipeList.Add(new PipeSizes.PipeSizeType { NominalPipeSize = "10 3/4", OD_inch = 10.75, ID_inch = 9.95, Weight_lb_ft = 45.5 });
+            pipes.PipeList.Add(new PipeSizes.PipeSizeType { NominalPipeSize = "4 1/2", OD_mm = 114.3, ID_mm = 100.5, Weight_kg_m = 17.3 });
             Assert.IsTrue(pipes.WriteToFile(path));
 
             string[] lines = File.ReadAllLines(path, System.Text.Encoding.Unicode);
@@ -63,9 +63,9 @@ namespace UnitTest
             Assert.AreEqual(2, lines.Length);
             string[] first = lines[0].Split(';');
             Assert.AreEqual(7, first.Length);
-            Assert.AreEqual("2 3/8", first[0]);
-            Assert.AreEqual(2.375, double.Parse(first[1]), 1e-9);
-            Assert.AreEqual("3 1/2", lines[1].Split(';')[0]);
+            Assert.AreEqual("4 1/2", first[0]);
+            Assert.AreEqual(114.3, double.Parse(first[2]), 1e-9);
+            Assert.AreEqual("10 3/4", lines[1].Split(';')[0]);
         }
     }
 }
