@@ -24,7 +24,7 @@ namespace dravevo
             this.Resources = dictionary.SetLanguage();
             this.dictionary = dictionary;
             unitConverter = new UnitConverter(Path.Combine(mainData.mainDirectoryPath, mainData.unitsFolder, "UnitConverter.txt"));
-            physicalSizes = unitConverter.GetPhysicalSizes() ?? new List<string[]>();
+            physicalSizes = unitConverter.GetPhysicalSizes();
             foreach (string[] physicalSize in physicalSizes) cbPhysicalSize.Items.Add(dictionary.ExcludeTranslation(physicalSize[1], physicalSize[0]));
         }
 
@@ -64,7 +64,7 @@ namespace dravevo
         private void cbPhysicalSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             lbUnits.Items.Clear();
-            unitNames = cbPhysicalSize.SelectedIndex == -1 ? new List<string[]>() : unitConverter.GetUnitNames(physicalSizes[cbPhysicalSize.SelectedIndex][0]) ?? new List<string[]>();
+            unitNames = cbPhysicalSize.SelectedIndex == -1 ? new List<string[]>() : unitConverter.GetUnitNames(physicalSizes[cbPhysicalSize.SelectedIndex][0]);
             foreach (string[] unitName in unitNames) lbUnits.Items.Add(dictionary.ExcludeTranslation(unitName[1], unitName[0]));
         }
 

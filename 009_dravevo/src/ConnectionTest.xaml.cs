@@ -64,6 +64,8 @@ namespace dravevo
             port = null;
             stopped.dataReceived -= port_dataReceived;
             stopped.messageReceived -= port_messageReceived;
+            stopped.logMessage -= port_logMessage;
+            stopped.portConnected -= port_portConnected;
             stopped.DataPortInfo.dataPortInfoChanged -= DataPortInfo_dataPortInfoChanged;
             stopped.Stop();
         }

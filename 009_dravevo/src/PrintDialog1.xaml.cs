@@ -12,14 +12,12 @@ namespace print
     public partial class PrintDialog1 : Window
     {
         private Image image;
-        private dct.LngDictionary dictionary;
 
         public PrintDialog1(Image image, dct.LngDictionary dictionary)
         {
             InitializeComponent();
+            this.Resources = dictionary.SetLanguage();
             this.image = image;
-            this.dictionary = dictionary;
-            Title = dictionary.Translate("Print");
             bdPreview.Child = image;
         }
 

@@ -78,7 +78,7 @@ namespace dravevo
         private void StoreTranslation()
         {
             List<LangType> languages = dictionary.GetLanguageList();
-            if (currentLanguage < 0 || languages == null || currentLanguage >= languages.Count) return;
+            if (currentLanguage < 0 || currentLanguage >= languages.Count) return;
             string result = "";
             for (int j = 0; j < languages.Count; j++)
             {
