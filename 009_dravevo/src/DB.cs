@@ -24,8 +24,8 @@ namespace dravevo
     /// </summary>
     public class DB
     {
-        public const string JOBLIST_TABLE = "joblist";
-        public const string DATETIME_COLUMN = "DateTime";
+        private const string JOBLIST_TABLE = "joblist";
+        private const string DATETIME_COLUMN = "DateTime";
 
         private readonly MainData mainData;
 
@@ -87,7 +87,7 @@ namespace dravevo
         public static string GetDataTableName(string identifier, string connection) { return identifier + "_" + connection + "_Data"; }
         public static string GetEventTableName(string identifier) { return identifier + "_Events"; }
         public static string GetJobPropertiesTableName(string identifier) { return identifier + "_JobProperties"; }
-        public static string GetWellParametersTableName(string identifier) { return identifier + "_WellParameters"; }
+        private static string GetWellParametersTableName(string identifier) { return identifier + "_WellParameters"; }
 
         // edited samples of a data table ("<identifier>_<connection>_Data" -> "..._ModifiedData")
         public static string GetModifiedDataTableName(string dataTableName)
