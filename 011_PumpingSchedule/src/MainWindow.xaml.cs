@@ -1432,9 +1432,9 @@ namespace PumpingSchedule
         /// </summary>
         private void ExportData(string filepath, bool exportAsCSV)
         {
-            if (dataTable.Columns.Count == 0) return;
             if (ldData == null) return;
             if (dataTable == null) return;
+            if (dataTable.Columns.Count == 0) return;
 
             try
             {
@@ -1478,8 +1478,9 @@ namespace PumpingSchedule
                         for (int i = 0; i < stepValuesAndChannelsInfo.Count; i++)
                         {
                             // ChannelListSettings is indexed by the position in the stage channel
-                            // list. This relies on the settings order built in Window_Loaded.
-                            if (ChannelSelected(ldData.pumpingScheduleSettings.ChannelListSettings[i]))
+                            // list. This relies on the settings order built in Window_Loaded; the
+                            // channels past it (the additives) are taken as they are, as in Copy.
+                            if (i < ldData.pumpingScheduleSettings.ChannelListSettings.Count ? ChannelSelected(ldData.pumpingScheduleSettings.ChannelListSettings[i]) : ChannelSelected(stepValuesAndChannelsInfo[i]))
                             {
 
                                 if (stepValuesAndChannelsInfo[i].dataType == dravevo.PumpingScheduleType.ChannelIntType.DataTypes.t_Real)
@@ -1487,7 +1488,7 @@ namespace PumpingSchedule
                                     if (dravevo.ConvertDouble.TryConvertToDouble(stepValuesAndChannelsInfo[i].value, out double value))
                                     {
                                         var recalculatedValue = value;
-                                        if(stepValuesAndChannelsInfo[i].unit != "-" && !string.IsNullOrWhiteSpace(ldData.pumpingScheduleSettings.ChannelListSettings[i].selectedUnit) && ldData.pumpingScheduleSettings.ChannelListSettings[i].selectedUnit != "-")
+                                        if(i < ldData.pumpingScheduleSettings.ChannelListSettings.Count && stepValuesAndChannelsInfo[i].unit != "-" && !string.IsNullOrWhiteSpace(ldData.pumpingScheduleSettings.ChannelListSettings[i].selectedUnit) && ldData.pumpingScheduleSettings.ChannelListSettings[i].selectedUnit != "-")
                                         {
                                             if (unitConverter.TryGetUnitParameters(stepValuesAndChannelsInfo[i].unit, out dravevo.UnitConverter.unitType currUnit)
                                                 && unitConverter.TryGetUnitParameters(ldData.pumpingScheduleSettings.ChannelListSettings[i].selectedUnit, out dravevo.UnitConverter.unitType selUnit))

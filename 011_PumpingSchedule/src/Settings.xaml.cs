@@ -34,11 +34,12 @@ namespace PumpingSchedule
                 // a channel without a known unit keeps its own
                 if (channel.unit == "-" || unitConverter == null || !unitConverter.TryGetUnitParameters(channel.unit, out dravevo.UnitConverter.unitType unit)) continue;
 
-                var cb = new ComboBox { Margin = new Thickness(2), DisplayMemberPath = "[1]" };
+                var cb = new ComboBox { Margin = new Thickness(2) };
                 foreach (string[] unitName in unitConverter.GetUnitNames(unit.physicalSize))
                 {
-                    cb.Items.Add(unitName);
-                    if (unitName[0] == channel.selectedUnit) cb.SelectedItem = unitName;
+                    var item = new ComboBoxItem { Content = dictionary.ExcludeTranslation(unitName[1], unitName[0]), Tag = unitName[0] };
+                    cb.Items.Add(item);
+                    if (unitName[0] == channel.selectedUnit) cb.SelectedItem = item;
                 }
                 unitBoxes[channel] = cb;
 
@@ -62,7 +63,7 @@ namespace PumpingSchedule
             foreach (var channel in channels)
             {
                 channel.IsCustom = customBoxes[channel].IsChecked == true;
-                if (unitBoxes.TryGetValue(channel, out ComboBox cb) && cb.SelectedItem is string[] unitName) channel.selectedUnit = unitName[0];
+                if (unitBoxes.TryGetValue(channel, out ComboBox cb) && cb.SelectedItem is ComboBoxItem item) channel.selectedUnit = (string)item.Tag;
             }
             DialogResult = true;
         }
