@@ -32,6 +32,9 @@ namespace UnitTest
             Assert.AreEqual(1, schedule.GetStage(12));
             Assert.AreEqual(2, schedule.GetStage().StepNumber);
             Assert.AreEqual(20, schedule.GetStage().StepSlurryTotalDesign);
+            // the finished stage is cut back to its design and the next one starts at the cut
+            Assert.AreEqual(10, schedule.SelectedSchedule[0].RealSlurryTotalEnd);
+            Assert.AreEqual(10, schedule.GetStage().RealSlurryTotalStart);
             Assert.AreEqual(0, schedule.Schedules[1][0].RealSlurryTotalEnd);
         }
 

@@ -585,8 +585,8 @@ namespace dravevo
                 SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd -= overReached;
                 if (CurrentStageIndex < SelectedSchedule.Count - 1)
                     CurrentStageIndex++;
-                SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal + overReached;
-                SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal + overReached;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalStart = slurryTotal - overReached;
+                SelectedSchedule[CurrentStageIndex].RealSlurryTotalEnd = slurryTotal - overReached;
                 return CurrentStageIndex;
             }
             return CurrentStageIndex;

@@ -648,8 +648,8 @@ namespace PumpingSchedule
 
         private bool ReloadDbWithNewJob(dravevo.LDData lddata, string identifier, List<dravevo.DatabaseType> dbList, int selectedDbIndex, out int selectedJobIndex)
         {
-            // The job list is reloaded from the server of the first entry in ldData.channelList.
-            var conn = dravevo.DB.GetConnectionString(ldData.channelList[0].serverIp, mainData);
+            // The job list is reloaded from the server of the job list being reloaded.
+            var conn = dravevo.DB.GetConnectionString(dbList[selectedDbIndex].ip, mainData);
 
             var db = new dravevo.DB(conn, mainData);
 

@@ -283,10 +283,9 @@ namespace WellboreView3D
             jobData.PumpingSchedule = schedule;
             if (schedule.SelectedSchedule != null && schedule.SelectedSchedule.Count > 0)
             {
-                List<PumpingScheduleType.ChannelIntType> channels = ldData.pumpingScheduleSettings?.ChannelListSettings;
-                if (channels == null || channels.Count == 0) channels = PumpingScheduleType.GetChannelList();
+                // saved with the schedule's own channel list (its additives' channels too)
                 int index = schedule.CurrentStageIndex;
-                schedule.SaveOrOverwritePumpingSchedule(identifier, channels);
+                schedule.SaveOrOverwritePumpingSchedule(identifier, null);
                 schedule.CurrentStageIndex = index;
             }
             if (onlyPumpingSchedule) return;
@@ -486,6 +485,21 @@ namespace WellboreView3D
                 WellboreData.WellSegment bh = wellboreData.ActiveSegments[wellboreData.GetBottomHoleSegmentIndex(wellboreData.InjectionZone, jobData.Constants.InjectionLocation)];
                 bhp = GetBHP(bh);
                 if (bh.record != null) bhConcentration = bh.record.proppantConcentration;
+            }
+            // the record's pressures go into its stage; the stage's first record starts its minima and maxima
+            if (r.stage != null)
+            {
+                bool first = r.stage.StartDateTime == r.dateTime;
+                double tubing = wellboreData.surfacePressure, annulus = wellboreData.annulusPressure;
+                r.stage.tubingPressureAverage.AddPoint(r.dateTime, tubing);
+                r.stage.annulusPressureAverage.AddPoint(r.dateTime, annulus);
+                r.stage.bHPAverage.AddPoint(r.dateTime, bhp);
+                r.stage.TubingPressureMin = first ? tubing : Math.Min(r.stage.TubingPressureMin, tubing);
+                r.stage.TubingPressureMax = first ? tubing : Math.Max(r.stage.TubingPressureMax, tubing);
+                r.stage.AnnulusPressureMin = first ? annulus : Math.Min(r.stage.AnnulusPressureMin, annulus);
+                r.stage.AnnulusPressureMax = first ? annulus : Math.Max(r.stage.AnnulusPressureMax, annulus);
+                r.stage.BHPMin = first ? bhp : Math.Min(r.stage.BHPMin, bhp);
+                r.stage.BHPMax = first ? bhp : Math.Max(r.stage.BHPMax, bhp);
             }
             return new float[]
             {
