@@ -253,8 +253,8 @@ namespace DataViewer.ChartFunctions
 
                             // Seeding the shared Y axis from this channel resets whatever range
                             // other channels on that axis had already stored.
-                            this.gd.go.currentAxesState.YAxes[this.gd.channels[ix].yAxisId].Min = sp[i].Y;
-                            this.gd.go.currentAxesState.YAxes[this.gd.channels[ix].yAxisId].Max = sp[i].Y;
+                            this.gd.go.currentAxesState.YAxes[this.gd.channels[ix].yAxisId - 1].Min = sp[i].Y;
+                            this.gd.go.currentAxesState.YAxes[this.gd.channels[ix].yAxisId - 1].Max = sp[i].Y;
                             thereIsANewPoint = true;
                         }
                         else

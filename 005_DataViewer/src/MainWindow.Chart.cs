@@ -59,7 +59,7 @@ namespace DataViewer
             for (int i = 0; i < vs.axes.Count; i++) chart.ViewXY.YAxes.Add(new AxisY(chart.ViewXY));
             foreach (ChannelViewType ch in _ldData.channelList)
             {
-                PointLineSeries series = new PointLineSeries(chart.ViewXY, chart.ViewXY.XAxes[0], chart.ViewXY.YAxes[ch.yAxisId]);
+                PointLineSeries series = new PointLineSeries(chart.ViewXY, chart.ViewXY.XAxes[0], chart.ViewXY.YAxes[ch.yAxisId - 1]);
                 series.Title.Text = ch.channelNameUser;
                 series.Visible = !hiddenSerieList.Contains(ch.unitConnection + ch.channelName);
                 chart.ViewXY.PointLineSeries.Add(series);
@@ -86,8 +86,9 @@ namespace DataViewer
 
         /// <summary>
         /// Makes the chart settings fit the channels: one series entry per channel (kept by its tag,
-        /// new ones in the channel's colour), one axis entry per Y axis the channels use (new ones
-        /// named after the unit of their first channel), and defaults for missing settings
+        /// new ones in the channel's colour), one axis entry per Y axis the channels use (axis 1,
+        /// the channels' yAxisId as SelectingChannels numbers them, is axes[0]; new ones named
+        /// after the unit of their first channel), and defaults for missing settings
         /// </summary>
         private void PrepareChartSettings(LDData _ldData)
         {
@@ -142,11 +143,11 @@ namespace DataViewer
             vs.series = series;
 
             if (vs.axes == null) vs.axes = new List<AxisSettingsType>();
-            int numberOfAxes = _ldData.channelList.Max(x => x.yAxisId) + 1;
+            int numberOfAxes = _ldData.channelList.Max(x => x.yAxisId);
             if (vs.axes.Count > numberOfAxes) vs.axes.RemoveRange(numberOfAxes, vs.axes.Count - numberOfAxes);
             for (int i = vs.axes.Count; i < numberOfAxes; i++)
             {
-                ChannelViewType first = _ldData.channelList.Find(x => x.yAxisId == i);
+                ChannelViewType first = _ldData.channelList.Find(x => x.yAxisId == i + 1);
                 vs.axes.Add(new AxisSettingsType() { name = first == null ? "" : first.channelUnitNameUser, isAutoScalingEnabled = true, scaleRangeMin = 0, scaleRangeMax = 100 });
             }
         }
@@ -341,10 +342,10 @@ namespace DataViewer
             {
                 ChannelViewType ch = ldData.channelList[i];
                 AlarmSettingsType a = ldData.alarms.Find(x => x.tag == ch.unitConnection + ch.channelName);
-                if (a == null || ch.yAxisId >= chart.ViewXY.YAxes.Count) continue;
+                if (a == null || ch.yAxisId > chart.ViewXY.YAxes.Count) continue;
                 Color color = ldData.chartViewSettings.series[i].lineColor;
-                if (a.minAlarmEnabled) chart.ViewXY.ConstantLines.Add(NewConstantLine(ch.yAxisId, a.valueMin, color, ch.channelNameUser + " min", HorizontalLineType.Alarm));
-                if (a.maxAlarmEnabled) chart.ViewXY.ConstantLines.Add(NewConstantLine(ch.yAxisId, a.valueMax, color, ch.channelNameUser + " max", HorizontalLineType.Alarm));
+                if (a.minAlarmEnabled) chart.ViewXY.ConstantLines.Add(NewConstantLine(ch.yAxisId - 1, a.valueMin, color, ch.channelNameUser + " min", HorizontalLineType.Alarm));
+                if (a.maxAlarmEnabled) chart.ViewXY.ConstantLines.Add(NewConstantLine(ch.yAxisId - 1, a.valueMax, color, ch.channelNameUser + " max", HorizontalLineType.Alarm));
             }
             chart.EndUpdate();
         }
@@ -410,7 +411,7 @@ namespace DataViewer
             int bestSeries = -1;
             SeriesPoint best = new SeriesPoint();
             double bestDistance = 20, bestY = 0;
-            for (int i = 0; i < chart.ViewXY.PointLineSeries.Count; i++)
+            for (int i = 0; i < chart.ViewXY.PointLineSeries.Count && i < ldData.channelList.Count && i < ldData.chartViewSettings.series.Count; i++)
             {
                 PointLineSeries s = chart.ViewXY.PointLineSeries[i];
                 if (!s.Visible || s.Points.Length == 0 || (xymode && i == 0)) continue;

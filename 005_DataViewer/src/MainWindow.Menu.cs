@@ -11,7 +11,6 @@ using LightningChartLib.WPF.Charting;
 using LightningChartLib.WPF.Charting.Annotations;
 using LightningChartLib.WPF.Charting.Axes;
 using LightningChartLib.WPF.Charting.Views.ViewXY;
-using Microsoft.Win32;
 
 namespace DataViewer
 {
@@ -137,7 +136,7 @@ namespace DataViewer
                 RunDigitalView(ldData);
             }
             else if (dataViewerOption == Constants.DIGITALVIEW) RunDigitalView(ldData);
-            else lblTitle2.Content = ldData.WindowTitle;
+            else RunDataTableView();
             SaveSettings();
         }
 
@@ -596,12 +595,12 @@ namespace DataViewer
 
         /// <summary>
         /// The data of the channels as CSV through dravevo's export window: the data table's time
-        /// range, the chart's filter region, or the whole job
+        /// range, the chart's filter region, or the whole job; the file and its format (the export
+        /// options with their encoding) through dravevo's DMSSafeFileDialog
         /// </summary>
         private void cmExport_Click(object sender, RoutedEventArgs e)
         {
-            SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV|*.csv", FileName = ldData.channelList[0].jobName + ".csv" };
-            if (dialog.ShowDialog(this) != true) return;
+            if (!new DMSSafeFileDialog(dictionary, mainData).ShowWindow(ldData.channelList[0].jobName, out string filepath, out DataExportOptionsType exportOptions)) return;
             ChannelViewType ch = ldData.channelList[0];
             JobType job = databaseList[currentDbIndex].jobList[currentJobIndex];
             DateTime start = job.startJob, end = job.stopJob == default(DateTime) ? DateTime.Now : job.stopJob;
@@ -615,7 +614,8 @@ namespace DataViewer
                 start = chart.ViewXY.XAxes[0].AxisValueToDateTime(filterRegionMin + GetXAxisOffset());
                 end = chart.ViewXY.XAxes[0].AxisValueToDateTime(filterRegionMax + GetXAxisOffset());
             }
-            ExportDataToCSV export = new ExportDataToCSV(dictionary, mainData, job, start, end, ch.serverIp, ch.serverPort, dialog.FileName, showModifiedData, true, DataExportOptionsType.SettingsType.Excel, true, ldData.channelList);
+            ExportDataFilterType filter = new ExportDataFilterType(true) { dateTimeEnabled = true, startDateTime = start, endDateTime = end };
+            ExportDataToCSV export = new ExportDataToCSV(dictionary, DB.GetConnectionString(ch.serverIp, mainData), mainData, job, ldData.channelList, exportOptions, filter, filepath, showModifiedData, true);
             export.Owner = this;
             export.ShowWindow();
         }

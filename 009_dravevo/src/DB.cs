@@ -398,7 +398,7 @@ namespace dravevo
             return units;
         }
 
-        // channels of one unit of a job, unit conversion 1:1
+        // channels of one unit of a job, unit conversion 1:1, none placed yet (orderIndex -1)
         public List<ChannelType> ReadChannelList(string identifier, string connection, LngDictionary dictionary)
         {
             List<ChannelType> channels = new List<ChannelType>();
@@ -415,7 +415,7 @@ namespace dravevo
                     B0 = 0,
                     A1 = 1,
                     B1 = 0,
-                    orderIndex = channels.Count
+                    orderIndex = -1
                 };
                 channel.unitOrigin = channel.unit;
                 channel.unitUser = channel.unit;
@@ -502,7 +502,8 @@ namespace dravevo
         }
 
         // the servers of the channels with their job lists, the channels' jobs with units and
-        // channels; the indexes point at the job of the first channel found (-1 when none)
+        // channels, each given channel marked selected there with its place and axis; the indexes
+        // point at the job of the first channel found (-1 when none)
         public static List<DatabaseType> ReadDatabases(List<ChannelViewType> channels, MainData mainData, MyLog myLog, LngDictionary dictionary, ref int currentDbIndex, ref int currentJobIndex)
         {
             List<DatabaseType> databases = new List<DatabaseType>();
@@ -527,6 +528,14 @@ namespace dravevo
                     DB db = new DB(GetConnectionString(channel.serverIp, mainData), mainData);
                     job.unitList = db.ReadUnitList(job.identifier, dictionary);
                     foreach (UnitType unit in job.unitList) unit.channelList = db.ReadChannelList(job.identifier, unit.connection, dictionary);
+                }
+                UnitType u = job.unitList.Find(x => x.connection == channel.unitConnection);
+                ChannelType ch = u == null ? null : u.channelList.Find(x => x.name == channel.channelName);
+                if (ch != null)
+                {
+                    ch.isSelected = true;
+                    ch.orderIndex = channel.orderIndex;
+                    ch.AxisId = channel.yAxisId;
                 }
                 if (currentDbIndex == -1)
                 {
