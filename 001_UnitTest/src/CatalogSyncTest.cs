@@ -116,6 +116,23 @@ namespace UnitTest
             Assert.AreEqual("design1.zip", j0.FileNames);
         }
 
+        [TestMethod]
+        public void GetJobsByJobPlannerId_ListsARunningJob()
+        {
+            server.rows["j0"] = new List<JObject>
+            {
+                new JObject { ["name"] = "Stage 1", ["startTime"] = t0, ["stopTime"] = t0.AddHours(1), ["jobsPlannerStage"] = "1" },
+                new JObject { ["name"] = "Stage 2", ["startTime"] = t0.AddHours(2), ["stopTime"] = null, ["jobsPlannerStage"] = "2" },
+            };
+            var apiClient = new CatalogApiClient();
+            ((HttpClient)typeof(ApiClient).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(apiClient)).BaseAddress = new Uri(server.prefix);
+
+            var jobs = apiClient.GetJobsByJobPlannerId("j0").Result;
+
+            Assert.AreEqual(2, jobs.Count);
+            Assert.AreEqual(DateTime.MinValue, jobs.Single(x => x.Name == "Stage 2").StopTime);
+        }
+
         /// <summary>
         /// CatalogApiClient has the service address built in (localhost:7001); the test points
         /// its HttpClient at the test server before the first request.
@@ -171,8 +188,9 @@ namespace UnitTest
 
         /// <summary>
         /// Answers api/catalog/tables, api/catalog/{table}/feed (pageNumber, pageSize 20 by
-        /// default, updatedAfter; newest first) and api/file/download (writes the file into
-        /// localPath under the URL's file name and counts the downloads).
+        /// default, updatedAfter; newest first), api/JobsPlanner/jobs (the rows kept under the
+        /// jobPlannerId) and api/file/download (writes the file into localPath under the URL's
+        /// file name and counts the downloads).
         /// </summary>
         private class CatalogServer : IDisposable
         {
@@ -220,6 +238,8 @@ namespace UnitTest
                         answer = Page(tables, q, null);
                     else if (path.Length == 4 && path[3] == "feed")
                         answer = Page(rows[path[2]], q, q["updatedAfter"]);
+                    else if (path[1] == "JobsPlanner")
+                        answer = new JArray(rows[q["jobPlannerId"]]);
                     else
                         answer = Download(q["fileUrl"], q["localPath"]);
                     var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));

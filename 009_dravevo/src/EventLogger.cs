@@ -102,6 +102,12 @@ namespace dravevo
             WriteLines(CommonEventsFilepath, commonEvents);
         }
 
+        // oldest first
+        public void WriteRecentEvents(List<string> recentEvents)
+        {
+            WriteLines(RecentEventsFilepath, recentEvents);
+        }
+
         public void AddEventToCommonEvents(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) return;

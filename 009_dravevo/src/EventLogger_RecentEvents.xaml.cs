@@ -70,8 +70,7 @@ namespace dravevo
 		{
 			if (lvEvents == null)
 				return;
-			// Items are added without clearing the list first, so each refresh appends the stored
-			// list again.
+			lvEvents.Items.Clear();
 			if (eventLogger.TryGetRecentEvents(false, out List<string> recentEvents))
 			{
 				// Iterates backwards so the most recently stored entry is shown at the top.
@@ -96,13 +95,14 @@ namespace dravevo
 			{
 				lvEvents.Items.Remove(lvEvents.SelectedItem);
 			}
-			// The rebuilt list is not written back here; only the displayed items change.
+			// The list shows the newest first; the file keeps the oldest first.
 			List<string> eventList = new List<string>();
 			foreach (object item in lvEvents.Items)
 			{
 				RecentEventType recentEventType = item as RecentEventType;
-				eventList.Add(recentEventType.eventText);
+				eventList.Insert(0, recentEventType.eventText);
 			}
+			eventLogger.WriteRecentEvents(eventList);
 			RefreshListView();
 		}
 

@@ -135,18 +135,18 @@ namespace dravevo
                             if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList.Count == 0)
                                 database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList = db.ReadChannelList(database.jobList[cbTargetJob.SelectedIndex].identifier, database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].connection, dictionary);
 
-                            if (database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].channelList.Count == 0)
-                                database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].channelList = db.ReadChannelList(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].connection, dictionary);
+                            if (database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].channelList.Count == 0)
+                                database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].channelList = db.ReadChannelList(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].connection, dictionary);
 
                             //i. check the number of channels:
-                            if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList.Count == database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].channelList.Count)
+                            if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList.Count == database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].channelList.Count)
                             {
                                 //ii. check the channel names and channel units:
                                 uc.ShowText(dictionary.Translate("OK"), false);
 
                                 //estimation source table size in MB:
-                                int channelsCount = database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].channelList.Count;
-                                int sampleCount = db.ReadTopId2(DB.GetDataTableName(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].connection));
+                                int channelsCount = database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].channelList.Count;
+                                int sampleCount = db.ReadTopId2(DB.GetDataTableName(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].connection));
                                 // Size estimate assumes 9 bytes per stored value: 12 channels with
                                 // 200000 samples add 12 * 9 * 200000 / 1e6 = 21.6 MB.
                                 estimatedJobSize_MB += channelsCount * 9d * sampleCount / 1e6;
@@ -155,13 +155,13 @@ namespace dravevo
                                 {
                                     // Channels are compared by position, so the same names in a
                                     // different order do not match.
-                                    if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList[channelNr].name != database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].channelList[channelNr].name)
+                                    if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList[channelNr].name != database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].channelList[channelNr].name)
                                     {
                                         uc.ShowText(dictionary.Translate("NotMatch") + " (" + dictionary.Translate("ChannelName2")+")", true);
                                         error = true;
                                         break;
                                     }
-                                    if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList[channelNr].unit != database.jobList[cbSourceJob.SelectedIndex].unitList[targetNr].channelList[channelNr].unit)
+                                    if (database.jobList[cbTargetJob.SelectedIndex].unitList[targetNr].channelList[channelNr].unit != database.jobList[cbSourceJob.SelectedIndex].unitList[sourceNr].channelList[channelNr].unit)
                                     {
                                         uc.ShowText(dictionary.Translate("NotMatch") + " (" + dictionary.Translate("ChannelUnit2") + ")", true);
                                         error = true;
@@ -231,7 +231,7 @@ namespace dravevo
                                 //5. Copy records of all tables into the target tables:
                                 for (int i = 0; i < database.jobList[cbTargetJob.SelectedIndex].unitList.Count; i++)
                                 {
-                                    string sourceTableName = DB.GetDataTableName(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList[i].connection);
+                                    string sourceTableName = DB.GetDataTableName(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList.Find(x => x.connection == database.jobList[cbTargetJob.SelectedIndex].unitList[i].connection).connection);
                                     string targetTableName = DB.GetDataTableName(database.jobList[cbTargetJob.SelectedIndex].identifier, database.jobList[cbTargetJob.SelectedIndex].unitList[i].connection);
                                     //copy table:
                                     CopyTable(sourceTableName, targetTableName, (ucMergeJobsProgressField)spUnits.Children[i]);

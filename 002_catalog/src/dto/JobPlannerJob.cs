@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace catalog.dto
 {
@@ -9,6 +10,7 @@ namespace catalog.dto
     {
         public string? Name { get; set; }
         public DateTime StartTime { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] // null while the job runs
         public DateTime StopTime { get; set; }
         public string? LicenseId { get; set; }
         public string? LicenseName { get; set; }
