@@ -66,6 +66,8 @@ namespace UnitTest
             Assert.AreEqual("4 1/2", first[0]);
             Assert.AreEqual(114.3, double.Parse(first[2]), 1e-9);
             Assert.AreEqual("10 3/4", lines[1].Split(';')[0]);
+            // a weight given in lb/ft only is taken in kg/m (1 lb/ft = 1.48816 kg/m)
+            Assert.AreEqual(67.71, pipes.PipeList[1].Weight, 0.01);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace dravevo
             }
 
             /// <summary>
-            /// Result is in kg/m. Example: 10 lb/ft times 1.64042 gives about 16.4 kg/m.
+            /// Result is in kg/m. Example: 10 lb/ft times 1.48816 gives about 14.9 kg/m.
             /// </summary>
             public double Weight
             {
@@ -71,7 +71,7 @@ namespace dravevo
                     }
                     else
                     {
-                        return Weight_lb_ft * 1.64042;
+                        return Weight_lb_ft * 1.48816;
                     }
                 }
             }

@@ -54,7 +54,7 @@ namespace WellboreView3D
         private List<string[]> massFlowRateUnits;
         private List<string[]> pressureDerivativeUnits;
 
-        private List<dravevo.PumpingScheduleType.PumpingStageType> pumpingScheduleTemp;
+        private List<dravevo.PumpingScheduleType.PumpingStageType> pumpingScheduleTemp = new List<dravevo.PumpingScheduleType.PumpingStageType>();
 
         private bool firstStart = false;
 
@@ -101,6 +101,7 @@ namespace WellboreView3D
             // The unit converter must exist before CheckAndLoadIfJobSelected and LoadAllTabs run,
             // because both of them use it.
             unitConverter = new dravevo.UnitConverter(connectionString, mainData.SQLDatabaseName, "UnitConverter");
+            unitConverter.ReadDefaultUnitsAndUpdate(mainData);
 
             if (mode == MainWindow.Modes.BHP)
                 CheckAndLoadIfJobSelected();

@@ -102,8 +102,7 @@ namespace WellboreView3D
         }
 
         /// <summary>
-        /// Loads from a saved settings entry. This path never sets done, so ShowWindow still
-        /// returns false unless another source was loaded.
+        /// Loads from a saved settings entry.
         /// </summary>
         private void btnLoadFromDMS_Click(object sender, RoutedEventArgs e)
         {
@@ -122,6 +121,7 @@ namespace WellboreView3D
                     jobData = dmsSave.jobData;
                     // Switches to the Options tab so the user can choose which parts to apply.
                     tcMain.SelectedIndex = 1;
+                    done = true;
                 }                
                 else
                 {
@@ -324,6 +324,8 @@ namespace WellboreView3D
                 dravevo.WellParameters wp;
                 if (db.ReadWellParameters(dbList[selectedDbIndex].jobList[selectedJobIndex].identifier, out wp))
                     jobData.WellParameters = wp;
+                else
+                    jobData.WellParameters = new dravevo.WellParameters();
 
                 var schedule = new dravevo.PumpingScheduleType(db);
                 if (schedule.ReadPumpingSchedule(dbList[selectedDbIndex].jobList[selectedJobIndex].identifier))
@@ -332,7 +334,10 @@ namespace WellboreView3D
 
                 }
                 else
+                {
+                    jobData.PumpingSchedule = schedule;
                     jobData.PumpingSchedule.SelectedSchedule = new List<dravevo.PumpingScheduleType.PumpingStageType>();
+                }
 
                 JobProperties JP = new JobProperties(dbList[selectedDbIndex].jobList[selectedJobIndex].identifier, mainData, dbList[selectedDbIndex].ip);
                 List<JobProperties.PropertyType> JPproperties;
