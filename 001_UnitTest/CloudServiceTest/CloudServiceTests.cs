@@ -200,12 +200,28 @@ namespace CloudServiceTest
         [TestMethod]
         public async Task ImportStartAndProgress()
         {
-            await client.PostAsJsonAsync("api/Import/start", new { jobs = new[] { new { identifier = "J20260110080000" } } });
-            Assert.AreEqual(2, await ImportStatus("J20260110080000"));
-            Assert.AreEqual(100, (int)(await Get("api/Import"))["jobs"]["J20260110080000"]["progress"]);
-            var job = (await Get("api/Jobs/J20260110080000/with-statuses"));
-            Assert.AreEqual(1, (int)job["jobType"]);
-            Assert.AreEqual("101.5;102.25;", Sql("SELECT group_concat(ifnull(Pressure, ''), ';') FROM [J20260110080000_COM1_Data]"));
+            // two jobs in one request, repeated: the jobs share the service's cloud client, so while the
+            // first job's request is held the second job sends none
+            for (int i = 0; i < 10; i++)
+            {
+                GateHandler.Gate("/short");
+                await client.PostAsJsonAsync("api/Import/start", new { jobs = new[] { new { identifier = "J20260110080000" }, new { identifier = "J20260210080000" } } });
+                await GateHandler.Entered.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                await Task.Delay(100);
+                Assert.AreEqual(1, GateHandler.Entries, "round " + i);
+                GateHandler.Release.SetResult();
+                Assert.AreEqual(2, await ImportStatus("J20260110080000"), "round " + i);
+                Assert.AreEqual(2, await ImportStatus("J20260210080000"), "round " + i);
+                Assert.AreEqual(100, (int)(await Get("api/Import"))["jobs"]["J20260110080000"]["progress"]);
+                var job = (await Get("api/Jobs/J20260110080000/with-statuses"));
+                Assert.AreEqual(1, (int)job["jobType"]);
+                Assert.AreEqual("101.5;102.25;", Sql("SELECT group_concat(ifnull(Pressure, ''), ';') FROM [J20260110080000_COM1_Data]"));
+                // the next round (and ImportCancel) imports both jobs again; the service's pooled
+                // connections would keep the dropped tables in their schema
+                Sql(@"DELETE FROM joblist WHERE identifier IN ('J20260110080000', 'J20260210080000');
+                    DROP TABLE [J20260110080000UnitList]; DROP TABLE [J20260110080000_COM1_Channels]; DROP TABLE [J20260110080000_COM1_Data]; DROP TABLE [J20260210080000UnitList]");
+                SqliteConnection.ClearAllPools();
+            }
         }
 
         [TestMethod]
@@ -322,12 +338,13 @@ namespace CloudServiceTest
         }
 
         /// <summary>
-        /// Holds the service's cloud requests to one path until released, so that an import can be
-        /// cancelled while it runs.
+        /// Holds the service's cloud requests to one path until released, counting them, so that an
+        /// import can be cancelled while it runs and its jobs seen one at a time.
         /// </summary>
         private class GateHandler : DelegatingHandler
         {
             private static string path;
+            public static int Entries;
             public static TaskCompletionSource Entered;
             public static TaskCompletionSource Release;
 
@@ -336,12 +353,14 @@ namespace CloudServiceTest
                 Entered = new TaskCompletionSource();
                 Release = new TaskCompletionSource();
                 path = gatedPath;
+                Entries = 0;
             }
 
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 if (path != null && request.RequestUri.AbsolutePath.EndsWith(path))
                 {
+                    Interlocked.Increment(ref Entries);
                     Entered.TrySetResult();
                     await Release.Task;
                 }

@@ -16,7 +16,7 @@ namespace dmsCloudService.Services
 {
     /// <summary>
     /// Downloads cloud jobs into the local database (joblist row, unit, channel and data tables),
-    /// each in the background with its progress in the import monitor.
+    /// one after another in the background, each with its progress in the import monitor.
     /// </summary>
     public class DataImportService : IDataImportService
     {
@@ -48,6 +48,7 @@ namespace dmsCloudService.Services
 
         public Task<ImportResponse> ImportJobsFromCloudAsync(List<ImportJobResponse> jobs)
         {
+            var states = new List<ImportJobStatusResponse>();
             foreach (var job in jobs ?? new List<ImportJobResponse>())
             {
                 var state = new ImportJobStatusResponse
@@ -58,8 +59,16 @@ namespace dmsCloudService.Services
                     CancellationTokenSource = new CancellationTokenSource(),
                 };
                 importMonitor.ImportResponse.Jobs[job.Identifier] = state;
-                _ = Task.Run(() => Import(job.Identifier, state));
+                states.Add(state);
             }
+            // one job after another: the jobs share the API client, whose every call sets its default headers
+            _ = Task.Run(async () =>
+            {
+                foreach (var state in states)
+                {
+                    await Import(state.Identifier, state);
+                }
+            });
             return Task.FromResult(importMonitor.ImportResponse);
         }
 
