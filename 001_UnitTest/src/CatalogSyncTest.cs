@@ -133,6 +133,14 @@ namespace UnitTest
             Assert.AreEqual(DateTime.MinValue, jobs.Single(x => x.Name == "Stage 2").StopTime);
         }
 
+        [TestMethod]
+        public void FilesColumnGivesItsFileList()
+        {
+            var files = new TableItemDetail { Type = "files", Value = new JArray(JObject.FromObject(new { name = "design1.zip", url = FILE_URL })) }.GetFiles();
+
+            Assert.AreEqual("design1.zip", files.Single().Name);
+        }
+
         /// <summary>
         /// CatalogApiClient has the service address built in (localhost:7001); the test points
         /// its HttpClient at the test server before the first request.

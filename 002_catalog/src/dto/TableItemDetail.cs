@@ -89,7 +89,7 @@ namespace catalog.dto
                 return new List<FileItem> { GetValue<FileItem>()! };
 
             if (Type == "file[]" || Type == "files")
-                return GetValues<FileItem>();
+                return Value == null || Value.Type == JTokenType.Null ? new List<FileItem>() : Value.ToObject<List<FileItem>>() ?? new List<FileItem>();
 
             return new List<FileItem>();
         }
