@@ -51,82 +51,92 @@ namespace DataViewer
             DateTime previousDateTime = DateTime.MinValue;
 
             var t = Task.Run(() => {
-
-                if (idList != null)
+                try
                 {
-                    ExportData ed = new ExportData(this.mainData);
 
-                    Dispatcher.Invoke(() =>
+                    if (idList != null)
                     {
-                        //Suspend all controls
-                        this.pbDataTableViewLoading.Maximum = idList.Count;
-                        this.pbDataTableViewLoading.Value = 0;
-                        this.pbDataTableViewLoading.Visibility = System.Windows.Visibility.Visible;
-                        IsEnabled = false;
-                    });
+                        ExportData ed = new ExportData(this.mainData);
 
-                    List<float> values;
-                    DateTime dateTime = default(DateTime);
-                    int cnt = 0;
-
-                    foreach (int id in idList)
-                    {
-                        cnt++;
                         Dispatcher.Invoke(() =>
                         {
-                            // Progress is updated on every line below 1000 ids, every 10th below
-                            // 10000, otherwise every 100th, to keep dispatcher calls down.
-                            if (idList.Count < 1000)
-                                pbDataTableViewLoading.Value = cnt;
-                            else if (idList.Count < 10000)
-                            {
-                                if (cnt % 10 == 0) pbDataTableViewLoading.Value = cnt;
-                            }
-                            else
-                            {
-                                if (cnt % 100 == 0) pbDataTableViewLoading.Value = cnt;
-                            }
+                            //Suspend all controls
+                            this.pbDataTableViewLoading.Maximum = idList.Count;
+                            this.pbDataTableViewLoading.Value = 0;
+                            this.pbDataTableViewLoading.Visibility = System.Windows.Visibility.Visible;
+                            IsEnabled = false;
                         });
 
-                        DataRow dr = table.NewRow();
-                        values = null;
-                        if (db.ReadDataLineAllChannelsAt(id, channelList, modifiedData, ref values, ref dateTime))
+                        List<float> values;
+                        DateTime dateTime = default(DateTime);
+                        int cnt = 0;
+
+                        foreach (int id in idList)
                         {
-                            // A line whose timestamp matches the previous line is skipped, unless
-                            // filter 1 is chosen with a zero period.
-                            if (!CompareDateTime(previousDateTime, dateTime) || rbFilter1IsChecked && recFilter.period_hour == 0 && recFilter.period_min == 0 && recFilter.period_sec == 0)
+                            cnt++;
+                            Dispatcher.Invoke(() =>
                             {
-                                dr[0] = id;
-                                dr[1] = ed.ConvertDateTimeFormatDefault(dateTime);
-                                if (values != null)
+                                // Progress is updated on every line below 1000 ids, every 10th below
+                                // 10000, otherwise every 100th, to keep dispatcher calls down.
+                                if (idList.Count < 1000)
+                                    pbDataTableViewLoading.Value = cnt;
+                                else if (idList.Count < 10000)
                                 {
-                                    // Channel cells are filled only if exactly one value exists
-                                    // per channel; otherwise the row keeps just the id and time.
-                                    if (values.Count == channelList.Count)
+                                    if (cnt % 10 == 0) pbDataTableViewLoading.Value = cnt;
+                                }
+                                else
+                                {
+                                    if (cnt % 100 == 0) pbDataTableViewLoading.Value = cnt;
+                                }
+                            });
+
+                            DataRow dr = table.NewRow();
+                            values = null;
+                            if (db.ReadDataLineAllChannelsAt(id, channelList, modifiedData, ref values, ref dateTime))
+                            {
+                                // A line whose timestamp matches the previous line is skipped, unless
+                                // filter 1 is chosen with a zero period.
+                                if (!CompareDateTime(previousDateTime, dateTime) || rbFilter1IsChecked && recFilter.period_hour == 0 && recFilter.period_min == 0 && recFilter.period_sec == 0)
+                                {
+                                    dr[0] = id;
+                                    dr[1] = ed.ConvertDateTimeFormatDefault(dateTime);
+                                    if (values != null)
                                     {
-                                        for (int channelId = 0; channelId < channelList.Count; channelId++)
+                                        // Channel cells are filled only if exactly one value exists
+                                        // per channel; otherwise the row keeps just the id and time.
+                                        if (values.Count == channelList.Count)
                                         {
-                                            dr[channelId + 2] = ConvertDouble.ToDouble((double)values[channelId], de.DigitsPrograms);
+                                            for (int channelId = 0; channelId < channelList.Count; channelId++)
+                                            {
+                                                dr[channelId + 2] = ConvertDouble.ToDouble((double)values[channelId], de.DigitsPrograms);
+                                            }
                                         }
                                     }
+                                    table.Rows.Add(dr);
                                 }
-                                table.Rows.Add(dr);
+                                // Updated even for skipped lines, so a run of equal timestamps keeps
+                                // only its first line.
+                                previousDateTime = dateTime;
                             }
-                            // Updated even for skipped lines, so a run of equal timestamps keeps
-                            // only its first line.
-                            previousDateTime = dateTime;
                         }
                     }
-                }
 
-                Dispatcher.Invoke(() =>
+                }
+                catch (Exception ex)
                 {
-                    //Show all controls
-                    IsEnabled = true;
-                    this.dgTable.ItemsSource = table.DefaultView;
-                    ChangeDataGridStyle();
-                    this.pbDataTableViewLoading.Visibility = System.Windows.Visibility.Collapsed;
-                });
+                    if (myLog != null) myLog.Save("LoadDataTableView: " + ex.Message);
+                }
+                finally
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        //Show all controls
+                        IsEnabled = true;
+                        this.dgTable.ItemsSource = table.DefaultView;
+                        ChangeDataGridStyle();
+                        this.pbDataTableViewLoading.Visibility = System.Windows.Visibility.Collapsed;
+                    });
+                }
             });
         }
     }
