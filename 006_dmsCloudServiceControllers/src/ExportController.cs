@@ -103,10 +103,11 @@ namespace dmsCloudService.Controllers
                         exportMonitor.Jobs.TryAdd(jobIdentifier, new ExportJobResponse(false, false));
                         jobIdentifiersForExport.Add(jobIdentifier);
                     }
-                    // Delete the job if it exists and completed
+                    // Start the job again if it exists and completed
                     else if (exportMonitor.Jobs[jobIdentifier].IsCompleted)
                     {
                         exportMonitor.Jobs.TryRemove(jobIdentifier, out ExportJobResponse _);
+                        exportMonitor.Jobs.TryAdd(jobIdentifier, new ExportJobResponse(false, false));
                         jobIdentifiersForExport.Add(jobIdentifier);
                     }
                 }
