@@ -175,6 +175,8 @@ namespace CloudServiceTest
             var job = await Get($"api/Jobs/{Stopped}/with-statuses");
             Assert.AreEqual("Stopped job", (string)job["name"]);
             Assert.IsNotNull((string)job["stopDateTime"]);
+            // an identifier without a local job gives no content
+            Assert.AreEqual(HttpStatusCode.NoContent, (await client.GetAsync("api/Jobs/NONE/with-statuses")).StatusCode);
         }
 
         [TestMethod]

@@ -134,9 +134,10 @@ namespace dmsCloudService.Services
             log.LogWarning("GetByIdentifierWithStatuses: fetching job with identifier={Identifier}", jobIdentifier);
             var job = await jobRepository.GetJobByIdentifier(jobIdentifier);
             log.LogWarning("GetByIdentifierWithStatuses: job found={Found}, name={Name}", job != null, job?.Name);
-            // If no job matches, the mapped response may be null, and GetJobWithStatuses reads
-            // job.Identifier right away.
-            return GetJobWithStatuses(mapper.Map<JobResponse>(job));
+            // If no job matches, the mapped response may be null, and it is returned as is
+            // without reading statuses.
+            var response = mapper.Map<JobResponse>(job);
+            return response == null ? null : GetJobWithStatuses(response);
         }
 
         private JobResponse GetJobWithStatuses(JobResponse job)
