@@ -28,6 +28,7 @@ namespace dravevo
         string connectionString = "";
         bool channelListCreated = false;
         int numberOfChannels = -1;
+        bool fixedChannelCount = false;
 
         /// <summary>
         /// Create new channels within set number of channels. Channels are named "Channel" + index suffix.
@@ -99,6 +100,7 @@ namespace dravevo
             // channel count cannot change.
             this.channelList = channelList;
             btnAdd.IsEnabled = false;
+            fixedChannelCount = true;
             btnRemove.IsEnabled = false;
         }
 
@@ -318,7 +320,7 @@ namespace dravevo
                     btnMoveUp.IsEnabled = true;
                 if (btnMoveDown != null)
                     btnMoveDown.IsEnabled = true;
-                if (btnRemove != null)
+                if (btnRemove != null && !fixedChannelCount)
                     btnRemove.IsEnabled = true;
             }
         }
