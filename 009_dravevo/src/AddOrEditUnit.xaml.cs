@@ -428,6 +428,7 @@ namespace dravevo
 
             if (cbConnections.SelectedIndex == -1) strCheck += "- '" + lblConnection.Content + "' " + dictionary.Translate("notSelected") + Environment.NewLine;
             if (cbProtocols.SelectedIndex == -1) strCheck += "- '" + lblProtocol.Content + "' " + dictionary.Translate("notSelected") + Environment.NewLine;
+            if (!int.TryParse(tbTimeout.Text, out _)) strCheck += "- '" + lblTimeout.Content + "' " + dictionary.Translate("invalidFormat") + Environment.NewLine;
             string strTranslations = "";
             int j = 0;//R3.51
             foreach (TabItem ti in tcTranslations.Items)
@@ -749,10 +750,9 @@ namespace dravevo
                                     // 100 channels end at 99%. The overlay is hidden right after
                                     // the loop, so 100% is never shown.
                                     lblProgress.Content = Math.Round(((double)i / (double)channelList.Count) * 100, 0) + "%";
-                                    // IsActive is read on the UI thread and copied out. The loop
-                                    // stops adding items once the window is no longer the active
-                                    // one.
-                                    isActive = IsActive;
+                                    // IsVisible is read on the UI thread and copied out. The loop
+                                    // stops adding items once the window is no longer shown.
+                                    isActive = IsVisible;
                                 }), null);
                                 Thread.Sleep(1);
                                 if (!isActive)
