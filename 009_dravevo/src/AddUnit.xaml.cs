@@ -255,19 +255,19 @@ namespace dravevo
             }
 
             // Format
-            NumberStyles style = NumberStyles.Number;
+            NumberStyles style = NumberStyles.Number | NumberStyles.AllowExponent;
             CultureInfo culture = CultureInfo.CreateSpecificCulture("en-GB");
             culture.NumberFormat.NumberDecimalSeparator = ".";
             double value;
-            if (tbValueIn1.Text == "")
+            if (tbFactor.Text == "")
                 message += "- '" + lblFactor.Content?.ToString() + "' " + dictionary.Translate("cannotBeEmpty") + Environment.NewLine;
-            else if (!double.TryParse(tbValueIn1.Text, style, culture, out value))
+            else if (!double.TryParse(tbFactor.Text, style, culture, out value))
                 message += "- '" + lblFactor.Content?.ToString() + "' " + dictionary.Translate("invalidFormat") + Environment.NewLine;
 
-            if (tbValueIn2.Text == "")
-                message += "- '" + lblFactor.Content?.ToString() + "' " + dictionary.Translate("cannotBeEmpty") + Environment.NewLine;
-            else if (!double.TryParse(tbValueIn2.Text, style, culture, out value))
-                message += "- '" + lblFactor.Content?.ToString() + "' " + dictionary.Translate("invalidFormat") + Environment.NewLine;
+            if (tbOffset.Text == "")
+                message += "- '" + lblOffset.Content?.ToString() + "' " + dictionary.Translate("cannotBeEmpty") + Environment.NewLine;
+            else if (!double.TryParse(tbOffset.Text, style, culture, out value))
+                message += "- '" + lblOffset.Content?.ToString() + "' " + dictionary.Translate("invalidFormat") + Environment.NewLine;
 
             if (message != "")
             {
@@ -371,13 +371,16 @@ namespace dravevo
 
         private void tb_KeyDown(object sender, KeyEventArgs e)
         {
-            // Only digits and the period, comma and decimal keys get through; every other key,
-            // including Backspace and Delete, is marked handled.
+            // Only digits and the period, comma, decimal, minus and exponent keys get through;
+            // every other key is marked handled (the TextBox itself handles Backspace and Delete).
             if ((e.Key >= Key.D0 && e.Key <= Key.D9)
             || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
             || e.Key == Key.OemPeriod
             || e.Key == Key.OemComma
-            || e.Key == Key.Decimal)
+            || e.Key == Key.Decimal
+            || e.Key == Key.OemMinus
+            || e.Key == Key.Subtract
+            || e.Key == Key.E)
             {
             }
             else
