@@ -123,6 +123,7 @@ namespace dravevo
         {
             DB db = new DB(connectionString, mainData);
             DBArchive dba = new DBArchive(db);
+            bool archiveFailed = false;
             dba.status += new DBArchive.Status(dba_status);
             string errorMessage = "";
             Task task = new Task(() =>
@@ -165,7 +166,7 @@ namespace dravevo
                         errorMessage = "";
                         Debug.WriteLine(job.name);
                         // On the first failure the loop stops, but exitBackup stays false, so the
-                        // window still reports success and closes.
+                        // window closes without reporting success.
                         if (!dba.ArchiveJob(job, df, true, out errorMessage, token))
                         {
                             MyLog.Write(mainData, "ArchiveJobs " + errorMessage);
@@ -173,6 +174,7 @@ namespace dravevo
                             // is already closing.
                             if (errorMessage != "task canceled")
                                 MessageBox.Show(errorMessage);
+                            archiveFailed = true;
                             break;
                         }
                     }
@@ -190,7 +192,7 @@ namespace dravevo
                     // return.
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        this.backupIsDone = true;
+                        this.backupIsDone = !archiveFailed;
                         this.Close();
                     }));
                 }
