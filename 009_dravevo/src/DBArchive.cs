@@ -97,7 +97,7 @@ namespace dravevo
                     if (!GetCreateTableQuery(table, out queryCreateTable, out errString))
                     {
                         errorMessage = "CreateTableQuery fault" + Environment.NewLine + errString;
-                        return RemoveTables(job.identifier, false);
+                        return RemoveFile(filepath, false);
                     }
                     File.AppendAllText(filepath, queryCreateTable);
                     //----------------------------------------------------------------
@@ -107,7 +107,7 @@ namespace dravevo
                     if (!AppendDataFromTableToFile(table, filepath, out errString, token))
                     {
                         errorMessage = $"Append data to file fault.{Environment.NewLine}{errString}";
-                        return false;
+                        return RemoveFile(filepath, false);
                     }
                     //----------------------------------------------------------------
                 }
@@ -310,7 +310,7 @@ namespace dravevo
                                             }
                                             else
                                             {
-                                                command += "N'" + (DB.GetValue<string>(reader[i], "") ?? "").Replace("'", "''") + "',";
+                                                command += reader.IsDBNull(i) ? "NULL," : "N'" + (DB.GetValue<string>(reader[i], "") ?? "").Replace("'", "''") + "',";
                                             }
                                         }
                                     }
