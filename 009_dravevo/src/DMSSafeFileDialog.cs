@@ -64,7 +64,7 @@ namespace dravevo
 				if (saveFileDialog.FilterIndex <= 4)
 					exportSettings.encoding = Encoding.Unicode;
 				else
-					exportSettings.encoding = Encoding.ASCII;
+					exportSettings.encoding = Encoding.Default;
 				exportSettings.defaultFormat = saveFileDialog.FilterIndex;
 				exportSettings.SaveSettings();
 				return true;
