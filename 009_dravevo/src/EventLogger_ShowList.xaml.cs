@@ -43,6 +43,7 @@ namespace dravevo
 				timer1.Tick += new EventHandler(timer1_Timer);
 				timer1.Interval = TimeSpan.FromSeconds(1);
 				timer1.Start();
+				Closed += (s, args) => timer1.Stop();
 			}
 		}
 		private void timer1_Timer(object sender, EventArgs e)
