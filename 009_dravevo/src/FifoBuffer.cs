@@ -112,7 +112,7 @@ namespace dravevo
 		/// <param name="bt">Byte which will be written</param>
 		public void WriteByte(byte bt)
 		{
-			if (Count() < bufferSize)
+			if (Count() < bufferSize - 1)
 			{
 				buffer[writePointer] = bt;
 				IncrementWritePointer();
