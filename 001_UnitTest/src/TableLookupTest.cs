@@ -19,6 +19,16 @@ namespace UnitTest
         }
 
         [TestMethod]
+        public void RheologyBeforeTheFirstTimeIsExtrapolatedFromTheFirstPair()
+        {
+            var rheology = new List<FluidTableType.RheologyDataType> { new FluidTableType.RheologyDataType(10, 1, 1, 10), new FluidTableType.RheologyDataType(20, 1, 1, 20), new FluidTableType.RheologyDataType(40, 1, 1, 30) };
+            FluidTableType.FluidType gel = new FluidTableType.FluidType("Gel30", FluidTableType.FluidDescriptions.RheologyData, rheology, null, 1, 1, 1.02);
+
+            Assert.AreEqual(5, gel.GetRheologyData(5).Cp, 1e-9);
+            Assert.AreEqual(30, gel.GetRheologyData(25).Cp, 1e-9);
+        }
+
+        [TestMethod]
         public void ProppantIsFoundByIdThenByName()
         {
             ProppantTableType proppants = new ProppantTableType();

@@ -164,14 +164,14 @@ namespace dravevo
                 RheologyDataType r0 = null;
                 RheologyDataType r1 = null;
 
-                // When no pair brackets the time, the loop ends on the last pair, which is what
-                // makes times below the first point extrapolate only for a single-pair list.
+                // The loop stops at the first pair whose upper time is not below the lifetime, so
+                // times below the first point extrapolate from the first pair.
                 for (int i = 0; i < RheologyData.Count-1; i++)
                 {
                     r0 = RheologyData[i];
                     r1 = RheologyData[i + 1];
 
-                    if (fluidLifetime >= r0.Time && fluidLifetime <= r1.Time)
+                    if (fluidLifetime <= r1.Time)
                     {
                         break;
                     }
