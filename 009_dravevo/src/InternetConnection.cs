@@ -45,8 +45,9 @@ namespace dravevo
                 // GetResponse throws on non-success statuses, so those end in the catch as false.
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {
+                    bool isOk = (response.StatusCode == HttpStatusCode.OK);
                     response.Close();
-                    return (response.StatusCode == HttpStatusCode.OK);
+                    return isOk;
                 }
             }
            
