@@ -30,7 +30,7 @@ namespace UnitTest
                 " DENS.kg/m3  1000 : Fluid density (base)",
                 "~A  DATE TIME PRES RATE",
                 "2024-03-01 10:00:00  250.5 1.2",
-                "2024-03-01 10:00:01  251.0 1.3 ",
+                " 2024-03-01 10:00:01  251.0 1.3 ",
             });
             return path;
         }
@@ -65,7 +65,7 @@ namespace UnitTest
                 Assert.AreEqual("RATE", channels[2].name);
                 Assert.AreEqual("m3/min", channels[2].unit);
 
-                // double and trailing spaces do not make empty columns
+                // leading, double and trailing spaces do not make empty columns
                 List<string[]> data = las.Sections[4].DataLines;
                 Assert.AreEqual(2, data.Count);
                 CollectionAssert.AreEqual(new[] { "2024-03-01", "10:00:01", "251.0", "1.3" }, data[1]);

@@ -274,10 +274,11 @@ namespace dravevo
                         // any line is parsed here.
                         if (!wrap)
                         {
-                            // Runs of spaces are collapsed and trailing spaces removed before
-                            // splitting on single spaces. A line starting with a space still
-                            // yields an empty first field, which shifts columns against the curve
-                            // list. Tabs are not treated as separators.
+                            // Runs of spaces are collapsed and leading and trailing spaces removed
+                            // before splitting on single spaces. Tabs are not treated as
+                            // separators.
+                            while (inputLine.StartsWith(" "))
+                                inputLine = inputLine.Remove(0, 1);
                             while (inputLine.Contains("  "))
                                 inputLine = inputLine.Replace("  ", " ");
                             while (inputLine.EndsWith(" "))
@@ -342,8 +343,10 @@ namespace dravevo
         /// </summary>
         public bool ReadFile(string filepath, out string errorMsg)
         {
-            // sections is not cleared here, so calling ReadFile twice on one object appends the
-            // second file's sections to the first.
+            // sections is cleared here, so calling ReadFile twice on one object keeps only the
+            // second file's sections and first record line.
+            sections.Clear();
+            firstRecordLineNumber = -1;
             isValid = false;
             errorMsg = "";
             this.filepath = filepath;
