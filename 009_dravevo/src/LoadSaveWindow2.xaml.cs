@@ -213,8 +213,9 @@ namespace dravevo
                 return;
             }
             
-            // The entry is removed from the visible list only, so a later re-sort redraws from
-            // saveList.
+            // The entry is removed from both the visible list and saveList, so a later re-sort
+            // redraws without it.
+            saveList.Remove(save);
             lvSaveList.Items.Remove(lvSaveList.SelectedItem);
             File.Delete(filename);
             tbName.Text = "";
@@ -312,7 +313,7 @@ namespace dravevo
                 {
                     tbName.CaretIndex = tbName.Text.Length;
                 }
-                else tbName.CaretIndex = sel_start - 1;
+                else tbName.CaretIndex = Math.Max(0, sel_start - 1);
             }
                 
 
