@@ -199,7 +199,8 @@ namespace dravevo
                 {
                     logMessage("NamedPipe.WaitForConectionCallback: new pipe server");
 
-                    pS.Disconnect();
+                    if (pS.IsConnected)
+                        pS.Disconnect();
                     pS.Close();
                     pS.Dispose();
                     pS = new NamedPipeServerStream(PipeName, PipeDirection.In, maxNumberOfServerInstances,
