@@ -311,6 +311,7 @@ namespace dravevo
 
 
                     specificGravity = specGrv;
+                    bulkDensity = 0;
                     defaultFactorXC1 = XC1;
                     defaultFactorXC2 = XC2;
                     defaultFactorXC3 = XC3;
