@@ -396,6 +396,7 @@ namespace dravevo
             UnitConverter.unitType unitOrigin;
             UnitConverter.unitType unitNow;
             string previousUnitUser = channel.unitUser;
+            string previousUnit = channel.unit;
 
             if (channel.unitUser.Length > 4)
             {
@@ -427,13 +428,14 @@ namespace dravevo
             }
             else
             {
-                // The change is rolled back by looking for an item whose unitName equals
-                // previousUnitUser. That value is the display string, possibly with an axis
-                // suffix, so the match can fail. In that case the combo keeps the new selection.
+                // The change is rolled back by restoring the previous unit and display text, and
+                // reselecting the item whose unitName equals the previous unit.
+                channel.unit = previousUnit;
+                channel.unitUser = previousUnitUser;
                 for (int k = 0; k < cb.Items.Count; k++)
                 {
                     unitViewType u = cb.Items[k] as unitViewType;
-                    if (u.unitName == previousUnitUser)
+                    if (u.unitName == previousUnit)
                     {
                         cb.SelectedIndex = k;
                         break;
@@ -654,6 +656,7 @@ namespace dravevo
             // once would skip the per-channel axis limit check.
             if (axesListVisible) cbHeaderSelectAll.IsEnabled = false;
             else if (!onlyOneChannel) cbHeaderSelectAll.IsEnabled = true;
+            if (lvUnitList.SelectedIndex == -1) return;
 
             bool allSelected = true;
             foreach (ChannelType channel in databaseList[currentDbIndex].jobList[currentJobIndex].unitList[lvUnitList.SelectedIndex].channelList)
@@ -883,6 +886,7 @@ namespace dravevo
             {
                 int previousValue = 0;
                 channel = databaseList[currentDbIndex].jobList[currentJobIndex].unitList[lvUnitList.SelectedIndex].channelList[i];
+                string previousUnitUser = channel.unitUser;
                 if (channel.unitUser.Length > 4)
                 {
                     if (channel.unitUser.EndsWith(")") && channel.unitUser[channel.unitUser.Length - 3] == '(')
@@ -902,9 +906,9 @@ namespace dravevo
                 }
                 else
                 {
-                    // Only the combo is restored here; channel.unitUser keeps the rejected suffix
-                    // until the next change.
+                    // The combo and channel.unitUser are both restored to the previous axis.
                     cb.SelectedIndex = previousValue;
+                    channel.unitUser = previousUnitUser;
                 }
             }
         }     
