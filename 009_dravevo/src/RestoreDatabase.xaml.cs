@@ -63,8 +63,9 @@ namespace dravevo
         private async void btnRestore_Click(object sender, RoutedEventArgs e)
         {
 
-            // If the dialog is cancelled the path stays empty and the confirmation still appears.
+            // If the dialog is cancelled the path stays empty and the restore is not started.
             if (tbFilepath.Text == "") BrowseFile();
+            if (tbFilepath.Text == "") return;
 
             List<string> cbList = new List<string>();
             cbList.Add(dictionary.Translate("Exit"));
@@ -117,8 +118,8 @@ namespace dravevo
 
 
 
-                        // The backup is checked before it is restored, but the database is already
-                        // offline at this point, so a failed check leaves it offline.
+                        // The backup is checked before it is restored; the database is already
+                        // offline at this point, so a failure brings it back online in the handler below.
                         sSql = "RESTORE VERIFYONLY FROM DISK = @filepath";
                         using (SqlConnection scon = new SqlConnection(connectionString))
                         {
@@ -126,8 +127,8 @@ namespace dravevo
                             using (SqlCommand cmd = new SqlCommand(sSql, scon))
                             {
                                 cmd.Parameters.AddWithValue("@filepath", filepath);
-                                // The timeout is in seconds (36000 is 10 hours), but only this
-                                // verify step sets it; the restore below keeps the default.
+                                // The timeout is in seconds (36000 is 10 hours); the restore below
+                                // uses the same value.
                                 cmd.CommandTimeout = 36000;
                                 cmd.ExecuteNonQuery();
 
@@ -143,6 +144,7 @@ namespace dravevo
                             using (SqlCommand cmd = new SqlCommand(sSql, scon))
                             {
                                 cmd.Parameters.AddWithValue("@databaseName", databaseName);
+                                cmd.CommandTimeout = 36000;
                                 cmd.Parameters.AddWithValue("@filepath", filepath);
                                 cmd.ExecuteNonQuery();
 
@@ -161,6 +163,20 @@ namespace dravevo
                     }
                     catch (Exception eMain)
                     {
+                        try
+                        {
+                            using (SqlConnection scon = new SqlConnection(connectionString))
+                            {
+                                scon.Open();
+                                using (SqlCommand cmd = new SqlCommand(string.Format("ALTER DATABASE [{0}] SET ONLINE", databaseName.Replace("]", "]]")), scon))
+                                {
+                                    cmd.ExecuteNonQuery();
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
                         MessageBox.Show(dictionary.Translate("RestoreABackupFailed!") + Environment.NewLine + eMain.Message + Environment.NewLine + dictionary.Translate("RestartTheComputerAndTryAgain"), dictionary.Translate("Error!"));
                         restoreIsDone = false;
                     }
