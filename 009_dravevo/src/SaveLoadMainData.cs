@@ -40,8 +40,8 @@ namespace dravevo
         }
 
         /// <summary>
-        /// If the old encrypted file exists beside the target, it is converted, deleted and saved
-        /// as JSON. Otherwise the file is read with ".cfg" replaced by ".json". A missing JSON file
+        /// If the old encrypted file exists beside the target, it is converted and saved as JSON,
+        /// and deleted once that is saved. Otherwise the file is read with ".cfg" replaced by ".json". A missing JSON file
         /// throws.
         /// </summary>
         public MainData Load(string filepath)
@@ -55,11 +55,14 @@ namespace dravevo
 
                 MainData mdata = ParseData(data);
 
-                // The old file is deleted before the save, so a failed save loses the settings. If
-                // parsing failed, mdata is null and null is saved and returned.
-                File.Delete(fileOld);
-
-                Save(filepath, mdata);
+                // The old file is deleted only after the parsed settings were saved as JSON.
+                string jsonFilepath = filepath.Replace(".cfg", ".json");
+                if (mdata != null)
+                {
+                    Save(jsonFilepath, mdata);
+                    if (File.Exists(jsonFilepath))
+                        File.Delete(fileOld);
+                }
 
                 return mdata;
             }
