@@ -400,6 +400,8 @@ namespace dravevo
 			catch (Exception ex)
 			{
 				if (myLog != null) myLog.Save("ReadDatabases error: " + ex.Message);
+				currentDbIndex = -1;
+				currentJobIndex = -1;
 			}
 
 			if (currentDbIndex != -1 && currentJobIndex != -1)
@@ -529,6 +531,9 @@ namespace dravevo
 
 			if (lvSelectedChannels.SelectedIndex > 0)
 			{
+				RefreshIds();
+				((ChannelViewType)lvSelectedChannels.Items[oldIndex - 1]).orderIndex = oldIndex;
+				channel.orderIndex = oldIndex - 1;
 				lvSelectedChannels.Items.Remove(lvSelectedChannels.SelectedItem);
 				lvSelectedChannels.Items.Insert(oldIndex - 1, channel);
 
@@ -552,6 +557,9 @@ namespace dravevo
 
 			if (lvSelectedChannels.SelectedIndex < lvSelectedChannels.Items.Count - 1)
 			{
+				RefreshIds();
+				((ChannelViewType)lvSelectedChannels.Items[oldIndex + 1]).orderIndex = oldIndex;
+				channel.orderIndex = oldIndex + 1;
 				lvSelectedChannels.Items.Remove(lvSelectedChannels.SelectedItem);
 				lvSelectedChannels.Items.Insert(oldIndex + 1, channel);
 
