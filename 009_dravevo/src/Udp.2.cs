@@ -21,6 +21,7 @@ namespace dravevo
         {
             if (socket != null) socket.Close();
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            socket.EnableBroadcast = true;
             // Broadcast address is derived from the local IP and mask, so data and debug messages
             // go to the whole local subnet.
             dstBroadcast = new IPEndPoint(IPFunctions.GetBroadcastIP(myIp, myIpMask), dataPort);
