@@ -925,9 +925,8 @@ namespace dravevo
                 // kg/m3 fluid with SG 2.65, A = 1 - 261.9/1650 = 0.8413.
                 double A = 1.0 - (slurryDensity_kg_m3 - fluidDenisty_kg_m3) / (SG_kg_m3 - fluidDenisty_kg_m3);
                 // (1-A)/A times SG gives kg of proppant per litre of fluid. In the example,
-                // 0.1587/0.8413*2.65 = 0.5 kg/l, which is 500 kg/m3. The fluid density divided by
-                // 1000 cancels the unit conversion only when it is 1000 kg/m3.
-                double B = (1.0 / A) * (1.0 - A) * ((SG_kg_l * fluidDenisty_kg_m3) / 1000.0);//[kg/l]
+                // 0.1587/0.8413*2.65 = 0.5 kg/l, which is 500 kg/m3.
+                double B = (1.0 / A) * (1.0 - A) * SG_kg_l;//[kg/l]
                 double propConcCalc = B * 1000; //[kg/m3]
                 return propConcCalc;
             } else return 0.0;
