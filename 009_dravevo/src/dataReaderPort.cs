@@ -47,6 +47,7 @@ namespace dravevo
         string channelListString = "";
         System.Threading.Thread ConnectThread;
         int dataTimeout = -1;
+        int connectGeneration = 0;
 
         public enum MessageTypes
         {
@@ -544,9 +545,10 @@ namespace dravevo
                     if(unit.dataTimeout != -1)
                     {
                         // Counts down in 100 ms steps. The parse is triggered on the step that
-                        // brings the value to exactly 0.
+                        // brings the value from above 0 to 0 or below.
+                        int previousDataTimeout = dataTimeout;
                         dataTimeout -= timeoutTimerIntervalValue;
-                        if(dataTimeout == 0) ParseData(null);
+                        if(previousDataTimeout > 0 && dataTimeout <= 0) ParseData(null);
                     }
                 }
             }
@@ -809,6 +811,7 @@ namespace dravevo
         {
             if(dataPortState == DataPortStates.stopped) return;
             dataPortState = DataPortStates.stopped;
+            connectGeneration++;
 
             timer.Stop();
             if(IsModbusProtocol) modbusObject.timer.Stop();
@@ -1809,17 +1812,17 @@ namespace dravevo
                 }
                 else if(channel.DataType == ChannelListType.DataTypes.uint16)
                 {
-                    // BitConverter gives the bytes little-endian, so they appear low byte first in
-                    // the frame.
+                    // BitConverter gives the bytes little-endian, so they are added high byte
+                    // first to keep the register big-endian in the frame.
                     byte[] arr = BitConverter.GetBytes((short)channel.CurrentValue);
-                    msg.Add(arr[0]);
                     msg.Add(arr[1]);
+                    msg.Add(arr[0]);
                 }
                 else if(channel.DataType == ChannelListType.DataTypes.int16)
                 {
                     byte[] arr = BitConverter.GetBytes((short)channel.CurrentValue);
-                    msg.Add(arr[0]);
                     msg.Add(arr[1]);
+                    msg.Add(arr[0]);
                 }
                 else if(channel.DataType == ChannelListType.DataTypes.uint32 || channel.DataType == ChannelListType.DataTypes.uint32_2R)
                 {
@@ -2216,15 +2219,20 @@ namespace dravevo
 
                         //Exclude ASCII part
                         string asciiPart = "";
-                        // After the ':' is removed, rcvCount - 4 characters remain before the two
+                        // After the ':' is removed, rcvCount - 5 characters remain before the two
                         // LRC characters and the two line-end bytes.
-                        for(int i = 0; i < (rcvCount - 4); i++) //Remove start bytes adn CRLF and LRC bytes
+                        for(int i = 0; i < (rcvCount - 5); i++) //Remove start bytes adn CRLF and LRC bytes
                         {
                             asciiPart += ((char)dataObject.dataBuffer.ReadByte()).ToString();
                         }
 
                         //Convert to bytes part of packet
-                        message = System.Text.Encoding.ASCII.GetBytes(asciiPart);
+                        message = new byte[asciiPart.Length / 2];
+                        bool hexOk = true;
+                        for(int i = 0; i < message.Length; i++)
+                        {
+                            if(!byte.TryParse(asciiPart.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber, null, out message[i])) hexOk = false;
+                        }
 
                         //Read LRC and convert to hex
                         string crcCalculatedString = CalculateLRC(message.ToList()).ToString("X2");
@@ -2241,7 +2249,7 @@ namespace dravevo
 
                         // The frame is accepted only when the LRC text in the frame matches the
                         // calculated one in uppercase two-digit form.
-                        if(crcInPacketString == crcCalculatedString) return true;
+                        if(hexOk && crcInPacketString == crcCalculatedString) return true;
                     }
                 }
             }
@@ -2334,6 +2342,7 @@ namespace dravevo
                 var cancellationTokenSource = new System.Threading.CancellationTokenSource();
                 cancellationTokenSource.CancelAfter(dataObject.httpClient.Timeout);
 
+                int generation = connectGeneration;
                 System.Threading.Tasks.Task.Factory.StartNew(async () =>
                 {
                     // Send the PUT request
@@ -2350,12 +2359,12 @@ namespace dravevo
 
                         DataPortInfo.InfoChanged();
 
-                        while(dataPortState != DataPortStates.stopped)
+                        while(dataPortState != DataPortStates.stopped && generation == connectGeneration)
                         {
 
                             await Task.Delay(100);
                             response = await mCTUParser.SendPutRequestAsync(dataObject.httpClient, ipAndPort);
-                            if(response.IsSuccessStatusCode)
+                            if(response?.IsSuccessStatusCode ?? false)
                             {
 
                                 dataObject.httpResponseContent = await response.Content.ReadAsStringAsync();
@@ -2409,6 +2418,7 @@ namespace dravevo
                 var cancellationTokenSource = new System.Threading.CancellationTokenSource();
                 cancellationTokenSource.CancelAfter(unit.timeout);
 
+                int generation = connectGeneration;
                 System.Threading.Tasks.Task.Factory.StartNew(async () =>
                 {
                     // Get the readings for the first time to check if the unit is there
@@ -2425,10 +2435,10 @@ namespace dravevo
                         DataPortInfo.ConnectionState = dictionary.Translate("Connected");
                         DataPortInfo.InfoChanged();
 
-                        while(dataPortState != DataPortStates.stopped)
+                        while(dataPortState != DataPortStates.stopped && generation == connectGeneration)
                         {
                             // Update UID if it changes 
-                            if(!string.IsNullOrEmpty(readings.UnitUId) && readings.UnitUId != unit.uid)
+                            if(readings != null && readings.Unit == unit.MPCUnit && !string.IsNullOrEmpty(readings.UnitUId) && readings.UnitUId != unit.uid)
                             {
                                 unit.uid = readings.UnitUId;
                                 unitUidChanged(this, unit.uid);
@@ -2482,13 +2492,14 @@ namespace dravevo
                 var cts = new System.Threading.CancellationTokenSource();
                 cts.CancelAfter(unit.timeout);
 
+                int generation = connectGeneration;
                 System.Threading.Tasks.Task.Factory.StartNew(async () =>
                 {
                     bool connected = false;
                     int wrapperReadLoops = 0;
                     int errors = 0;
 
-                    while(dataPortState != DataPortStates.stopped)
+                    while(dataPortState != DataPortStates.stopped && generation == connectGeneration)
                     {
                         //Create session
                         if(wrapper == null)
@@ -3574,7 +3585,7 @@ namespace dravevo
             }
             else
             {
-                outputDataIsValid = true;
+                outputDataIsValid = false;
                 DataPortInfo.Status = Statuses.Error;
             }
 
