@@ -88,6 +88,7 @@ namespace dravevo
 			timer1.Tick += new EventHandler(timer1_Timer);
 			timer1.Interval = TimeSpan.FromSeconds(1);
 			timer1.Start();
+			this.Closed += (s, e) => { timer1.Stop(); timer1.Tick -= timer1_Timer; };
 
 			this.Resources = dictionary.SetLanguage();
 			this.dictionary = dictionary;
