@@ -145,8 +145,6 @@ namespace dravevo
                 GdText.Visibility = Visibility.Collapsed;
                 spDateTimePicker.Visibility = Visibility.Visible;
             }
-            // Subscribing an empty handler here keeps dateTimeChanged non-null once loaded, since
-            // the picker handler calls it without a null check.
             dateTimeChanged += new DateTimeChanged(ucBookmarkField_dateTimeChanged);
         }
 
@@ -183,7 +181,7 @@ namespace dravevo
         {
             if (isLoaded)
             {
-                dateTimeChanged(this);
+                dateTimeChanged?.Invoke(this);
             }
         }
 
