@@ -167,6 +167,15 @@ namespace UnitTest
             Assert.AreEqual(7, additive.Id);
             Assert.AreEqual(45, additive.StageTotalDesign, 1e-6);
             Assert.AreEqual(1.5, additive.ConcentrationDesign, 1e-9);
+
+            // a casing section with invalid diameters is reported; the other sections still load
+            var casing = package.WellboreGeometry.WellboreGeometrySection[0];
+            casing.InnerDiameterSection = casing.OuterDiameterSection;
+            well = new WellParameters();
+            Assert.IsTrue(parser.ToWellParameters(package, well, out error));
+            StringAssert.StartsWith(error, "Wellbore Geometry");
+            Assert.AreEqual("Well 7", well.Info.WellName);
+            Assert.AreEqual(0, well.WellTubularData[0].casingOuterDiameter);
         }
 
         [TestMethod]

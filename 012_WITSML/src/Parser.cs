@@ -64,9 +64,10 @@ namespace WITSML
             // run before this merge.
             if (package.WellboreGeometry != null && wellParameters.WellTubularData?.Count > 0)
             {
-                // An exception from ToWellboreGeometry is not caught by TryLoad here. It
-                // propagates out of ToWellParameters instead of being appended to errorMessage.
-                var casingSections = ToWellboreGeometry(package.WellboreGeometry);
+                // An exception from ToWellboreGeometry is caught by TryLoad and appended to
+                // errorMessage, and the merge is then skipped.
+                List<dravevo.WellParameters.WellTubularDataPoint> casingSections = null;
+                if (!TryLoad(() => casingSections = ToWellboreGeometry(package.WellboreGeometry), "Wellbore Geometry", ref errorMessage)) return dataFound;
                 // The merge only happens when the casing and tubing lists have the same length.
                 // Rows are then paired by index, and a pair is filled only when both MD bounds are
                 // exactly equal as doubles. Any count mismatch skips the whole merge without
