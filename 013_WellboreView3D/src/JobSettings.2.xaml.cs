@@ -397,9 +397,9 @@ namespace WellboreView3D
 
         private void RefreshPumpingSchedule()
         {
-            // Commit any open cell edit before refreshing; Items.Refresh fails while an edit is
+            // Commit any open cell and row edit before refreshing; Items.Refresh fails while an edit is
             // still in progress.
-            dgPumpingSchedule.CommitEdit();
+            dgPumpingSchedule.CommitEdit(DataGridEditingUnit.Row, true);
             dgPumpingSchedule.Items.Refresh();
         }
 
