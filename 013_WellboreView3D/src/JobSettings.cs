@@ -123,6 +123,8 @@ namespace WellboreView3D
             var dbCsvList = new dravevo.DatabaseType() { ip = Environment.MachineName, port = mainData.SQLServerName };
             var aa = new List<dravevo.DatabaseType> { dbCsvList };
             aa[0].jobList = dmsDB.ReadJobList();
+            if (!aa[0].jobList.Any())
+                return;
 
 
             int selectedJobIndex = 0;//default = 0;
