@@ -129,8 +129,8 @@ namespace WellboreView3D
                                         double[] stringRow = new double[1];
                                         double rd = 0;
                                         stringRow[0] = 0;
-                                        string val = items[0].Replace(" ", "");
-                                        if (ConvertDouble.TryConvertToDouble(val, out rd))
+                                        string val = items.Length > 0 ? items[0].Replace(" ", "") : "";
+                                        if (items.Length > 0 && ConvertDouble.TryConvertToDouble(val, out rd))
                                             stringRow[0] = rd;
                                         rowData.Add(stringRow);
                                     }
