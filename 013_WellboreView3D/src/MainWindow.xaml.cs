@@ -77,7 +77,7 @@ namespace WellboreView3D
             string timestampIdentifier = string.Empty;
             string simName = tbJobSimulationName.Text;
 
-            ldData.bottomHoleSettings.JobSimulationSampling =(int) cbJobSimulationSampling.SelectedItem;
+            if (cbJobSimulationSampling.SelectedItem != null) ldData.bottomHoleSettings.JobSimulationSampling =(int) cbJobSimulationSampling.SelectedItem;
             if (rbOverwriteSimulation.IsChecked == true)
             {
                 // Overwrite keeps the job's existing identifier, so the regenerated records go to
