@@ -1,4 +1,4 @@
--- STAND-IN for the DMS SQL Server database "catabase" (009_dravevo/catabase.sql), in SQLite's
+-- STAND-IN for the DMS SQL Server database "catabase" (dravevo/catabase.sql), in SQLite's
 -- dialect, for dmsCloudService runs and tests (Database:Provider=Sqlite).
 -- Create: sqlite3 catabase.db < stubs/catabase-sqlite.sql
 

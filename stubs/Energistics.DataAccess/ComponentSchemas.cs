@@ -1,5 +1,5 @@
 // Stand-in for the WITSML 2.0 component types of the Energistics Standards DevKit: only the parts,
-// measures and members 012_WITSML uses. A measure is written as <Name uom="unit">value</Name>.
+// measures and members WITSML uses. A measure is written as <Name uom="unit">value</Name>.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Energistics.DataAccess.WITSML200.ReferenceData;
@@ -214,7 +214,7 @@ namespace Energistics.DataAccess.WITSML200.ComponentSchemas
     }
 
     /// <summary>
-    /// An additive of the material catalog; 012 writes the list but no entries.
+    /// An additive of the material catalog; WITSML writes the list but no entries.
     /// </summary>
     [XmlType(Namespace = EnergisticsFile.WitsmlNamespace)]
     public class StimAdditive

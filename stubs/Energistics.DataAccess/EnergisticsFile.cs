@@ -1,5 +1,5 @@
 // Stand-in for the Energistics Standards DevKit (NuGet Energistics.DataAccess), which no registry
-// here serves. It holds only what 012_WITSML calls: the WITSML 2.0 objects it exports and imports,
+// here serves. It holds only what WITSML calls: the WITSML 2.0 objects it exports and imports,
 // their parts, units and enums, and EnergisticsFile.WriteFile. The objects are plain XmlSerializer
 // classes; their root elements lie in the WITSML 2.0 namespace.
 using System.IO;

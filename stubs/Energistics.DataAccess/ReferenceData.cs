@@ -1,5 +1,5 @@
 // Stand-in for the WITSML 2.0 reference-data enums of the Energistics Standards DevKit: only the
-// values 012_WITSML uses. Units are written in the XML by their Energistics symbols.
+// values WITSML uses. Units are written in the XML by their Energistics symbols.
 using System.Xml.Serialization;
 
 namespace Energistics.DataAccess.WITSML200.ReferenceData

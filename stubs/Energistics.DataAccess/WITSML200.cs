@@ -1,5 +1,5 @@
 // Stand-in for the WITSML 2.0 data objects of the Energistics Standards DevKit: only the objects
-// and members 012_WITSML uses, serialised by XmlSerializer.
+// and members WITSML uses, serialised by XmlSerializer.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Energistics.DataAccess.WITSML200.ComponentSchemas;

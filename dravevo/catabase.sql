@@ -1,4 +1,4 @@
--- catabase: the tables dravevo.DB (009_dravevo/src/DB.cs) reads or creates, in T-SQL (SQL Server).
+-- catabase: the tables dravevo.DB (dravevo/src/DB.cs) reads or creates, in T-SQL (SQL Server).
 -- Instance DMSSERVER, database catabase (MainData.SQLServerName / SQLDatabaseName).
 --
 -- Names:
@@ -13,7 +13,7 @@
 --   <identifier>_Events                       job events                      (DB.CreateTableEvents, EventLogger)
 --   <identifier>_JobProperties                key/value properties of the job (JobProperties)
 --   <identifier>_WellParameters               well parameters as JSON         (DB.ReadWellParameters)
---   <identifier>_PumpingScheduleChannels/Data created by PumpingScheduleType (009_dravevo/src/PumpingScheduleType.cs)
+--   <identifier>_PumpingScheduleChannels/Data created by PumpingScheduleType (dravevo/src/PumpingScheduleType.cs)
 -- Every per-job table begins with [ID] int IDENTITY primary key (DBArchive backs tables up in that form).
 -- The per-job tables below are written for the example job 20240131154500 with one unit ETH1 of two
 -- channels P1 and Q1.

@@ -112,7 +112,7 @@ namespace UnitTest
         [TestMethod]
         public void ImportGivesBackWellTrajectoryTubularsPerforationsAndStages()
         {
-            // an imperial package read back into DMS calculation units, as 013 loads a job design
+            // an imperial package read back into DMS calculation units, as WellboreView3D loads a job design
             string zip = Export(UnitSystems.Imperial);
             string folder = zip + ".d";
             ZipFile.ExtractToDirectory(zip, folder);
@@ -159,7 +159,7 @@ namespace UnitTest
             Assert.AreSame(proppants.Proppants[0], stages[0][0].Proppant);
             Assert.AreEqual(32, sand.StepSlurryTotalDesign, 1e-6);
             Assert.AreEqual(12, sand.SlurryFlowRateAverageDesign, 1e-6);
-            // 012 writes lb/gal with its own factor and reads it back with the unit file's
+            // WITSML writes lb/gal with its own factor and reads it back with the unit file's
             Assert.AreEqual(180, sand.ProppantConcentrationEndDesign, 1e-4);
             var additive = sand.Additives.Single();
             Assert.AreEqual(PumpingScheduleType.AdditiveTypes.Liquid, additive.Type);

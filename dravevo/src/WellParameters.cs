@@ -19,7 +19,7 @@ namespace dravevo
         /// </summary>
         public WellInfo Info { get; set; }
         /// <summary>
-        /// The survey input modes DeviationDataInputMode holds, in the order of 013's input-mode combo.
+        /// The survey input modes DeviationDataInputMode holds, in the order of WellboreView3D's input-mode combo.
         /// </summary>
         public enum DeviationDataInputModes { md, mdInc, mdIncAzi, mdTvd, mdTvdAzi, mdTvdNsEw, mdNsEw }
 

@@ -15,7 +15,7 @@ namespace dravevo
     /// <summary>
     /// SQL Server access of the DMS programs (database MainData.SQLDatabaseName on instance
     /// MainData.SQLServerName). This class is the one place that knows the table names; every
-    /// table it reads or creates is written down in 009_dravevo/catabase.sql.
+    /// table it reads or creates is written down in dravevo/catabase.sql.
     /// Tables are always named as [database].[dbo].[table], because some callers pass a connection
     /// string without Initial Catalog.
     /// joblist.type holds the Constants.JOBTYPE_* numbers (0 job, 1 imported, 2 simulation, 3 unit,
