@@ -259,14 +259,14 @@ namespace DataViewer
 
                     // The two values are the window centre, x and y, passed on to place the picker
                     // dialog.
-                    double monitorLeft = this.Left + (ResizeWindow.GetWindowCoordinates(this).Width / 2);
-                    double monitorRight = this.Top + (ResizeWindow.GetWindowCoordinates(this).Height / 2);
+                    double centreX = this.Left + (ResizeWindow.GetWindowCoordinates(this).Width / 2);
+                    double centreY = this.Top + (ResizeWindow.GetWindowCoordinates(this).Height / 2);
 
                     List<DatabaseType> databaselist = new List<DatabaseType>();
 
-                    ReadDatabases db = new ReadDatabases(databaselist, ServerList, mainData, dictionary, monitorLeft, monitorRight);
+                    ReadDatabases picker = new ReadDatabases(databaselist, ServerList, mainData, dictionary, centreX, centreY);
 
-                    databaselist = db.ShowWindow(this, ref currentDbIndex, ref currentJobIndex);
+                    databaselist = picker.ShowWindow(this, ref currentDbIndex, ref currentJobIndex);
 
                     // If the picker is cancelled, which leaves an index at -1, the last job and
                     // the primary server are kept.
