@@ -827,9 +827,8 @@ namespace dravevo
         }
 
         /// <summary>
-        /// Reads "Color:" as 8 hex digits in RRGGBBAA order and passes them to FromArgb as
-        /// (R,G,B,A). So for "FF000080", red (0xFF) becomes alpha and alpha (0x80) becomes blue.
-        /// Shorter values give null, and non-hex text throws.
+        /// Reads "Color:" as 8 hex digits in AARRGGBB order, as GetStringFromBrush writes them, and
+        /// passes them to FromArgb as (A,R,G,B). Shorter values give null, and non-hex text throws.
         /// </summary>
         public static Brush GetColorFromParameters(string parameters)
         {
@@ -843,11 +842,11 @@ namespace dravevo
                     string val = s.Remove(0, "Color:".Length);
                     if (val.Length >= 8)
                     {
-                        int red = (int)(Convert.ToInt64(val.Substring(0, 2), 16));
-                        int green = (int)Convert.ToInt64(val.Substring(2, 2), 16);
-                        int blue = (int)Convert.ToInt64(val.Substring(4, 2), 16);
-                        int alpha = (int)Convert.ToInt64(val.Substring(6, 2), 16);
-                        SolidColorBrush br4 = new SolidColorBrush(Color.FromArgb((byte)red, (byte)green, (byte)blue, (byte)alpha));
+                        int alpha = (int)(Convert.ToInt64(val.Substring(0, 2), 16));
+                        int red = (int)Convert.ToInt64(val.Substring(2, 2), 16);
+                        int green = (int)Convert.ToInt64(val.Substring(4, 2), 16);
+                        int blue = (int)Convert.ToInt64(val.Substring(6, 2), 16);
+                        SolidColorBrush br4 = new SolidColorBrush(Color.FromArgb((byte)alpha, (byte)red, (byte)green, (byte)blue));
                         return br4;
                     }
                 }
@@ -1263,8 +1262,7 @@ namespace dravevo
 
         /// <summary>
         /// Produces AARRGGBB with two digits per component, for example A=255, R=0, G=16, B=1 gives
-        /// "FF001001". This order is not the one GetColorFromParameters reads, so writing a colour
-        /// and reading it back does not return the same colour.
+        /// "FF001001". GetColorFromParameters reads the same order back.
         /// </summary>
         public static string GetStringFromBrush(Brush color) // converts from RGB to ARGB
         {
