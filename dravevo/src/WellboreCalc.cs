@@ -917,8 +917,8 @@ namespace dravevo
                 calculationThreshold = 1.0;
 
             // conc. calc. is not executed, if the density ratio is smaller than the threshold
-            double calcTreshold = slurryDensity_kg_m3 / fluidDenisty_kg_m3;
-            if (calcTreshold >= calculationThreshold)
+            double densityRatio = slurryDensity_kg_m3 / fluidDenisty_kg_m3;
+            if (densityRatio >= calculationThreshold)
             {
                 double SG_kg_m3 = SG_kg_l * 1000.0;
                 // A is the fluid volume fraction recovered from the densities. For 1261.9 in 1000
