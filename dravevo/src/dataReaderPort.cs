@@ -778,15 +778,15 @@ namespace dravevo
             }
             else if(connection == UnitList.Connections.ETH)
             {
-                UnitList.Protocols tempProtorol = UnitList.GetProtocol(unit.protocol);
+                UnitList.Protocols unitProtocol = UnitList.GetProtocol(unit.protocol);
 
-                switch (tempProtorol)
+                switch (unitProtocol)
                 {
                     case UnitList.Protocols.Goes:
                         ConnectDataPort();
                         break;
                     case UnitList.Protocols.HTTP_mCTU:
-                        mdtHttpClientConnect();
+                        mctuHttpClientConnect();
                         break;
                     case UnitList.Protocols.MPC:
                         mpcHttpClientConnect();
@@ -822,9 +822,9 @@ namespace dravevo
             }
             else if(connection == UnitList.Connections.ETH)
             {
-                UnitList.Protocols tempProtorol = UnitList.GetProtocol(unit.protocol);
+                UnitList.Protocols unitProtocol = UnitList.GetProtocol(unit.protocol);
 
-                switch(tempProtorol)
+                switch(unitProtocol)
                 {
                     case UnitList.Protocols.Goes:
                         CloseDataPort();
@@ -2324,7 +2324,7 @@ namespace dravevo
         }
         #endregion
         #region mCTU
-        private void mdtHttpClientConnect()
+        private void mctuHttpClientConnect()
         {
 
             try
@@ -2887,13 +2887,13 @@ namespace dravevo
                         {
                             // The first 4 characters are the WITS item code, and the rest is the
                             // value. For example, "0108123.4" becomes code 108 and value "123.4".
-                            string wmsCode = messageList[i].Remove(4);
+                            string witsCode = messageList[i].Remove(4);
                             string dataValue = messageList[i].Remove(0, 4);
 
                             int code = -1;
                             double val = 0;
                             string errMsg = "";
-                            if(int.TryParse(wmsCode, out code))
+                            if(int.TryParse(witsCode, out code))
                             {
                                 // Records are matched to WITS input channels by code, not by
                                 // position. Inputs with no matching record stay invalid.
