@@ -120,22 +120,22 @@ namespace WellboreView3D
             //take first job, because it is Job in dms.xml, other jobs in the list always CSV
             int selectedDbIndex = 0;//default = 0;
             dravevo.DB dmsDB = new dravevo.DB(mainData);
-            var dbCsvList = new dravevo.DatabaseType() { ip = Environment.MachineName, port = mainData.SQLServerName };
-            var aa = new List<dravevo.DatabaseType> { dbCsvList };
-            aa[0].jobList = dmsDB.ReadJobList();
-            if (!aa[0].jobList.Any())
+            var localDatabase = new dravevo.DatabaseType() { ip = Environment.MachineName, port = mainData.SQLServerName };
+            var databases = new List<dravevo.DatabaseType> { localDatabase };
+            databases[0].jobList = dmsDB.ReadJobList();
+            if (!databases[0].jobList.Any())
                 return;
 
 
             int selectedJobIndex = 0;//default = 0;
-            var selJob = aa[selectedDbIndex].jobList[selectedJobIndex];
+            var selJob = databases[selectedDbIndex].jobList[selectedJobIndex];
 
             // The planner job is only picked up when the first job started within the last day and
             // has no stop time yet. Any other job leaves the dialog on the jobData it was given.
             if (selJob.startJob < DateTime.Now.AddDays(-1) || selJob.stopJob != DateTime.MinValue)
                 return;
 
-            var jobProperties = new dravevo.JobProperties(aa[selectedDbIndex].jobList[selectedJobIndex].identifier, this.mainData, aa[selectedDbIndex].ip);
+            var jobProperties = new dravevo.JobProperties(databases[selectedDbIndex].jobList[selectedJobIndex].identifier, this.mainData, databases[selectedDbIndex].ip);
 
             List<dravevo.JobProperties.PropertyType> outPropertiesList = null;
             if (!jobProperties.TryReadJobProperties(out outPropertiesList))
@@ -177,7 +177,7 @@ namespace WellboreView3D
 
             // The database list and indices are replaced before the catalog lookup. They stay
             // replaced even if the planner item is not found or fails to load.
-            this.dbList = aa;
+            this.dbList = databases;
             this.selectedDbIndex = selectedDbIndex;
             this.selectedJobIndex = selectedJobIndex;
 
