@@ -285,10 +285,10 @@ namespace PumpingSchedule
             {
                 databases.Clear();
 
-                var tdb = new dravevo.DB(mainData);
-                var str = new dravevo.DatabaseType { ip = Environment.MachineName, port = mainData.SQLServerName };
-                databases.Add(str);
-                databases[0].jobList = tdb.ReadJobList();
+                var db = new dravevo.DB(mainData);
+                var localDatabase = new dravevo.DatabaseType { ip = Environment.MachineName, port = mainData.SQLServerName };
+                databases.Add(localDatabase);
+                databases[0].jobList = db.ReadJobList();
 
                 // Locally, the newest job (index 0) is opened directly while it is still running,
                 // which is when stopJob is default(DateTime). Otherwise the user must pick one,
@@ -1357,9 +1357,9 @@ namespace PumpingSchedule
         /// </summary>
         private bool ChangeJob()
         {
-            var cdb = new List<dravevo.ServerIpAndPortType>();
+            var serverList = new List<dravevo.ServerIpAndPortType>();
 
-            var read = new dravevo.ReadDatabases(databases, cdb, mainData, dictionary);
+            var read = new dravevo.ReadDatabases(databases, serverList, mainData, dictionary);
             int newSelectedDbIndex = currentDbIndex;
             int newSelectedJobIndex = currentJobIndex;
 
