@@ -1446,7 +1446,7 @@ namespace dravevo
         /// <returns></returns>
         public bool WriteToFile(string filePath, List<UnitListType> unitList)
         {
-            string sliesias = "";
+            string fileText = "";
             foreach (UnitListType unit in unitList)
             {
                 string newLine = "";
@@ -1499,9 +1499,9 @@ namespace dravevo
                 // a save and reload.
                 if (unit.dataTimeout > 0)
                     newLine += ASCII_TIMEOUT + unit.dataTimeout.ToString() + ",";
-                sliesias += newLine + Environment.NewLine;
+                fileText += newLine + Environment.NewLine;
             }
-            File.WriteAllText(filePath, sliesias, Encoding.Unicode);
+            File.WriteAllText(filePath, fileText, Encoding.Unicode);
             return true;
         }
 
