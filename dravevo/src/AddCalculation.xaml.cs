@@ -263,7 +263,7 @@ namespace dravevo
                 this.tbValue2.Foreground = System.Windows.Media.Brushes.Red;
                 error = true;
             }
-            double korf = 1;
+            double unitFactor = 1;
             if (cbUnitOut.IsEnabled)
             {
                 // units is filled only by the first ChooseUnit branch, so the free output list has
@@ -273,8 +273,8 @@ namespace dravevo
                 {
                     if (!error)
                     {
-                        // korf is how much one input unit equals in the chosen output unit.
-                        if (!unitConverter.TryCalculateValue(1, unitIn.name, units[cbUnitOut.SelectedIndex][0], out korf))
+                        // unitFactor is how much one input unit equals in the chosen output unit.
+                        if (!unitConverter.TryCalculateValue(1, unitIn.name, units[cbUnitOut.SelectedIndex][0], out unitFactor))
                             error = true;
                     }
                 }
@@ -283,7 +283,7 @@ namespace dravevo
             {
                 if (!error)
                 {
-                    if (!unitConverter.TryCalculateValue(1, unitIn.name, unitOut.name, out korf))
+                    if (!unitConverter.TryCalculateValue(1, unitIn.name, unitOut.name, out unitFactor))
                         error = true;
                 }
             }
@@ -305,9 +305,9 @@ namespace dravevo
                 // must stay in that order.
                 if (this.cbTime.SelectedIndex == 1) k = 60;
                 else if (this.cbTime.SelectedIndex == 2) k = 3600;
-                factor = val2 / val1 * k * korf;
+                factor = val2 / val1 * k * unitFactor;
                 this.tbFactor.Text = ConvertDouble.ToString(factor, 8);
-                this.lblFormula.Content = this.tbValue2.Text + " / " + this.tbValue1.Text + " * " + k.ToString() + " * " + ConvertDouble.ToDouble(korf, 6).ToString();
+                this.lblFormula.Content = this.tbValue2.Text + " / " + this.tbValue1.Text + " * " + k.ToString() + " * " + ConvertDouble.ToDouble(unitFactor, 6).ToString();
             }
             return !error;
         }
