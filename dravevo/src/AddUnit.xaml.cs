@@ -241,8 +241,8 @@ namespace dravevo
             // exists
             if (mode != AddUnitMode.editUnit)
             {
-                int han = unitConverter.unitList.FindIndex(x => x.name.ToLower() == tbName.Text.ToLower());
-                if (han != -1)
+                int existingIndex = unitConverter.unitList.FindIndex(x => x.name.ToLower() == tbName.Text.ToLower());
+                if (existingIndex != -1)
                 {
                     message += "- '" + lblName.Content?.ToString() + "' " + dictionary.Translate("alreadyExists") + Environment.NewLine;
                 }
