@@ -277,12 +277,12 @@ namespace dravevo
 		{
 			// 222 is the height taken by everything except the list. The checkbox row adds 20 and
 			// the title row adds 40. For example, 500 minus 282 leaves 218 for the list.
-			double mine = 222;
+			double reservedHeight = 222;
 
-			if (cbShowModifiedDataIsVisibly) mine += 20;
-			if (tbTitleIsVisibly) mine += 40;
+			if (cbShowModifiedDataIsVisibly) reservedHeight += 20;
+			if (tbTitleIsVisibly) reservedHeight += 40;
 
-			lvSelectedChannels.Height = this.ActualHeight - mine;
+			lvSelectedChannels.Height = this.ActualHeight - reservedHeight;
 		}
 
 		/// <summary>
