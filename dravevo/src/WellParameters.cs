@@ -106,10 +106,10 @@ namespace dravevo
                     // Squared horizontal run of the course, found from the course length and its
                     // vertical drop. Example: md step 100 with tvd step 80 gives 3600, so a run of
                     // 60.
-                    var zz = Math.Pow(surveyPoint.md - previousSurveyPoint.md, 2) - Math.Pow(surveyPoint.tvd - previousSurveyPoint.tvd, 2);
-                    if (zz >= 0)
+                    var radialDistanceSquared = Math.Pow(surveyPoint.md - previousSurveyPoint.md, 2) - Math.Pow(surveyPoint.tvd - previousSurveyPoint.tvd, 2);
+                    if (radialDistanceSquared >= 0)
                     {
-                        var radialDistance = Math.Sqrt(zz);
+                        var radialDistance = Math.Sqrt(radialDistanceSquared);
                         surveyPoint.ns = previousSurveyPoint.ns + radialDistance * Math.Cos(azi);
                         surveyPoint.ew = previousSurveyPoint.ew + radialDistance * Math.Sin(azi);
                     }
