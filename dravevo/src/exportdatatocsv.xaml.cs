@@ -298,7 +298,7 @@ namespace dravevo
 					string datetimePrefix = ed.DateTimeSeparator();
 
 					// 5. Write data
-					int datathextNumber = 0;
+					int recordsProcessed = 0;
 
 					text = "";
 					double previousPercentage = -1;
@@ -308,18 +308,18 @@ namespace dravevo
 					{
 						// Progress is posted only when it grows by at least 0.1%, so the UI gets
 						// at most about 1000 updates however many records there are.
-						double percentage = (double)datathextNumber / rangeWithDivider;
+						double percentage = (double)recordsProcessed / rangeWithDivider;
 						if (percentage >= (previousPercentage + 0.001))
 						{
 							previousPercentage = percentage;
 							spProgress.Dispatcher.BeginInvoke(new Action(() =>
 							{
 								pbProgressBar.Value = i2;
-								lblStatus.Content = string.Format("{0}: {1}/{2} ({3:0.0%})", dictionary.Translate("GeneratingDataFile"), datathextNumber, rangeWithDivider, percentage);
+								lblStatus.Content = string.Format("{0}: {1}/{2} ({3:0.0%})", dictionary.Translate("GeneratingDataFile"), recordsProcessed, rangeWithDivider, percentage);
 							}));
 						}
 
-						datathextNumber++;
+						recordsProcessed++;
 
 						string s_datetime, dataline = "";
 						string dt = "";
@@ -395,7 +395,7 @@ namespace dravevo
 					{
 						spProgress.Dispatcher.Invoke(new Action(() =>
 						{
-							lblStatus.Content = string.Format("{0}: {1}/{2} ({3:0.0%}). {4}!", dictionary.Translate("GeneratingDataFile"), datathextNumber, rangeWithDivider, (double)datathextNumber / rangeWithDivider, dictionary.Translate("Failed"));
+							lblStatus.Content = string.Format("{0}: {1}/{2} ({3:0.0%}). {4}!", dictionary.Translate("GeneratingDataFile"), recordsProcessed, rangeWithDivider, (double)recordsProcessed / rangeWithDivider, dictionary.Translate("Failed"));
 						}));
 						return;
 					}
