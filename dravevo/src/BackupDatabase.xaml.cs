@@ -234,17 +234,17 @@ namespace dravevo
                         this.lblProgress.Content = "0%";
                         this.pbProgress.Value = 0;
                     }));
-                    bool makeRetreate = true;
+                    bool retrieveJob = true;
                     if (jobListServer.Exists(x => x.identifier == job.identifier))
                     {
                         // A modal prompt opened from the worker thread with this as owner; a
                         // refusal skips the job.
                         if (!MyMessageBox.ShowWindow(this, "'" + job.name + "' " + dictionary.Translate("alreadyExists.DoYouWantToReplaceIt?"), dictionary.Translate("Warning")))
                         {
-                            makeRetreate = false;
+                            retrieveJob = false;
                         }
                     }
-                    if (makeRetreate)
+                    if (retrieveJob)
                     {
                         if (i != -1)
                         {
