@@ -144,15 +144,15 @@ namespace dravevo
                         // next function.
                         if (bookmark.Contains("_"))
                         {
-                            string[] substracts = bookmark.Split("_".ToArray<char>());
+                            string[] parts = bookmark.Split("_".ToArray<char>());
 
-                            if (substracts.Length == 3)
+                            if (parts.Length == 3)
                             {
                                 // In this form the channel is stored before the range check, so a
                                 // rejected bookmark can still carry a channel of 0 or less.
-                                specialBookmark.Unit1 = substracts[1];
+                                specialBookmark.Unit1 = parts[1];
                                 int unitNumber1;
-                                if (!Int32.TryParse(substracts[2], out unitNumber1))
+                                if (!Int32.TryParse(parts[2], out unitNumber1))
                                 {
                                     return false;
                                 }
@@ -166,11 +166,11 @@ namespace dravevo
 
                                 return true;
                             }
-                            else if (substracts.Length == 8)
+                            else if (parts.Length == 8)
                             {
-                                specialBookmark.Unit1 = substracts[1];
+                                specialBookmark.Unit1 = parts[1];
                                 int unitNumber1 = 1;
-                                if (!Int32.TryParse(substracts[2], out unitNumber1))
+                                if (!Int32.TryParse(parts[2], out unitNumber1))
                                 {
                                     return false;
                                 }
@@ -181,9 +181,9 @@ namespace dravevo
                                 specialBookmark.ChannelNumber1 = unitNumber1;
                                 specialBookmark.Where = true;
 
-                                specialBookmark.Unit2 = substracts[4];
+                                specialBookmark.Unit2 = parts[4];
                                 int unitNumber2 = 1;
-                                if (!Int32.TryParse(substracts[5], out unitNumber2))
+                                if (!Int32.TryParse(parts[5], out unitNumber2))
                                 {
                                     return false;
                                 }
@@ -196,7 +196,7 @@ namespace dravevo
                                 int conditionIndex = -1;                                
                                 // Condition keys are compared exactly and case-sensitively, so
                                 // "gr" is not accepted in place of "GR".
-                                conditionIndex = conditions.FindIndex(x => x.Key == substracts[6]);
+                                conditionIndex = conditions.FindIndex(x => x.Key == parts[6]);
                                 if (conditionIndex == -1)
                                 {
                                     return false;
@@ -206,7 +206,7 @@ namespace dravevo
                                 double value;
                                 // Bookmark names cannot hold a '.', so a 'd' stands in for the
                                 // decimal point: "10d5" becomes 10.5 before conversion.
-                                if (!ConvertDouble.TryConvertToDouble(substracts[7].Replace("d", "."), out value))
+                                if (!ConvertDouble.TryConvertToDouble(parts[7].Replace("d", "."), out value))
                                 {
                                     return false;
                                 }
