@@ -273,10 +273,10 @@ namespace WellboreView3D
                         selDiameterOD = selectedPipe.OD_inch;
                     }
                     else if (unitConverter.TryGetUnitParameters("m", out var fromUnit) &&
-                             unitConverter.TryGetUnitParameters(depthLengthUnits[cbIDUnit.SelectedIndex][0], out var untoUnit))
+                             unitConverter.TryGetUnitParameters(depthLengthUnits[cbIDUnit.SelectedIndex][0], out var toUnit))
                     {
-                        selDiameterID = UnitConverter.CalculateValue(selectedPipe.ID, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
-                        selDiameterOD = UnitConverter.CalculateValue(selectedPipe.OD, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                        selDiameterID = UnitConverter.CalculateValue(selectedPipe.ID, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
+                        selDiameterOD = UnitConverter.CalculateValue(selectedPipe.OD, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                     }
                     // The same rule applies to weight. kg/m and lb/ft are read from the table,
                     // other units are converted from the kg/m value, and the value stays 0 when no
@@ -286,8 +286,8 @@ namespace WellboreView3D
                     else if (linearWeightUnits[cbLinearWeightUnit.SelectedIndex][0] == "lb/ft")
                         selWeight = selectedPipe.Weight_lb_ft;
                     else if (unitConverter.TryGetUnitParameters("kg/m", out var fromUnit_weight) &&
-                             unitConverter.TryGetUnitParameters(linearWeightUnits[cbLinearWeightUnit.SelectedIndex][0], out var untoUnit_weight))
-                        selWeight = UnitConverter.CalculateValue(selectedPipe.Weight, fromUnit_weight.factor, fromUnit_weight.offset, untoUnit_weight.factor, untoUnit_weight.offset);
+                             unitConverter.TryGetUnitParameters(linearWeightUnits[cbLinearWeightUnit.SelectedIndex][0], out var toUnit_weight))
+                        selWeight = UnitConverter.CalculateValue(selectedPipe.Weight, fromUnit_weight.factor, fromUnit_weight.offset, toUnit_weight.factor, toUnit_weight.offset);
 
                     if (currCell_header == "Tubing")
                     {
@@ -393,35 +393,35 @@ namespace WellboreView3D
         private void RecalculateTubularData(List<WellParameters.WellTubularDataPoint> tubularData, string unitFrom_id, string unitTo_id, string unitFrom_fromMD, string unitTo_fromMd, string unitFrom_weight, string unitTo_weight)
         {
             if (unitConverter.TryGetUnitParameters(unitFrom_id, out var fromUnit) &&
-                unitConverter.TryGetUnitParameters(unitTo_id, out var untoUnit))
+                unitConverter.TryGetUnitParameters(unitTo_id, out var toUnit))
             {
                 for (int i = 0; i < tubularData.Count; i++)
                 {
-                    tubularData[i].innerDiameter = UnitConverter.CalculateValue(tubularData[i].innerDiameter, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
-                    tubularData[i].outerDiameter = UnitConverter.CalculateValue(tubularData[i].outerDiameter, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                    tubularData[i].innerDiameter = UnitConverter.CalculateValue(tubularData[i].innerDiameter, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
+                    tubularData[i].outerDiameter = UnitConverter.CalculateValue(tubularData[i].outerDiameter, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
 
-                    tubularData[i].casingInnerDiameter = UnitConverter.CalculateValue(tubularData[i].casingInnerDiameter, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
-                    tubularData[i].casingOuterDiameter = UnitConverter.CalculateValue(tubularData[i].casingOuterDiameter, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                    tubularData[i].casingInnerDiameter = UnitConverter.CalculateValue(tubularData[i].casingInnerDiameter, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
+                    tubularData[i].casingOuterDiameter = UnitConverter.CalculateValue(tubularData[i].casingOuterDiameter, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                 }
             }
             // The out variables from the diameter check are reused. They are reassigned here
             // before use, whatever the earlier outcome was.
             if (unitConverter.TryGetUnitParameters(unitFrom_fromMD, out fromUnit) &&
-                unitConverter.TryGetUnitParameters(unitTo_fromMd, out untoUnit))
+                unitConverter.TryGetUnitParameters(unitTo_fromMd, out toUnit))
             {
                 for (int i = 0; i < tubularData.Count; i++)
                 {
-                    tubularData[i].topMD = UnitConverter.CalculateValue(tubularData[i].topMD, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
-                    tubularData[i].bottomMD = UnitConverter.CalculateValue(tubularData[i].bottomMD, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                    tubularData[i].topMD = UnitConverter.CalculateValue(tubularData[i].topMD, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
+                    tubularData[i].bottomMD = UnitConverter.CalculateValue(tubularData[i].bottomMD, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                 }
             }
             if (unitConverter.TryGetUnitParameters(unitFrom_weight, out fromUnit) &&
-                unitConverter.TryGetUnitParameters(unitTo_weight, out untoUnit))
+                unitConverter.TryGetUnitParameters(unitTo_weight, out toUnit))
             {
                 for (int i = 0; i < tubularData.Count; i++)
                 {
-                    tubularData[i].weight = UnitConverter.CalculateValue(tubularData[i].weight, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
-                    tubularData[i].casingWeight = UnitConverter.CalculateValue(tubularData[i].casingWeight, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                    tubularData[i].weight = UnitConverter.CalculateValue(tubularData[i].weight, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
+                    tubularData[i].casingWeight = UnitConverter.CalculateValue(tubularData[i].casingWeight, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                 }
             }
             RefreshTubularDataList();
@@ -503,20 +503,20 @@ namespace WellboreView3D
         private void RecalculateInjectionPointsData(List<WellParameters.WellInjectionPoint> injectionPointsData, string unitFrom_InjLocation, string unitTo_InjLocation, string unitFrom_PerfID, string unitTo_PerfID)
         {
             if (unitConverter.TryGetUnitParameters(unitFrom_InjLocation, out var fromUnit) &&
-                unitConverter.TryGetUnitParameters(unitTo_InjLocation, out var untoUnit))
+                unitConverter.TryGetUnitParameters(unitTo_InjLocation, out var toUnit))
             {
                 for (int i = 0; i < injectionPointsData.Count; i++)
                 {
-                    injectionPointsData[i].TopMD = UnitConverter.CalculateValue(injectionPointsData[i].TopMD, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
-                    injectionPointsData[i].BottomMD = UnitConverter.CalculateValue(injectionPointsData[i].BottomMD, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                    injectionPointsData[i].TopMD = UnitConverter.CalculateValue(injectionPointsData[i].TopMD, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
+                    injectionPointsData[i].BottomMD = UnitConverter.CalculateValue(injectionPointsData[i].BottomMD, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                 }
             }
             if (unitConverter.TryGetUnitParameters(unitFrom_PerfID, out fromUnit) &&
-                unitConverter.TryGetUnitParameters(unitTo_PerfID, out untoUnit))
+                unitConverter.TryGetUnitParameters(unitTo_PerfID, out toUnit))
             {
                 for (int i = 0; i < injectionPointsData.Count; i++)
                 {
-                    injectionPointsData[i].PerfDiameter = UnitConverter.CalculateValue(injectionPointsData[i].PerfDiameter, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                    injectionPointsData[i].PerfDiameter = UnitConverter.CalculateValue(injectionPointsData[i].PerfDiameter, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                 }
             }
 
@@ -763,9 +763,9 @@ namespace WellboreView3D
                     max_md = deviationDataTemp.Last().md;
                     double val = 0;
                     if (unitConverter.TryGetUnitParameters(ldData.bottomHoleSettings.units.DepthLengthUnit, out var fromUnit) &&
-                        unitConverter.TryGetUnitParameters(ldData.bottomHoleSettings.units.InnerDiameterUnit, out var untoUnit))
+                        unitConverter.TryGetUnitParameters(ldData.bottomHoleSettings.units.InnerDiameterUnit, out var toUnit))
                     {
-                        val = UnitConverter.CalculateValue(max_md * 0.00002, fromUnit.factor, fromUnit.offset, untoUnit.factor, untoUnit.offset);
+                        val = UnitConverter.CalculateValue(max_md * 0.00002, fromUnit.factor, fromUnit.offset, toUnit.factor, toUnit.offset);
                     }
                     tubularDataTemp.Add(new WellParameters.WellTubularDataPoint() { id = 1, topMD = 0, bottomMD = max_md, innerDiameter = val });
                 }
