@@ -66,7 +66,7 @@ namespace DataViewer.ChartFunctions
         private List<int> startIds = new List<int>();
         // the last record read, and the highest record in the tables
         private int lastId = -1;
-        private int thehighestId = -1;
+        private int highestId = -1;
         private volatile bool stop = false;
 
         public bool replay = false;
@@ -156,7 +156,7 @@ namespace DataViewer.ChartFunctions
                 string table = DB.GetDataTableName(group[0].identifier, group[0].unitConnection);
                 if (db.ReadTopId(table, out int topId))
                 {
-                    if (topId > thehighestId) thehighestId = topId;
+                    if (topId > highestId) highestId = topId;
                     int id = startIds[start];
                     int count = 0;
                     while (id <= topId && count < MAX_RECORDS_PER_READ && !(replay && !replayRunning))
@@ -285,9 +285,9 @@ namespace DataViewer.ChartFunctions
           
             lastId = gd.go.GetTheHighestValue(startIds);
 
-            // A full rescale is forced unless thehighestId equals lastId or lastId - 1; e.g. with
+            // A full rescale is forced unless highestId equals lastId or lastId - 1; e.g. with
             // lastId 50, 49 and 50 keep the lighter rescale, while 48 or 51 force a full one.
-            if (thehighestId < lastId - 1 || thehighestId > lastId)
+            if (highestId < lastId - 1 || highestId > lastId)
             {
                 this.gd.go.rescalingMode = RescalingMode.All;
                 this.gd.go.RescaleAxes(true);

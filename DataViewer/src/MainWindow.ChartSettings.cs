@@ -66,8 +66,8 @@ namespace DataViewer
             chart.ViewXY.LegendBoxes[0].SeriesTitleColor = viewsettings.legendLabelsColor;
             
             // colorTheme indexes the MyGlobals colour arrays, so it must be in range for
-            // defaultdGrapfBorderColor, defaultZoomRectColor and defaultGridsColor.
-            chart.ViewXY.Border.Color = MyGlobals.defaultdGrapfBorderColor[allSettings.colorTheme];
+            // defaultGraphBorderColor, defaultZoomRectColor and defaultGridsColor.
+            chart.ViewXY.Border.Color = MyGlobals.defaultGraphBorderColor[allSettings.colorTheme];
             // Theme 0 maps to White and theme 2 to Dark. Every other value, including 1 and 3,
             // falls back to LightPurple; themes 1 and 3 get their own graph background further
             // down.
@@ -368,7 +368,7 @@ namespace DataViewer
                 chart.ViewXY.AxisLayout.AxisGridStrips = XYAxisGridStrips.Both;
             else chart.ViewXY.AxisLayout.AxisGridStrips = XYAxisGridStrips.None;
 
-            chart.ViewXY.Border.Color = MyGlobals.defaultdGrapfBorderColor[allSettings.colorTheme];
+            chart.ViewXY.Border.Color = MyGlobals.defaultGraphBorderColor[allSettings.colorTheme];
 
             
             // Themes 1 and 3 add their own graph background after the switch above, which set

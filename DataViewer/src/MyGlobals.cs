@@ -19,7 +19,7 @@ namespace DataViewer
         public static Color defaultValueBoxBackgroundColor = Color.FromArgb(255, 0, 122, 204);
 
         // chart view
-        public static Color[] defaultdGrapfBorderColor = { Colors.Gray, Colors.Black, Colors.LightGray, Colors.Black };
+        public static Color[] defaultGraphBorderColor = { Colors.Gray, Colors.Black, Colors.LightGray, Colors.Black };
         public static Color[] defaultZoomRectColor = { Colors.Yellow, Colors.Blue, Colors.Yellow, Colors.Blue };
         public static Color[] defaultGridsColor = { Color.FromArgb(255, 70, 70, 70), Color.FromArgb(255, 190, 190, 190), Color.FromArgb(255, 60, 90, 130), Color.FromArgb(255, 220, 220, 220) };
     }
