@@ -132,7 +132,7 @@ namespace DataViewer
 
         private void MoveValueBoxImage(MouseEventArgs e)
         {
-            Point p = e.GetPosition(gdDigitalWiev);
+            Point p = e.GetPosition(gdDigitalContent);
             imageValueBox.Margin = new Thickness(p.X - draggedValueBoxOffset.X, p.Y - draggedValueBoxOffset.Y, 0, 0);
         }
 

@@ -48,7 +48,7 @@ namespace DataViewer
         internal WrapPanel wpLegendOutside1;
         internal Grid gdDigitalView;
         internal ScrollViewer svDigitalView;
-        internal Grid gdDigitalWiev;
+        internal Grid gdDigitalContent;
         internal Label lblCurrentDataTime;
         internal StackPanel spDigitalView;
         internal Canvas csRect;
@@ -180,7 +180,7 @@ namespace DataViewer
             svDigitalView.MouseMove += svDigitalView_MouseMove;
             svDigitalView.MouseLeave += svDigitalView_MouseLeave;
             svDigitalView.MouseLeftButtonUp += svDigitalView_MouseLeftButtonUp;
-            gdDigitalWiev = new Grid();
+            gdDigitalContent = new Grid();
             lblCurrentDataTime = new Label();
             lblCurrentDataTime.HorizontalAlignment = HorizontalAlignment.Right;
             lblCurrentDataTime.VerticalAlignment = VerticalAlignment.Top;
@@ -193,11 +193,11 @@ namespace DataViewer
             imageValueBox.IsHitTestVisible = false;
             imageValueBox.Opacity = 0.8;
             imageValueBox.Visibility = Visibility.Collapsed;
-            gdDigitalWiev.Children.Add(lblCurrentDataTime);
-            gdDigitalWiev.Children.Add(spDigitalView);
-            gdDigitalWiev.Children.Add(csRect);
-            gdDigitalWiev.Children.Add(imageValueBox);
-            svDigitalView.Content = gdDigitalWiev;
+            gdDigitalContent.Children.Add(lblCurrentDataTime);
+            gdDigitalContent.Children.Add(spDigitalView);
+            gdDigitalContent.Children.Add(csRect);
+            gdDigitalContent.Children.Add(imageValueBox);
+            svDigitalView.Content = gdDigitalContent;
             gdDigitalView.Children.Add(svDigitalView);
             DockPanel.SetDock(gdDigitalView, Dock.Top);
             dpChartViewFrame.Children.Add(gdDigitalView);
