@@ -43,7 +43,7 @@ namespace dravevo
             InitializeComponent();
             // Resources are replaced after InitializeComponent so language resources override
             // those created from XAML.
-            Resources = dictionary.SetLanguage(); // R1.41
+            Resources = dictionary.SetLanguage();
         }
 
         public bool ShowAddOrEditUnitWindow(out UnitListType unit, out List<ChannelListType> channelList, bool createNewUnit)
@@ -59,7 +59,7 @@ namespace dravevo
             }
             else
             {
-                btnOK_0.Visibility = Visibility.Visible; // R2.21
+                btnOK_0.Visibility = Visibility.Visible;
             }
 
             this.ShowDialog();
@@ -72,7 +72,6 @@ namespace dravevo
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            //R1.41
             foreach (String connection in UnitList.connectionsTexts) cbConnections.Items.Add(dictionary.Translate(connection));
             // The same separator list feeds both boxes, so one index means the same separator in
             // each.
@@ -88,7 +87,6 @@ namespace dravevo
             foreach (int bits in ComConvert.databits) cbDataBits.Items.Add(bits.ToString());
             foreach (System.IO.Ports.Parity par in ComConvert.paritys) cbParity.Items.Add(dictionary.Translate(par.ToString()));
             foreach (string stop in ComConvert.stopBits) cbStopBits.Items.Add(stop);
-            //R3.50
             foreach (LangType lang in dictionary.GetLanguageList())
             {
                 cbLanguages.Items.Add(lang.shortCut);
@@ -105,7 +103,6 @@ namespace dravevo
                 ti.Content = tb;
             }
             cbLanguages.SelectedIndex = dictionary.GetLanguage();
-            //R2.44
             tbPlcPath.Text = this.oldUnit.PlcPath;
             foreach (CpuType cputype in Enum.GetValues(typeof(CpuType)))
             {
@@ -117,8 +114,7 @@ namespace dravevo
             if (cbCpuType.SelectedIndex == -1) cbCpuType.SelectedIndex = 0;
             // ItemsSource is set here, before any selection, so the later SelectedItem assignments
             // for MPC units and new units can find their entry.
-            cbUnitType.ItemsSource = UnitList.mpcUnitTypes; //R3.53
-            //R3.50
+            cbUnitType.ItemsSource = UnitList.mpcUnitTypes;
             if (oldUnit.id != null)
             {
                 tbName.Text = oldUnit.name;
@@ -150,7 +146,6 @@ namespace dravevo
                         if (oldUnit.protocol == UnitList.protocolsCOMTexts[i2]) cbProtocols.SelectedIndex = i2;
                     }
                     tcConnectionTab.SelectedIndex = 0;
-                    //R3.56
                     index = Array.FindIndex(ComConvert.comPorts, x => x == oldUnit.comPortName);
                     cbDefaultPort.SelectedIndex = index;
                     index = Array.FindIndex(ComConvert.baudrates, x => x == oldUnit.comPortBaudRate);
@@ -172,7 +167,7 @@ namespace dravevo
                     }
                     tcConnectionTab.SelectedIndex = 1;
                     tbIP.Text = oldUnit.ethIP;
-                    tbPorts.Text = ""; //R2.44
+                    tbPorts.Text = "";
                     // Every port is written with a trailing ", ", for example "2002, 2003, ".
                     // CreateUnit's parser drops the empty piece left after the last comma.
                     foreach (int port in oldUnit.ethPorts)
@@ -181,17 +176,14 @@ namespace dravevo
                     }
                     if (protocol == UnitList.Protocols.Ascii)
                     {
-                        //R3.56
                         index = Array.FindIndex(ComConvert.separators, x => x == ComConvert.GetSeparatorName(oldUnit.separatorString));
                         cbSeparators.SelectedIndex = index;
                         index = Array.FindIndex(ComConvert.separators, x => x == ComConvert.GetSeparatorName(GetSerparatorFromFormat(oldUnit.timeFormat)));
                         cbDateTimeSeparators.SelectedIndex = index;
                     }
                 }
-                //R3.50
                 if (protocol == UnitList.Protocols.Ascii)
                 {
-                    //R3.56
                     index = Array.FindIndex(ComConvert.separators, x => x == ComConvert.GetSeparatorName(oldUnit.separatorString));
                     cbSeparators.SelectedIndex = index;
                     index = Array.FindIndex(ComConvert.separators, x => x == ComConvert.GetSeparatorName(GetSerparatorFromFormat(oldUnit.timeFormat)));
@@ -201,7 +193,6 @@ namespace dravevo
                     else rbTimeout.IsChecked = true;
                 }
 
-                //R3.53
                 if (protocol == UnitList.Protocols.MPC)
                 {
                     // cbUnitType must be selected before cbUnitNumber. Its SelectionChanged fills
@@ -224,7 +215,6 @@ namespace dravevo
                 cbDataBits.SelectedIndex = 3;
                 cbParity.SelectedIndex = 0;
                 cbStopBits.SelectedIndex = 0;
-                //R3.53
                 cbUnitType.SelectedItem = "Pump";
                 cbUnitNumber.SelectedItem = 1;
                 cbUnitSystem.SelectedIndex = 0;
@@ -310,17 +300,16 @@ namespace dravevo
             }
             // These port values replace whatever the user typed each time the protocol changes,
             // including while an existing unit is being loaded.
-            if (protocol == UnitList.Protocols.Ascii) tbPorts.Text = "2002, 2003"; //R2.40
-            else if (protocol == UnitList.Protocols.Goes) tbPorts.Text = "2000, 2001"; //R2.40
-            else if (protocol == UnitList.Protocols.ModbusTCP) tbPorts.Text = "502"; //R3.73
-            else if (protocol == UnitList.Protocols.WITS) tbPorts.Text = ""; //R3.32
-            else if (protocol == UnitList.Protocols.HTTP_mCTU) tbPorts.Text = "3000"; //R2.56
+            if (protocol == UnitList.Protocols.Ascii) tbPorts.Text = "2002, 2003";
+            else if (protocol == UnitList.Protocols.Goes) tbPorts.Text = "2000, 2001";
+            else if (protocol == UnitList.Protocols.ModbusTCP) tbPorts.Text = "502";
+            else if (protocol == UnitList.Protocols.WITS) tbPorts.Text = "";
+            else if (protocol == UnitList.Protocols.HTTP_mCTU) tbPorts.Text = "3000";
             else if (protocol == UnitList.Protocols.MPC)
             {
-                tbIP.Text = "127.0.0.1"; //R2.44
-                tbPorts.Text = "38300"; //R3.53
+                tbIP.Text = "127.0.0.1";
+                tbPorts.Text = "38300";
             }
-            //R2.44
             if (protocol == UnitList.Protocols.ABPLC)
             {
                 lblPort.Visibility = Visibility.Collapsed;
@@ -329,7 +318,6 @@ namespace dravevo
                 tbPlcPath.Visibility = Visibility.Visible;
                 lblPlcType.Visibility = Visibility.Visible;
                 cbCpuType.Visibility = Visibility.Visible;
-                //R3.53
                 lbUnitType.Visibility = Visibility.Collapsed;
                 lbUnitSystem.Visibility = Visibility.Collapsed;
                 cbUnitType.Visibility = Visibility.Collapsed;
@@ -343,7 +331,6 @@ namespace dravevo
                 tbPlcPath.Visibility = Visibility.Collapsed;
                 lblPlcType.Visibility = Visibility.Collapsed;
                 cbCpuType.Visibility = Visibility.Collapsed;
-                //R3.53
                 lbUnitType.Visibility = Visibility.Visible;
                 lbUnitSystem.Visibility = Visibility.Visible;
                 cbUnitType.Visibility = Visibility.Visible;
@@ -357,14 +344,12 @@ namespace dravevo
                 tbPlcPath.Visibility = Visibility.Collapsed;
                 lblPlcType.Visibility = Visibility.Collapsed;
                 cbCpuType.Visibility = Visibility.Collapsed;
-                //R3.53
                 lbUnitType.Visibility = Visibility.Collapsed;
                 lbUnitSystem.Visibility = Visibility.Collapsed;
                 cbUnitType.Visibility = Visibility.Collapsed;
                 cbUnitSystem.Visibility = Visibility.Collapsed;
             }
 
-            //R2.40
             if (channelList != null)
                 channelList.Clear();
             if (lvChannelList != null)
@@ -401,7 +386,6 @@ namespace dravevo
             if (e.Key == Key.Left) return;
             if (e.Key == Key.Right) return;
             if (e.Key == Key.Tab) return;
-            //R3.35
             if (tb.Text.Length < 15) { }
             else
             {
@@ -422,7 +406,6 @@ namespace dravevo
         private bool CheckDataUnitParameters()
         {
             string strCheck = "";
-            //R3.50
             if (tbName.Text == "") strCheck += "- '" + lblName.Content + "' " + dictionary.Translate("cannotBeEmpty") + Environment.NewLine;
             if (tbName.Text.Length > 30) strCheck += "- '" + lblName.Content + "' " + dictionary.Translate("tooManyCharacters") + Environment.NewLine;
 
@@ -430,7 +413,7 @@ namespace dravevo
             if (cbProtocols.SelectedIndex == -1) strCheck += "- '" + lblProtocol.Content + "' " + dictionary.Translate("notSelected") + Environment.NewLine;
             if (!int.TryParse(tbTimeout.Text, out _)) strCheck += "- '" + lblTimeout.Content + "' " + dictionary.Translate("invalidFormat") + Environment.NewLine;
             string strTranslations = "";
-            int j = 0;//R3.51
+            int j = 0;
             foreach (TabItem ti in tcTranslations.Items)
             {
                 TextBox tb = ti.Content as TextBox;
@@ -496,7 +479,6 @@ namespace dravevo
             if (createNewUnit)
             {
                 newUnit.id = GetUnitId(connection, protocol, unitList);
-                //R2.35
                 if (protocol != UnitList.Protocols.MPC)
                 {
                     // A new unit may receive an id freed by a deleted unit. The old file with that
@@ -509,7 +491,6 @@ namespace dravevo
             else
             {
                 newUnit.id = oldUnit.id;
-                //R2.35
                 if (protocol != UnitList.Protocols.MPC)
                 {
                     // When editing, the existing file name is kept only if the file is still
@@ -520,7 +501,6 @@ namespace dravevo
                 }
             }
 
-            //R3.53
             if (protocol == UnitList.Protocols.MPC)
             {
                 // Index 0 of cbUnitSystem is the "Oilfield" item in XAML, and any other index maps
@@ -531,9 +511,8 @@ namespace dravevo
             }
 
             newUnit.name = tbName.Text;
-            //R3.50
             newUnit.nameUser = "";
-            int j = 0;//R3.51
+            int j = 0;
             foreach (TabItem ti in tcTranslations.Items)
             {
                 TextBox tb = ti.Content as TextBox;
@@ -547,7 +526,6 @@ namespace dravevo
             newUnit.manufacturer = "";
             newUnit.isSelected = false;
             newUnit.isOnline = false;
-            //R2.44
             if (newUnit.connectionType == "COM")
             {
                 newUnit.comPortName = ComConvert.comPorts[cbDefaultPort.SelectedIndex];
@@ -582,7 +560,6 @@ namespace dravevo
                         }
                     }
                 }
-                //R3.53
                 if (protocol == UnitList.Protocols.MPC)
                 {
                     newUnit.MPCUnit = (string)cbUnitType.SelectedItem;
@@ -593,7 +570,6 @@ namespace dravevo
                 }
             }
 
-            //R3.50
             newUnit.timeFormat = "";
             // Separator and termination settings are written only for ASCII. For other protocols
             // the time format stays "".
@@ -623,7 +599,6 @@ namespace dravevo
         public static string GetUnitId(UnitList.Connections connection, UnitList.Protocols protocol, List<UnitListType> unitList)
         {
             string namePrefix = "";
-            //R2.40
             if (protocol == UnitList.Protocols.Ascii)
             {
                 if (connection == UnitList.Connections.COM) namePrefix = "CAS";
@@ -632,15 +607,15 @@ namespace dravevo
             else if (protocol == UnitList.Protocols.Goes) namePrefix = "ETG";
             else if (protocol == UnitList.Protocols.ModbusAscii) namePrefix = "CMA";
             else if (protocol == UnitList.Protocols.ModbusRtu) namePrefix = "CMR";
-            else if (protocol == UnitList.Protocols.ModbusTCP) namePrefix = "EMT"; //R2.28
-            else if (protocol == UnitList.Protocols.WITS) //R3.32
+            else if (protocol == UnitList.Protocols.ModbusTCP) namePrefix = "EMT";
+            else if (protocol == UnitList.Protocols.WITS)
             {
                 if (connection == UnitList.Connections.COM) namePrefix = "CWI";
                 else if (connection == UnitList.Connections.ETH) namePrefix = "EWI";
             }
-            else if (protocol == UnitList.Protocols.HTTP_mCTU) namePrefix = "ETH"; //R2.50
-            else if (protocol == UnitList.Protocols.ABPLC) namePrefix = "EAB"; //R2.44
-            else if (protocol == UnitList.Protocols.MPC) namePrefix = "EMP"; //R3.53
+            else if (protocol == UnitList.Protocols.HTTP_mCTU) namePrefix = "ETH";
+            else if (protocol == UnitList.Protocols.ABPLC) namePrefix = "EAB";
+            else if (protocol == UnitList.Protocols.MPC) namePrefix = "EMP";
             // Counting starts at 1 and stops at the first gap, so a freed number such as ETA2 is
             // reused before ETA4 is handed out.
             int cnt = 1;
@@ -787,7 +762,6 @@ namespace dravevo
             UnitList.Protocols protocol = UnitList.GetProtocol(newUnit.protocol);
             ChooseChannelType cct = new ChooseChannelType(dictionary, newUnit, Resources);
             cct.Owner = this;
-            //R3.59
             if (cct.ShowWindow(out type))
             {
                 AddChannel(type);
@@ -946,7 +920,6 @@ namespace dravevo
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            //R3.94
             List<ChannelListType> _channelList;
             // Nothing is saved unless every channel row is valid.
             if (GetChannelList(out _channelList))
