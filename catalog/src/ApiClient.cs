@@ -62,8 +62,7 @@ namespace catalog
         /// </summary>
         protected async Task<HttpResponseMessage> Post(string path, HttpContent content)
         {
-            HttpResponseMessage res = await client.PostAsync(path, content).ConfigureAwait(false);
-            return res;
+            return await client.PostAsync(path, content).ConfigureAwait(false);
         }
     }
 }

@@ -145,8 +145,7 @@ namespace dravevo
 
             for (int i = 0; i < channels.Count; i++)
             {
-                ucChangeChannelNameField chf = new ucChangeChannelNameField(channels[i], dictionary);
-                icChannels.Items.Add(chf);
+                icChannels.Items.Add(new ucChangeChannelNameField(channels[i], dictionary));
             }
             // Applies the hidden-channel rule to the new rows and clears any selection.
             ShowAll();

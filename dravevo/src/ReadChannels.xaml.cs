@@ -565,8 +565,7 @@ namespace dravevo
                 // the database to get the original order back.
                 databaseList[currentDbIndex].jobList[currentJobIndex].unitList[lvUnitList.SelectedIndex].channelList.Sort((s1, s2) =>
                 {
-                    int result = s1.nameUser.CompareTo(s2.nameUser);
-                    return result;
+                    return s1.nameUser.CompareTo(s2.nameUser);
                 });
             }
 

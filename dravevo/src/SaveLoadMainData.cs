@@ -72,9 +72,7 @@ namespace dravevo
                 string data = File.ReadAllText(filepath);
 
 
-                var mainDataObject = JsonConvert.DeserializeObject<MainData>(data);
-
-                return mainDataObject;
+                return JsonConvert.DeserializeObject<MainData>(data);
             }
         }
         /// <summary>

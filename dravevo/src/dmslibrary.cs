@@ -252,8 +252,7 @@ namespace dravevo
             Process objCurrent = Process.GetCurrentProcess();
             string fn = objCurrent.ProcessName + "_" + objCurrent.Id.ToString() +
                          ".txt";
-            string filename = Path.Combine(logDirectory, fn);
-            return filename;
+            return Path.Combine(logDirectory, fn);
         }
 
     }

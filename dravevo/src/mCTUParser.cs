@@ -73,8 +73,7 @@ namespace dravevo
             {
                 // A null or empty string returns null rather than throwing; only JsonException is
                 // caught, and malformed JSON also returns null.
-                Data response = JsonConvert.DeserializeObject<Data>(jsonString);
-                return response;
+                return JsonConvert.DeserializeObject<Data>(jsonString);
             }
             catch (JsonException e)
             {
