@@ -346,7 +346,7 @@ namespace WellboreView3D
                                 pbGeneratingData.Minimum = 0.0;
                                 pbGeneratingData.Maximum = generatedInputData.Count;
                                 pbGeneratingData.Value = i;
-                                lblGeneratingDataProgress.Content = ((int)((double)i/(double)generatedInputData.Count *100)).ToString() + "%";
+                                lblGeneratingDataProgress.Content = ((int)((double)i/generatedInputData.Count *100)).ToString() + "%";
                             }));
                         }
                     }

@@ -724,7 +724,7 @@ namespace dravevo
                                     // The percentage uses i before the current item is counted, so
                                     // 100 channels end at 99%. The overlay is hidden right after
                                     // the loop, so 100% is never shown.
-                                    lblProgress.Content = Math.Round(((double)i / (double)channelList.Count) * 100, 0) + "%";
+                                    lblProgress.Content = Math.Round(((double)i / channelList.Count) * 100, 0) + "%";
                                     // IsVisible is read on the UI thread and copied out. The loop
                                     // stops adding items once the window is no longer shown.
                                     isActive = IsVisible;

@@ -308,7 +308,7 @@ namespace dravevo
                     // percentage instead.
                     if (jobList.Count == 1)
                         d = percentDone;
-                    else d = Math.Round((double)jobCnt / (double)jobList.Count * 100, 1);
+                    else d = Math.Round((double)jobCnt / jobList.Count * 100, 1);
                 }
                 else d = Math.Round((jobCnt * 100 + percentDone) / jobList.Count, 1);
                 this.pbProgressTotal.Value = d;
