@@ -16,7 +16,7 @@ namespace dravevo
         private MainData mainData;
 
 		/// <summary>
-		/// Defaut save file diagram constructor
+		/// Defaut save file dialog constructor
 		/// </summary>
 		/// <param name="dictionary"></param>
 		public DMSSafeFileDialog(LngDictionary dictionary, MainData mainData)
@@ -26,7 +26,7 @@ namespace dravevo
 		}
 
 		/// <summary>
-		/// Shows save file diagram form
+		/// Shows save file dialog form
 		/// </summary>
 		public bool ShowWindow(string defaultfilename, out string filepath, out DataExportOptionsType exportSettings)
 		{
