@@ -72,8 +72,8 @@ namespace dravevo
 		{
 			var readObject = new object();
 
-			// Serialize object
-			System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+			// Serialize object; the binder lets the file make only the types a settings file holds
+			System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = new SettingsBinder() };
 			System.IO.Stream stream = new System.IO.FileStream(filepath, System.IO.FileMode.Open,
 				System.IO.FileAccess.Read, System.IO.FileShare.Read);
 			try
@@ -93,6 +93,32 @@ namespace dravevo
 			}
 
 			return (T)readObject;
+		}
+
+		/// <summary>
+		/// Types a settings file may hold: the types of this library, enums, primitives, strings,
+		/// dates, arrays and generic collections of these, and text encodings. Any other type
+		/// stops the deserialization.
+		/// </summary>
+		private class SettingsBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || !IsSettingsType(type))
+					throw new System.Runtime.Serialization.SerializationException("Type not allowed in a settings file: " + typeName);
+				return type;
+			}
+
+			private static bool IsSettingsType(Type type)
+			{
+				if (type.IsArray) return IsSettingsType(type.GetElementType());
+				if (type.IsEnum || type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)) return true;
+				bool generic = type.IsGenericType && Array.TrueForAll(type.GetGenericArguments(), IsSettingsType);
+				if (type.Assembly == typeof(Serialization).Assembly) return !type.IsGenericType || generic;
+				if (type.Assembly != typeof(object).Assembly) return false;
+				return type.Namespace == "System.Text" || (generic && (type.Namespace == "System.Collections.Generic" || type.GetGenericTypeDefinition() == typeof(Nullable<>)));
+			}
 		}
 
 		/// <summary>
