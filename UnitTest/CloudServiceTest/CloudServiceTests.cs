@@ -110,6 +110,16 @@ namespace CloudServiceTest
             var target = Path.Combine(folder, "downloads") + Path.DirectorySeparatorChar;
             var result = await Get("api/file/download?fileUrl=files/wells/a1-survey.txt&localPath=" + Uri.EscapeDataString(target));
             Assert.AreEqual(File.ReadAllText(Path.Combine(folder, "data", "files", "wells", "a1-survey.txt")), File.ReadAllText((string)result["path"]));
+
+            // a localPath that names a file, or no full folder path, is refused and nothing is written
+            var notes = Path.Combine(folder, "notes.txt");
+            File.WriteAllText(notes, "notes");
+            foreach (var path in new[] { notes, "downloads" })
+            {
+                var response = await client.GetAsync("api/file/download?fileUrl=files/wells/a1-survey.txt&localPath=" + Uri.EscapeDataString(path));
+                Assert.AreEqual(HttpStatusCode.BadRequest, response.StatusCode, path);
+            }
+            Assert.AreEqual("notes", File.ReadAllText(notes));
         }
 
         [TestMethod]

@@ -1,4 +1,5 @@
 using dmsCloudService.ApiClient.Responses;
+using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -14,8 +15,9 @@ namespace dmsCloudService.ApiClient
     /// </summary>
     public class AuthApiClient : ApiClient, IAuthApiClient
     {
-        public const string ClientId = "YOUR_CLIENT_ID";
-        public const string ClientSecret = "YOUR_CLIENT_SECRET";
+        // the client credentials of this service, from its settings DmsCloud:ClientId and DmsCloud:ClientSecret
+        private readonly string clientId;
+        private readonly string clientSecret;
         private const string AccessTokensUrl = "auth/tokens";
         /// <summary>
         /// {0} is the e-mail address put straight into the path without URL-encoding.
@@ -27,8 +29,10 @@ namespace dmsCloudService.ApiClient
 
         private const string GetLicensesByCompanyIdUrl = "auth/licenses/by-companyid/{0}";
 
-        public AuthApiClient(HttpClient client) : base(client)
+        public AuthApiClient(HttpClient client, IConfiguration configuration) : base(client)
         {
+            clientId = configuration["DmsCloud:ClientId"];
+            clientSecret = configuration["DmsCloud:ClientSecret"];
         }
 
         /// <summary>
@@ -101,8 +105,8 @@ namespace dmsCloudService.ApiClient
             var requestForm = new FormUrlEncodedContent(new[]
             {
                 new KeyValuePair<string, string>("grant_type", "client_credentials"),
-                new KeyValuePair<string, string>("client_id", ClientId),
-                new KeyValuePair<string, string>("client_secret", ClientSecret),
+                new KeyValuePair<string, string>("client_id", clientId),
+                new KeyValuePair<string, string>("client_secret", clientSecret),
                 new KeyValuePair<string, string>("resource", "api://dms-cloud")
             });
 

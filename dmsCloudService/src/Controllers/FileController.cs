@@ -50,11 +50,12 @@ namespace dmsCloudService.Controllers
                 return NotFound("File not found on the cloud");
             }
 
-            // Determine target path on local service machine
+            // Determine target path on local service machine: the file goes into the folder that
+            // localPath names, under its own name, so no other file can be named and overwritten
             var targetPath = localPath;
-            var localPathDirectory = localPath.EndsWith(Path.DirectorySeparatorChar.ToString())
+            var localPathDirectory = Path.IsPathFullyQualified(localPath) && (localPath.EndsWith(Path.DirectorySeparatorChar.ToString())
                 || localPath.EndsWith(Path.AltDirectorySeparatorChar.ToString())
-                || Directory.Exists(localPath) || string.IsNullOrEmpty(Path.GetFileName(localPath));
+                || Directory.Exists(localPath) || string.IsNullOrEmpty(Path.GetFileName(localPath)));
 
             if (localPathDirectory)
             {
@@ -64,6 +65,11 @@ namespace dmsCloudService.Controllers
                     return BadRequest("localPath is a directory but the file name could not be determined");
                 }
                 targetPath = Path.Combine(localPath, targetFileName);
+            }
+            else
+            {
+                stream.Dispose();
+                return BadRequest("localPath must be the full path of a folder");
             }
 
             // Write to local disk
