@@ -188,6 +188,8 @@ namespace UnitTest
             Assert.AreEqual(158.987294928 / 1000, units.Convert(1, "bbl", UnitGroups.VolumeUom_SlurryVolume), 1e-9);
             // a mil is a thousandth of an inch
             Assert.AreEqual(0.0254, units.Convert(1000, "mil", UnitGroups.LengthUom_Diameter), 1e-9);
+            // a UK gallon is 4.54609 l, a US gallon 3.785411784 l
+            Assert.AreEqual(4.54609 / 1000, units.Convert(1, "gal[UK]", UnitGroups.VolumeUom_SlurryVolume), 1e-9);
             Assert.ThrowsException<InvalidOperationException>(() => units.Convert(1, "furlong", UnitGroups.LengthUom_LengthDepth));
         }
     }

@@ -404,7 +404,7 @@ namespace WITSML
             { "bbl", "bbl" },
             { "gal", "gal" },
             { "gal[US]", "gal" },
-            { "gal[UK]", "gal" },
+            { "gal[UK]", "gal UK" },
 
             // volume per time
             { "ls", "l/s" },
