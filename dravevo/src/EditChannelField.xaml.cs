@@ -339,10 +339,10 @@ namespace dravevo
 
             if (indexPhysicalSize != -1)
             {
-                // The units are filled before selecting the size. Once cbUnitPhysicalSize's
-                // handler is attached, setting SelectedIndex also refills them for the new size.
-                FillComboBoxUnit();
+                // The size is selected first: FillComboBoxUnit lists the units of the selected
+                // size. Once cbUnitPhysicalSize's handler is attached, it refills them too.
                 cbUnitPhysicalSize.SelectedIndex = indexPhysicalSize;
+                FillComboBoxUnit();
                 int index = unitNames.FindIndex(x => x[0] == unit.name);
                 // An unknown unit name leaves the unit selection unchanged.
                 if (index != -1) cbUnit.SelectedIndex = index;
