@@ -686,10 +686,9 @@ namespace WellboreView3D
                 }
                 if (mode == MainWindow.Modes.BHP || mode == MainWindow.Modes.JobSimulation)
                 {
-                    // Index 0 is saved as 5, and any other index i as i + 1 (index 2 saves 3).
-                    // With no selection (-1) the value saved is 0, which LoadConstants turns back
-                    // into 5.
-                    if (cbProppantCorrection.SelectedIndex != 0)
+                    // Index i is saved as i + 1 (index 2 saves 3), as LoadConstants selects
+                    // index value - 1. With no selection (-1) the default 5 is saved.
+                    if (cbProppantCorrection.SelectedIndex != -1)
                         constants.ProppantCorrection = cbProppantCorrection.SelectedIndex + 1;
                     else
                         constants.ProppantCorrection = 5;
