@@ -502,7 +502,7 @@ namespace WellboreView3D
                   ldData.bottomHoleSettings.units.MassFlowRate, massFlowRateUnits[cbMassFlowRateUnit.SelectedIndex][0],
                   ldData.bottomHoleSettings.units.VolumeFlowRateAdditivesUnit, volumeFlowRateUnits[cbFlowRateAdditivesUnit.SelectedIndex][0],
                   ldData.bottomHoleSettings.units.MassFlowRateAdditives, massFlowRateUnits[cbMassFlowRateAdditivesUnit.SelectedIndex][0],                  
-                  ldData.bottomHoleSettings.units.PressureUnit, pressureUnits[cbPressureUnit.SelectedIndex][0],
+                  ldData.bottomHoleSettings.units.PressureUnit, cbPressureUnit.SelectedIndex == -1 ? ldData.bottomHoleSettings.units.PressureUnit : pressureUnits[cbPressureUnit.SelectedIndex][0],
                   ldData.bottomHoleSettings.units.VolumeAdditivesUnit, volumeUnits[cbVolumeAdditivesUnit.SelectedIndex][0],
                   ldData.bottomHoleSettings.units.AdditivesMassConcentration, massConcentrationUnits[cbAdditivesMassConcentrationUnit.SelectedIndex][0]); 
             }

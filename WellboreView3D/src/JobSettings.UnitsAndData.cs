@@ -246,13 +246,14 @@ namespace WellboreView3D
         }
 
         /// <summary>
-        /// Pressure change. Unlike the other handlers, there is no -1 guard here, so
-        /// pressureUnits[index] needs a valid selection.
+        /// Pressure change. With no selection (the stored unit is not in the list) nothing is
+        /// converted and the stored unit stays.
         /// </summary>
         private void cbPressureUnit_DropDownClosed(object sender, EventArgs e)
         {
             ComboBox cbUnit = sender as ComboBox;
             int index = cbUnit.SelectedIndex;
+            if (index == -1) return;
             ConvertValue(ldData.bottomHoleSettings.units.PressureUnit, pressureUnits[index][0], ref tbAnnulusPressure);
             ConvertValue(ldData.bottomHoleSettings.units.PressureUnit, pressureUnits[index][0], ref tbClossurePressure);
             // The pumping schedule is recalculated while ldData still holds the old PressureUnit.
@@ -385,9 +386,9 @@ namespace WellboreView3D
         }
 
         /// <summary>
-        /// In the mass concentration chemicals handler, the fallback sets the sender, but the
-        /// stored value is read from cbMassFlowRateAdditivesUnit and saved to
-        /// MassFlowRateAdditives.
+        /// The mass concentration chemicals picker lists the mass flow rate units and sets
+        /// MassFlowRateAdditives, the setting of cbMassFlowRateAdditivesUnit, so that picker takes
+        /// the chosen unit before the schedule is converted to it.
         /// </summary>
         private void cbMassConcentrationChemicalsUnit_DropDownClosed(object sender, EventArgs e)
         {
@@ -397,6 +398,7 @@ namespace WellboreView3D
                 cbUnit.SelectedIndex = massFlowRateUnits.FindIndex(x => x[0] == ldData.bottomHoleSettings.units.MassFlowRateAdditives);
             }
 
+            cbMassFlowRateAdditivesUnit.SelectedIndex = cbUnit.SelectedIndex;
             RecalculatePumpingSchedule_UnitChanged();
             ldData.bottomHoleSettings.units.MassFlowRateAdditives = massFlowRateUnits[cbMassFlowRateAdditivesUnit.SelectedIndex][0];
         }
@@ -670,12 +672,11 @@ namespace WellboreView3D
                                 jd.PumpingSchedule.SelectedSchedule[i].ClearCurrentData();
                             }
                         }
-                    }
 
-                    // This reads jd.PumpingSchedule without a null check, even though the block
-                    // above allows for null.
-                    jobData.PumpingSchedule.Schedules = jd.PumpingSchedule.Schedules;
-                    jobData.PumpingSchedule.ScheduleIndex = jd.PumpingSchedule.ScheduleIndex;                                                        
+                        // A design without a pumping schedule leaves the current one.
+                        jobData.PumpingSchedule.Schedules = jd.PumpingSchedule.Schedules;
+                        jobData.PumpingSchedule.ScheduleIndex = jd.PumpingSchedule.ScheduleIndex;                                                        
+                    }
                 }
                 
                 if (loadJobProperties) jobData.Constants = jd.Constants;
