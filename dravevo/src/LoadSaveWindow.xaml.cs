@@ -158,26 +158,32 @@ namespace dravevo
                 }
             }
 
-            // Window titles are listed in the order returned by GetFilesOrderById. Unlike the
-            // other passes, this loop has no try/catch, so a deserialization error escapes
-            // CreateComments.
+            // Window titles are listed in the order returned by GetFilesOrderById. As in the
+            // other passes, a failure in one file is logged and does not stop the others.
             foreach (string path in Serialization.GetFilesOrderById(srcFolderPath))
             {
-                string file = Path.GetFileName(path);
-                if (file.StartsWith("chv") || file.StartsWith("dgv") || file.StartsWith("gsv") || file.StartsWith("dtv") || file.StartsWith("bhc") || file.StartsWith("psc"))
+                try
                 {
-                    LDData ldData = Serialization.DeserializeObject<LDData>(path);
-                    windowList.Add(ldData.WindowTitle);
+                    string file = Path.GetFileName(path);
+                    if (file.StartsWith("chv") || file.StartsWith("dgv") || file.StartsWith("gsv") || file.StartsWith("dtv") || file.StartsWith("bhc") || file.StartsWith("psc"))
+                    {
+                        LDData ldData = Serialization.DeserializeObject<LDData>(path);
+                        windowList.Add(ldData.WindowTitle);
+                    }
+                    else if (file.StartsWith("wir"))
+                    {
+                        Serialization.DeserializeObject<LDData>(path);
+                        windowList.Add(dictionary.Translate("Wireline"));
+                    }
+                    else if (file.StartsWith("elv"))
+                    {
+                        Serialization.DeserializeObject<LDData>(path);
+                        windowList.Add(dictionary.Translate("EventLogger"));
+                    }
                 }
-                else if (file.StartsWith("wir"))
+                catch (Exception ex)
                 {
-                    Serialization.DeserializeObject<LDData>(path);
-                    windowList.Add(dictionary.Translate("Wireline"));
-                }
-                else if (file.StartsWith("elv"))
-                {
-                    Serialization.DeserializeObject<LDData>(path);
-                    windowList.Add(dictionary.Translate("EventLogger"));
+                    MyLog.Write(mainData, "LoadSaveWindow_CreateComment1: " + ex.Message);
                 }
             }
 

@@ -842,12 +842,14 @@ namespace dravevo
             {                
                 cb.Width = 0;
             }
-            // Row containers are recycled and reloaded, so a combo is registered, and given the
-            // remembered axis, only the first time its Tag (the channel id) is seen. Tags are
-            // boxed ints, so == compares references.
-            if (!cblAxisNumber.Exists(x => x.Tag == cb.Tag))
+            // Row containers are made anew and reloaded, so each channel id (the Tag, a boxed
+            // int compared by value) keeps only its newest combo, which is given the remembered
+            // axis; a combo that loads again keeps its own choice.
+            int registered = cblAxisNumber.FindIndex(x => Equals(x.Tag, cb.Tag));
+            if (registered == -1 || cblAxisNumber[registered] != cb)
             {
                 cb.SelectedIndex = prevoiusIndex;
+                if (registered != -1) cblAxisNumber.RemoveAt(registered);
                 cblAxisNumber.Add(cb);
             }
 
