@@ -229,12 +229,13 @@ namespace dravevo
                             if (onlyCheck == false)
                             {
                                 //5. Copy records of all tables into the target tables:
+                                List<Task<bool>> copies = new List<Task<bool>>();
                                 for (int i = 0; i < database.jobList[cbTargetJob.SelectedIndex].unitList.Count; i++)
                                 {
                                     string sourceTableName = DB.GetDataTableName(database.jobList[cbSourceJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].unitList.Find(x => x.connection == database.jobList[cbTargetJob.SelectedIndex].unitList[i].connection).connection);
                                     string targetTableName = DB.GetDataTableName(database.jobList[cbTargetJob.SelectedIndex].identifier, database.jobList[cbTargetJob.SelectedIndex].unitList[i].connection);
                                     //copy table:
-                                    CopyTable(sourceTableName, targetTableName, (ucMergeJobsProgressField)spUnits.Children[i]);
+                                    copies.Add(CopyTable(sourceTableName, targetTableName, (ucMergeJobsProgressField)spUnits.Children[i]));
                                 }
 
                                 if (copyEvents)
@@ -251,19 +252,23 @@ namespace dravevo
                                         string sourceTableName = database.jobList[cbSourceJob.SelectedIndex].identifier + "_Events";
                                         string targetTableName = database.jobList[cbTargetJob.SelectedIndex].identifier + "_Events";
                                         //copy table:
-                                        CopyTable(sourceTableName, targetTableName, ucEventLogger);
+                                        copies.Add(CopyTable(sourceTableName, targetTableName, ucEventLogger));
                                     }
                                 }
 
-                                //update job end time and data size
-                                if (db.UpdateJobListTable(database.jobList[cbTargetJob.SelectedIndex].identifier, database.jobList[cbSourceJob.SelectedIndex].stopJob, database.jobList[cbTargetJob.SelectedIndex].dataSize_kB + database.jobList[cbSourceJob.SelectedIndex].dataSize_kB))
+                                //update job end time and data size, on the UI thread once every copy has ended without error
+                                int targetIndex = cbTargetJob.SelectedIndex, sourceIndex = cbSourceJob.SelectedIndex;
+                                Task.WhenAll(copies).ContinueWith(copied =>
                                 {
-                                    //update global variable:
-                                    database.jobList[cbTargetJob.SelectedIndex].stopJob = database.jobList[cbSourceJob.SelectedIndex].stopJob;
-                                    ucUpdateJobEndTime.ShowText(dictionary.Translate("OK"), false);
-                                }
-                                else
-                                    ucUpdateJobEndTime.ShowText(dictionary.Translate("Error"), true);
+                                    if (!copied.IsFaulted && copied.Result.All(x => x) && db.UpdateJobListTable(database.jobList[targetIndex].identifier, database.jobList[sourceIndex].stopJob, database.jobList[targetIndex].dataSize_kB + database.jobList[sourceIndex].dataSize_kB))
+                                    {
+                                        //update global variable:
+                                        database.jobList[targetIndex].stopJob = database.jobList[sourceIndex].stopJob;
+                                        ucUpdateJobEndTime.ShowText(dictionary.Translate("OK"), false);
+                                    }
+                                    else
+                                        ucUpdateJobEndTime.ShowText(dictionary.Translate("Error"), true);
+                                }, TaskScheduler.FromCurrentSynchronizationContext());
                             }
                         }
                         else
@@ -292,12 +297,12 @@ namespace dravevo
             }
         }
 
-        private void CopyTable(string sourceTableName, string targetTableName, ucMergeJobsProgressField userControl)
+        private Task<bool> CopyTable(string sourceTableName, string targetTableName, ucMergeJobsProgressField userControl)
         {
             int maxRecordPerQuery = 1000;
             // The copy runs off the UI thread, so every change to the progress control goes
-            // through Dispatcher.BeginInvoke.
-            Task task1 = new Task(() =>
+            // through Dispatcher.BeginInvoke. The task's result tells whether the copy succeeded.
+            Task<bool> task1 = new Task<bool>(() =>
             {
                 int topId;
                 bool error = false;
@@ -340,10 +345,13 @@ namespace dravevo
                         }));
                     }
                 }
+                else error = true;
+                return !error;
             });
             // CopyTable returns as soon as the task is started; the copy and its progress updates
             // continue in the background.
             task1.Start();
+            return task1;
         }
     }
 }
